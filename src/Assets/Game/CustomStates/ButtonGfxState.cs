@@ -1,0 +1,28 @@
+using HOGFramework.scenario;
+using HOGFramework.model;
+using FlatFramework;
+using CellVersion.CustomLocations;
+
+
+public class ButtonGfxState : LocationState
+{
+    Entity Entity;
+    string Gfx;
+
+    public ButtonGfxState(HOGFramework.model.Location location) : base(location)
+    {
+    }
+    
+    public ButtonGfxState(HOGFramework.model.Location location, Entity Entity, string Gfx) : base(location)
+    {
+        this.Entity = Entity;
+        this.Gfx = Gfx;
+    }
+
+    public override void Setup()
+    {
+        base.Setup();
+        Entity.LocationAppearence.GraphicsURL = Gfx;
+        Status = HOGFramework.StateStatus.NeedTeardown;
+    }
+}

@@ -1,0 +1,11 @@
+using LitJson;
+
+namespace HOGFramework.model
+{
+    public class AlphaHitTestBehaviour : HitTestBehaviour
+    {
+        public AlphaHitTestBehaviour()
+        {
+        }
+    }
+}

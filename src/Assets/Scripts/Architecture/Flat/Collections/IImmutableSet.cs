@@ -1,0 +1,5 @@
+public interface IImmutableSet<T> {
+
+	bool Contains(T item);
+
+} // interface IImmutableSet

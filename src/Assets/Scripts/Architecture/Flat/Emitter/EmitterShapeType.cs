@@ -1,0 +1,7 @@
+public enum EmitterShapeType {
+
+	Rectangle,
+
+	Ellipse
+
+} // enum EmitterShapeType

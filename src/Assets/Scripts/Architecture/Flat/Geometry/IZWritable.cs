@@ -1,0 +1,7 @@
+public interface IZWritable {
+
+	float? GetForcedZ();
+
+	bool SetZ(float value);
+
+} // interface IZWritable

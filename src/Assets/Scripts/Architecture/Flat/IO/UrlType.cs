@@ -1,0 +1,13 @@
+namespace FlatFramework {
+
+	public enum UrlType {
+
+		ResourcesRelative,
+
+		ResourcesRelativeWithoutExtension,
+
+		ApplicationFolderRelative
+
+	} // enum UrlType
+
+} // namespace FlatFramework

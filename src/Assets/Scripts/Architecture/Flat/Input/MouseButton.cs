@@ -1,0 +1,13 @@
+namespace FlatFramework {
+
+	public enum MouseButton {
+
+		Left = 0,
+
+		Right = 1,
+
+		Middle = 2
+
+	} // enum MouseButton
+
+} // namespace FlatFramework

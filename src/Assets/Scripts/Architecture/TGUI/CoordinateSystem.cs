@@ -1,0 +1,9 @@
+public enum CoordinateSystem {
+
+	World,
+
+	Parent,
+
+	Local
+
+} // enum CoordinateSystem

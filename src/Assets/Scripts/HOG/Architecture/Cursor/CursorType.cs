@@ -1,0 +1,21 @@
+namespace HOGFramework {
+
+	public enum CursorType {
+
+		None,
+
+		Pointer,
+
+		Take,
+
+		Inspect,
+
+		Talk,
+
+		Solve,
+
+		Frozen
+
+	} // enum CursorType
+
+} // namespace HOGFramework

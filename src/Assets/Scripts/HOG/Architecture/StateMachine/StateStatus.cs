@@ -1,0 +1,13 @@
+namespace HOGFramework {
+
+	public enum StateStatus {
+
+		NeedSetup,
+
+		Running,
+
+		NeedTeardown
+
+	} // enum StateStatus
+
+} // namespace HOGFramework

@@ -1,0 +1,5 @@
+namespace HOGFramework {
+
+	public delegate void Callback<T>(T sender);
+
+} // namespace HOGFramework

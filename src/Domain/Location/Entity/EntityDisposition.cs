@@ -1,0 +1,9 @@
+public enum EntityDisposition {
+
+	Location,
+
+	Inventory,
+
+	Cursor
+
+} // enum EntityDisposition

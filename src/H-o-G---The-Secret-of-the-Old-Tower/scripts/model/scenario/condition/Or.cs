@@ -1,0 +1,55 @@
+using CustomCollections;
+using LitJson;
+
+namespace HOGFramework.model.scenario.condition {
+    public class Or : ScenarioCondition {
+
+        private List<ScenarioCondition> conditions = new List<ScenarioCondition>();
+
+        public Or() {
+        }
+
+        public IImmutableList<ScenarioCondition> Conditions {
+            get { return conditions; }
+        }
+
+        public override bool Check() {
+            foreach (var condition in conditions) {
+                if (condition.Check()) {
+                    return true;
+                }
+            }
+            return false;
+        }
+
+        public override bool FeasibleCheck() {
+            foreach (var condition in conditions) {
+                if (condition.FeasibleCheck()) {
+                    return true;
+                }
+            }
+            return false;
+        }
+
+        public override void LoadFromJson(JsonData data, IImmutableDictionary<string, Location> locationResolver) {
+            base.LoadFromJson(data, locationResolver);
+            conditions.Clear();
+            if (data.Exists("Conditions")) {
+                for (int i = 0; i < data["Conditions"].Count; i++) {
+                    conditions.Add(CreateFromJson(data["Conditions"][i], locationResolver));
+                }
+            }
+        }
+
+        public override JsonData SaveToJson() {
+            var data = base.SaveToJson();
+            if (conditions.Count > 0) {
+                data["Conditions"] = new JsonData(JsonType.Array);
+                foreach (var condition in conditions) {
+                    data["Conditions"].Add(condition.SaveToJson());
+                }
+            }
+            return data;
+        }
+    }
+}

@@ -1,0 +1,16 @@
+using System;
+
+namespace LitJson {
+	public enum JsonType {
+		None,
+
+		Object,
+		Array,
+		String,
+		Int,
+		Long,
+		Double,
+		Boolean
+	}
+
+} // namespace LitJson

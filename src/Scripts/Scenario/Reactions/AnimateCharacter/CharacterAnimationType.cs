@@ -1,0 +1,15 @@
+namespace HOGFramework.model.scenario.reaction {
+
+	public enum CharacterAnimationType {
+
+		Appear,
+
+		Disappear,
+
+		AppearFast,
+
+		DisappearFast
+
+	} // enum CharacterAnimationType
+
+} // namespace HOGFramework.model.scenario.reaction

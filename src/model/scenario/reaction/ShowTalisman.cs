@@ -1,0 +1,7 @@
+using CustomCollections;
+using LitJson;
+
+namespace HOGFramework.model.scenario.reaction {
+    public class ShowTalisman : ScenarioReaction {
+    }
+}
