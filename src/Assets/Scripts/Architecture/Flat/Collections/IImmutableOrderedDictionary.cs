@@ -1,6 +1,8 @@
+using System.Collections.Generic;
+
 namespace CustomCollections {
 
-	public interface IImmutableOrderedDictionary<TKey, TValue> {
+	public interface IImmutableOrderedDictionary<TKey, TValue> : IEnumerable<TValue> {
 
 		bool ContainsKey(TKey key);
 

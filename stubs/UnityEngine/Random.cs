@@ -1,0 +1,23 @@
+// Part of the stand-in for the Unity engine: the global random number generator.
+namespace UnityEngine
+{
+    public static class Random
+    {
+        private static System.Random generator = new System.Random();
+        private static int currentSeed;
+
+        public static int seed
+        {
+            get { return currentSeed; }
+            set { currentSeed = value; generator = new System.Random(value); }
+        }
+
+        public static float value { get { return (float)generator.NextDouble(); } }
+
+        // Float range: min and max both included.
+        public static float Range(float min, float max) { return min + (float)generator.NextDouble() * (max - min); }
+
+        // Int range: max excluded (returns min when max <= min).
+        public static int Range(int min, int max) { return max <= min ? min : generator.Next(min, max); }
+    }
+}
