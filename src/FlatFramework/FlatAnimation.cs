@@ -1,5 +1,4 @@
 using UnityEngine;
-using System.Collections.Generic;
 using CustomCollections;
 
 [ExecuteInEditMode]
@@ -89,7 +88,7 @@ public class FlatAnimation : Body {
 
     protected override FlatFramework.FlatBounds GetLocalBoundsDynamic() {
         var min = new Vector2(Mathf.Infinity, Mathf.Infinity); // parent coordinate system
-        var max = Vector2.zero;
+        var max = new Vector2(-Mathf.Infinity, -Mathf.Infinity);
         foreach (var channel in Channels) {
             var bodyChannel = channel as BodyAnimationChannel;
             if (bodyChannel != null) {

@@ -19,8 +19,7 @@ public class CursorContainer : CustomMonoBehaviour
     private Body[][] exit;
     private FlatAnimation[] pointerWithEntity;
     
-    [DllImport("CustomSysCursors", EntryPoint = "SetCustomCursor")]
-    public static extern void SetCustomCursor([MarshalAs(UnmanagedType.LPWStr)] string name, int size);
+    public static void SetCustomCursor(string name, int size) { CustomSysCursors.SetCustomCursor(name, size); }
     
     private readonly Dictionary<Body, string> customSystemCursors = new CustomCollections.Dictionary<Body, string>();
     public Body GetExit(ExitInputBehaviour.Direction direction, string caption)

@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using System.Linq;
 using CustomCollections;
 using FlatFramework;
@@ -350,7 +349,7 @@ namespace HOGFramework.model.location {
 		public ActiveAnimation() {
 		}
 
-		public ActiveAnimation(ICollection<KeyValuePair<string, AnimatedEntityState>> firstFrameStates, float time) {
+		public ActiveAnimation(System.Collections.Generic.ICollection<System.Collections.Generic.KeyValuePair<string, AnimatedEntityState>> firstFrameStates, float time) {
 			foreach (var firstFrameState in firstFrameStates) {
 				this.firstFrameStates.Add(firstFrameState.Key, firstFrameState.Value);
 			}
@@ -393,7 +392,7 @@ namespace HOGFramework.model.location {
 		public ActiveAnimations() {
 		}
 
-		public void Add(string id, ICollection<KeyValuePair<string, AnimatedEntityState>> firstFrameStates,
+		public void Add(string id, System.Collections.Generic.ICollection<System.Collections.Generic.KeyValuePair<string, AnimatedEntityState>> firstFrameStates,
 			float time) {
 			animations.Add(id, new ActiveAnimation(firstFrameStates, time));
 		}

@@ -63,7 +63,7 @@ namespace UnityEngine
         private static float Wrap360(float a)
         {
             a %= 360f;
-            return a < 0f ? a + 360f : a;
+            return a < 0f ? a + 360f : a + 0f; // + 0f turns -0 into 0
         }
 
         public static Quaternion operator *(Quaternion a, Quaternion b)

@@ -86,5 +86,52 @@ namespace HOGFramework {
 		public static T StringToEnum<T>(string value) {
 			return (T)Enum.Parse(typeof(T), value);
 		}
+
+		/// <summary>
+		/// Base64 of the UTF-8 text, with '/' and '+' replaced so that it can name a folder.
+		/// </summary>
+		public static string EncodeTo64(string value) {
+			return Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(value)).Replace('/', '_').Replace('+', '-');
+		}
+
+		public static string DecodeFrom64(string value) {
+			return System.Text.Encoding.UTF8.GetString(Convert.FromBase64String(value.Replace('_', '/').Replace('-', '+')));
+		}
+
+		/// <summary>
+		/// The last part of a file or folder path.
+		/// </summary>
+		public static string GetFileName(string path) {
+			return System.IO.Path.GetFileName(path.TrimEnd('/', '\\'));
+		}
+
+		/// <summary>
+		/// A resource path with forward slashes only.
+		/// </summary>
+		public static string CorrectPath(string path) {
+			return path.Replace('\\', '/');
+		}
+
+		/// <summary>
+		/// "0xAARRGGBB" (or "0xRRGGBB", opaque) to a colour.
+		/// </summary>
+		public static Color StringToColor(string value) {
+			string hex = value.StartsWith("0x", StringComparison.OrdinalIgnoreCase) ? value.Substring(2) : value.TrimStart('#');
+			uint argb = Convert.ToUInt32(hex, 16);
+			if (hex.Length <= 6) {
+				argb |= 0xFF000000;
+			}
+			return new Color(((argb >> 16) & 0xFF) / 255f, ((argb >> 8) & 0xFF) / 255f, (argb & 0xFF) / 255f, ((argb >> 24) & 0xFF) / 255f);
+		}
+
+		/// <summary>
+		/// A colour as 0xAARRGGBB.
+		/// </summary>
+		public static uint ColorToUInt(Color color) {
+			return ((uint)Mathf.RoundToInt(Mathf.Clamp01(color.a) * 255) << 24)
+				| ((uint)Mathf.RoundToInt(Mathf.Clamp01(color.r) * 255) << 16)
+				| ((uint)Mathf.RoundToInt(Mathf.Clamp01(color.g) * 255) << 8)
+				| (uint)Mathf.RoundToInt(Mathf.Clamp01(color.b) * 255);
+		}
 	}
 }

@@ -156,7 +156,7 @@ public class FlowChannel : StateQueue<LocationState>
 		{
 			if (IsEmpty()) break;
 
-			if (Peek().Status == StateStatus.NotStarted || Peek().Status == StateStatus.Running)
+			if (Peek().Status == StateStatus.NeedSetup || Peek().Status == StateStatus.Running)
 			{
 				Peek().Rewind();
 			}

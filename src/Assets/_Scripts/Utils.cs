@@ -1,5 +1,4 @@
 using HOGFramework.model;
-using HOGFramework.model.local;
 using LitJson;
 using UnityEngine;
 

@@ -71,6 +71,10 @@ namespace CustomCollections
 
 		public TValue this[TKey key] {
 			get { return values[key]; }
+			set {
+				if (!values.ContainsKey(key)) keys.Add(key);
+				values[key] = value;
+			}
 		}
 
 		public IEnumerable<TKey> Keys { get { return keys; } }

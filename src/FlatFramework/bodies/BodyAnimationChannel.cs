@@ -43,6 +43,18 @@ public class BodyAnimationChannel : AnimationChannel {
         SetKeyframeValue("color.a", time, value.a, replaceIfExists);
     }
 
+    public void SetScale(float time, Vector2 value) {
+        SetScale(time, value, true);
+    }
+
+    public void SetRotation(float time, float value) {
+        SetRotation(time, value, true);
+    }
+
+    public void SetColor(float time, Color value) {
+        SetColor(time, value, true);
+    }
+
     public void SetBlending(float time, Body.Blending value, bool replaceIfExists) {
         SetKeyframeValue("blending", time, (int)value, replaceIfExists);
     }

@@ -208,7 +208,7 @@ namespace HOGFramework.model
 				player.Stub = true;
 				player.LoadBlank("Player");
 				player.FullScreen = true;
-				player.SystemCursor = PerformanceAssessor.Performance == PerformanceAssessor.PerformanceGrade.Low;
+				player.SystemCursor = PerformanceAssessor.Performance == PerformanceLevel.Low;
 				players.Add(player.Name, player);
 				currentPlayer = player;
 			}

@@ -93,7 +93,7 @@ public class HUD
 		GetWidgetByPath("Right/MapBtn").alphaHitTest = true;
 
 		GetWidgetByPath("Right/HintAni").Active=false;
-		string hintAni=(Player.currentPlayer.Difficulty!=default(HOGFramework.DifficultyLevel))?"UI/HUD/HintAni_Challenge.ani":"UI/HUD/HintAni.ani";
+		string hintAni=(Player.currentPlayer.Difficulty!=default(Player.DifficultyMode))?"UI/HUD/HintAni_Challenge.ani":"UI/HUD/HintAni.ani";
 		(GetWidgetByPath("Right/HintAni") as Image).Body=Body.GetByUrl(hintAni).GetComponent<Body>();
 		
 		title01=GetWidgetByPath("InvArea/Title01") as Image;

@@ -5,6 +5,7 @@ using CustomCollections;
 using HOGFramework;
 using HOGFramework.model;
 using FlatFramework;
+using Utils = FlatFramework.Utils;
 
 
 	/// <summary>

@@ -1,7 +1,5 @@
-using HOGFramework.scenario;
 using HOGFramework.model;
 using FlatFramework;
-using CellVersion.CustomLocations;
 
 public class ButtonAnimationState : LocationState
 {

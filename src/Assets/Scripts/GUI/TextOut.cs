@@ -408,7 +408,7 @@ public class TextOut : CustomMonoBehaviour
 		int currentElement = 0;
 		for (int i = 0; i < words.Count; i++)
 		{
-			var insert = i > 0 && (currentX + words[i].width >= Size.x || words[i].text[0] == '\r');
+			var insert = i > 0 && (currentX + words[i].width >= pageWidth || words[i].text[0] == '\r');
 			if (insert)
 			{
                 currentX = 0.0f;

@@ -4,15 +4,12 @@ using UnityEngine;
 using HOGFramework;
 using HOGFramework.model;
 using HOGFramework.model.entity;
-using HOGFramework.model.entity.action;
 using LitJson;
 using CustomCollections;
-using FlatAnimationManipulation;
 using HOGFramework.model.scenario;
 using HOGFramework.model.scenario.action;
 using HOGFramework.model.scenario.condition;
 using HOGFramework.model.tutorial;
-using ActionscriptWrapper.Flash.Utils;
 
 public class LocationScript
 {

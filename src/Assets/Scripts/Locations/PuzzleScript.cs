@@ -1,9 +1,6 @@
 using System;
 using HOGFramework.model;
 using HOGFramework.model.entity;
-using HOGFramework.model.entity.action;
-using HOGFramework.model.entity.behaviour;
-using HOGFramework.model.entity.condition;
 using LitJson;
 using HOGFramework.model.scenario.action;
 

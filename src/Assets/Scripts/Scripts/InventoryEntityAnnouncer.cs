@@ -2,6 +2,7 @@ using UnityEngine;
 using HOGFramework;
 using FlatFramework;
 using HOGFramework.model;
+using Utils = FlatFramework.Utils;
 
 public class InventoryEntityAnnouncer : EntityAnnouncer
 {

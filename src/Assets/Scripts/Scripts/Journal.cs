@@ -4,6 +4,7 @@ using UnityEngine;
 using HOGFramework;
 using HOGFramework.model;
 using FlatFramework;
+using Utils = FlatFramework.Utils;
 
 public class Journal : Window
 {
@@ -121,7 +122,7 @@ public class Journal : Window
 
             if (entry.gameObject.name == EntryToOpenAt)
             {
-                this.openAtIndex = pages.IndexOf(page);
+                this.openAtIndex = pages.Count - 1;
                 EntryToOpenAt = String.Empty;
             }
 
@@ -189,7 +190,7 @@ public class Journal : Window
         int completedCount = 0;
         foreach (PlayerObjective objective in Player.currentPlayer.Objectives)
         {
-            if (objective.State == PlayerObjective.ObjectiveState.Active ||
+            if (objective.State == PlayerObjective.ObjectiveState.New ||
                 objective.State == PlayerObjective.ObjectiveState.Completed)
             {
                 objectives.Add(objective);
@@ -226,7 +227,7 @@ public class Journal : Window
             if (objective.State == PlayerObjective.ObjectiveState.CompletedWatched) continue;
             this.objectiveLabels[index].Active = true;
             this.objectiveLabels[index].GetWidgetByPath<Label>("Label").Text = objective.Text;
-            if (objective.State == PlayerObjective.ObjectiveState.Active)
+            if (objective.State == PlayerObjective.ObjectiveState.New)
             {
                 this.objectiveLabels[index].GetWidgetByPath<Image>("Completed").Active = false;
             }

@@ -3,6 +3,7 @@ using UnityEngine;
 using HOGFramework;
 using FlatFramework;
 using HOGFramework.model;
+using Utils = FlatFramework.Utils;
 
 
 public class Logos : Window
@@ -45,7 +46,7 @@ public class Logos : Window
 
     private void LogosMouseDown(Widget sender, UnityEngine.Vector2 localPosition, FlatFramework.MouseButton mouseButton)
     {
-        if (!this.loadingMainMenu && this.logosImage.State == WidgetState.Normal && (this.logosImage.Body as FlatAnimation).IsPlaying)
+        if (!this.loadingMainMenu && this.logosImage.State == Widget.WidgetState.Normal && (this.logosImage.Body as FlatAnimation).IsPlaying)
         {
             var state = (this.logosImage.Body as FlatAnimation).animation["Default"];
             var time = Mathf.RoundToInt(state.time * 1000.0f);
@@ -104,11 +105,11 @@ public class Logos : Window
         {
             this.LogosMouseDown(this[WidgetName], Vector2.zero, FlatFramework.MouseButton.Left);
         }
-        if (this.musicEntry.Volume <= 0 || this.musicEntry.AudioSource == null || this.musicEntry.Clip == null)
+        if (!this.loadingMainMenu && (this.musicEntry.Volume <= 0 || this.musicEntry.AudioSource == null || this.musicEntry.Clip == null))
         {
             this.ShowMainMenu();
         }
-        else if (!this.loadingMainMenu && this.logosImage.State == WidgetState.Normal && !(this.logosImage.Body as FlatAnimation).IsPlaying)
+        else if (!this.loadingMainMenu && this.logosImage.State == Widget.WidgetState.Normal && !(this.logosImage.Body as FlatAnimation).IsPlaying)
         {
             this.logosImage.Hide();
             AudioManager.Instance.StopMusic();

@@ -6,9 +6,6 @@ using HOGFramework;
 using CustomCollections;
 using HOGFramework.model.entity;
 using HOGFramework.model.entity.inputbehaviour;
-using HOGFramework.model.entity.inputarea;
-using HOGFramework.model.entity.performance;
-using FlatAnimationManipulation;
 using HOGFramework.model.scenario.action;
 using FlatFramework;
 
@@ -17,7 +14,7 @@ public class LocationVC : Widget
    private bool hitTest;
    
    private Location previousLocation;
-   private OrderedDictionary<Entity, EntityVC> entityVCs;
+   private CustomCollections.OrderedDictionary<Entity, EntityVC> entityVCs;
    private EntityVC mouseCaptureEntityVC;
    private ActiveAnimationsVC activeAnimationsVC;
    
@@ -127,7 +124,7 @@ public class LocationVC : Widget
       
       genericItemLastPickTime = Time.time;
       
-      AudioManager.Instance.PlaySound(Constants.Sound.GenericItemReward[genericItemPickupSoundIndex], 1, 0, this);
+      AudioManager.Instance.PlaySound(HOGFramework.Constants.Sound.GenericItemReward[genericItemPickupSoundIndex], 1, 0, this);
    }
    
    public void PickupEntity(EntityVC entityVC, PickUpMode pickUpMode)
@@ -260,7 +257,7 @@ public class LocationVC : Widget
    public override void Awake()
    {
       base.Awake();
-      entityVCs = new OrderedDictionary<Entity, EntityVC>();
+      entityVCs = new CustomCollections.OrderedDictionary<Entity, EntityVC>();
       
       UpdateLogic = true;
    }

@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections.Generic;
-using FlatAnimationManipulation;
 using HOGFramework;
 using HOGFramework.model;
 
@@ -53,7 +52,7 @@ public class MissPunishment : ColoredRectangle
       if (GameController.Instance.LocationObjectiveVC == null || !GameController.Instance.LocationObjectiveVC.CountMisses)
 	 return;
       
-      if (Player.currentPlayer.Difficulty == Difficulty.Casual)
+      if (Player.currentPlayer.Difficulty == Player.DifficultyMode.Casual)
 	 return;
       
       float time = Time.time;

@@ -80,6 +80,11 @@ public class AudioManager : CustomMonoBehaviour
 		fadingOutMusic = new CustomCollections.List<AudioEntry>();
 	}
 
+	public AudioEntry PlaySound(string url)
+	{
+		return PlaySound(url, 1f, 0f, null);
+	}
+
 	public AudioEntry PlaySound(string url, float volume, float pan, UnityEngine.Object owner)
 	{
 		return PlaySound(url, volume, pan, owner, false);
@@ -144,6 +149,11 @@ public class AudioManager : CustomMonoBehaviour
 		PlayCueMusic(GetClipByUrl(url), volume);
 	}
 
+	public void PlayCueMusic(string url)
+	{
+		PlayCueMusic(url, 1f);
+	}
+
 	public AudioEntry PlayMusic(AudioClip clip, float volume, float pan, bool looped, float fadeOutTime)
 	{
 		isCueMusic = false;
@@ -183,6 +193,11 @@ public class AudioManager : CustomMonoBehaviour
 	public AudioEntry PlayDialogue(string url, float volume, float pan)
 	{
 		return PlayDialogue(GetClipByUrl(url), volume, pan);
+	}
+
+	public AudioEntry PlayDialogue(AudioClip clip)
+	{
+		return PlayDialogue(clip, 1f, 0f);
 	}
 
     public AudioEntry PlayDialogue(AudioClip clip, float volume, float pan)

@@ -3,6 +3,7 @@ using FlatFramework;
 using HOGFramework;
 using HOGFramework.model.tutorial;
 using UnityEngine;
+using Utils = FlatFramework.Utils;
 
 public class PuzzleVC : LocationVC
 {
@@ -50,7 +51,7 @@ public class PuzzleVC : LocationVC
 		puzzleUI.GetWidgetByPath("BtnBack/BtnSkipAni").Active = true;
 
 		// start skip button animation
-		string animPath = HOGFramework.model.Player.currentPlayer.Difficulty == HOGFramework.model.Player.Difficulties.Regular ? 
+		string animPath = HOGFramework.model.Player.currentPlayer.Difficulty == HOGFramework.model.Player.DifficultyMode.Casual ? 
 			"UI/HUD/SkipAni.ani" : "UI/HUD/SkipAni_Challenge.ani";
 	    skipButtonAni = puzzleUI.GetWidgetByPath("BtnBack/BtnSkipAni") as Image;
 	    skipButtonAni.Body = Body.GetByUrl(animPath).GetComponent<Body>();

@@ -75,17 +75,17 @@ public class Widget : Body
         return widget;
     }
 
-    private readonly List<Widget> GetWidgetAtPoint_widgets = new List<Widget>();
+    private readonly System.Collections.Generic.List<Widget> GetWidgetAtPoint_widgets = new System.Collections.Generic.List<Widget>();
 
-    private readonly List<Widget> ReleaseMouseCapture_childWidgets = new List<Widget>();
-    private readonly List<Widget> ChildWidgetsMouseUpdate_childWidgets = new List<Widget>();
+    private readonly System.Collections.Generic.List<Widget> ReleaseMouseCapture_childWidgets = new System.Collections.Generic.List<Widget>();
+    private readonly System.Collections.Generic.List<Widget> ChildWidgetsMouseUpdate_childWidgets = new System.Collections.Generic.List<Widget>();
 
-    private static readonly Dictionary<GameObject, float> GetChildWidgets_widgetZ = new Dictionary<GameObject, float>();
+    private static readonly System.Collections.Generic.Dictionary<GameObject, float> GetChildWidgets_widgetZ = new System.Collections.Generic.Dictionary<GameObject, float>();
     private static readonly Queue<GameObject> GetChildWidgets_gameObjects = new Queue<GameObject>();
-    public static void GetChildWidgets(List<Widget> accumulator, GameObject parent)
+    public static void GetChildWidgets(System.Collections.Generic.List<Widget> accumulator, GameObject parent)
     {
         GetChildWidgets_widgetZ.Clear();
-        Dictionary<GameObject, float> widgetZ = GetChildWidgets_widgetZ;
+        System.Collections.Generic.Dictionary<GameObject, float> widgetZ = GetChildWidgets_widgetZ;
         GetChildWidgets_gameObjects.Clear();
         Queue<GameObject> gameObjects = GetChildWidgets_gameObjects;
 
@@ -169,7 +169,7 @@ public class Widget : Body
     public virtual Widget GetWidgetAtPoint(Vector2 v, CoordinateSystem coordinateSystem, SetStack<Widget> stack)
     {
         GetWidgetAtPoint_widgets.Clear();
-        List<Widget> childWidgets = GetWidgetAtPoint_widgets;
+        System.Collections.Generic.List<Widget> childWidgets = GetWidgetAtPoint_widgets;
         Vector2 localChildWidgetPoint = (Vector2)TransformPoint(v, coordinateSystem, CoordinateSystem.Local);
 
         GetChildWidgets(childWidgets, gameObject);
@@ -311,7 +311,7 @@ public class Widget : Body
         }
     }
 
-    private static readonly List<Body> Reveal_childBodies = new List<Body>();
+    private static readonly System.Collections.Generic.List<Body> Reveal_childBodies = new System.Collections.Generic.List<Body>();
     public virtual void Reveal()
     {
         Reveal_childBodies.Clear();

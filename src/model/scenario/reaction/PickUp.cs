@@ -3,7 +3,6 @@ using HOGFramework.model.entity;
 using HOGFramework.systems;
 using LitJson;
 using UnityEngine;
-using Zenject;
 
 namespace HOGFramework.model.scenario.reaction {
     public class PickUp : Queueable {

@@ -2,7 +2,6 @@ using System;
 using LitJson;
 using HOGFramework.model;
 using HOGFramework;
-using FlatAnimations;
 
 
 public class PlayCharacterAnimationState: LocationState

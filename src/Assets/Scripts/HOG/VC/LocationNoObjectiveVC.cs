@@ -153,9 +153,12 @@ public class LocationNoObjectiveVC : LocationObjectiveVC
 
             Entity repEntity = entitiesDistribution[entityName][0];
 
-            var group = Player.currentPlayer.EntityGroups.GetGroup(repEntity);
-            if(group == null)
+            var modelGroup = Player.currentPlayer.EntityGroups.GetGroup(repEntity);
+            if(modelGroup == null)
                 continue;
+
+            var group = new List<Entity>(); // a copy: the model's group stays whole
+            group.AddRange(modelGroup);
 
             group.Add(repEntity);
 
@@ -220,7 +223,7 @@ public class LocationNoObjectiveVC : LocationObjectiveVC
 
     private void ShowInventoryTip(Widget widget)
     {
-        if(GameController.Instance.hud.SlidingPanel.slidingType != SlidingType.None)
+        if(GameController.Instance.hud.SlidingPanel.slidingType != SlidingPanel.SlidingType.None)
             return;
 
         var entityVC = (widget as Image).Body.GetComponent<EntityVC>();
@@ -296,8 +299,8 @@ public class LocationNoObjectiveVC : LocationObjectiveVC
     {
         var vc = new GameObject(entity.ID).AddComponent<EntityVC>();
         FlatFramework.Utils.ControlledSetParentTransform(vc, entityContainer);
-        vc.Entity = entity;
         vc.Disposition = EntityDisposition.Inventory;
+        vc.Entity = entity;
         EntityVCs[entity] = vc;
 
         if (vc.InventoryAppearenceVC == null)

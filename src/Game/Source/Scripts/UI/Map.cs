@@ -65,7 +65,7 @@ public class Map : Window
 		// mark Objectives locations
 		foreach (PlayerObjective pObditeme in Player.currentPlayer.Objectives)
 		{
-			if (PlayerObjective.PlayerObjectiveState.Performing == pObditeme.State && ObjectiveToLocationMap.ContainsKey(pObditeme.ID))
+			if (PlayerObjective.ObjectiveState.New == pObditeme.State && ObjectiveToLocationMap.ContainsKey(pObditeme.ID))
 				objectiveLocations.Add(ObjectiveToLocationMap[pObditeme.ID]);
 		}
 		

@@ -1,8 +1,6 @@
-using DevionGames;
 using FlatFramework;
 using HOGFramework;
 using HOGFramework.model;
-using UI.Dialogue;
 using UnityEngine;
 
 public class SpeechBubble : Window
@@ -113,6 +111,8 @@ public class SpeechBubble : Window
 		Instance.Name = name;
 		Instance.Text = text;
 		Instance.AvatarName = avatarName;
+		Instance.Avatar = null;
+		Instance.Voiceover = null;
 
 		if (!string.IsNullOrEmpty(avatarName))
 		{

@@ -1,10 +1,8 @@
 using System;
 using CustomCollections;
-using HOGFramework.behaviours.entities.entitybehaviours;
 using HOGFramework.systems;
 using LitJson;
 using UnityEngine;
-using Zenject;
 
 namespace HOGFramework.model.scenario.reaction {
     public class PlayAnimation : Queueable {

@@ -1,6 +1,5 @@
 using System;
 using CustomCollections;
-using HOGFramework.behaviours.entities.entitybehaviours;
 using HOGFramework.systems;
 using LitJson;
 using UnityEngine;

@@ -85,7 +85,7 @@ public class SlideFilm : Body {
 	public override void Start () {
 		base.Start();
 		foreach (Body body in bodies) {
-			body.Active = false;
+			if (body != null) body.Active = false;
 		}
 		CustomUpdate();
 	}

@@ -131,7 +131,7 @@ namespace HOGFramework.model.location.objective
                         PickUpMode pickupMode = PickUpMode.Generic;
                         if (pickupBehaviour.Length > 0)
                             pickupMode = pickupBehaviour[0].PickUpMode;
-                        ScenarioVC.Instance.InvokeReaction(new PickUp(pickupList.Entities[i], pickupMode));
+                        ScenarioVC.Instance.InvokeReaction(new HOGFramework.model.scenario.reaction.PickUp(pickupList.Entities[i], pickupMode));
                     }
                 }
             }
@@ -208,7 +208,7 @@ namespace HOGFramework.model.location.objective
                                     pickupMode = pickupBehaviour[0].PickUpMode;
                                 return new ScenarioReaction[]
                                 {
-                                    new PickUp(entity, pickupMode)
+                                    new HOGFramework.model.scenario.reaction.PickUp(entity, pickupMode)
                                 };
                             }
                         }

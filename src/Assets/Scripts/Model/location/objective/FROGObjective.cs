@@ -58,7 +58,7 @@ namespace HOGFramework.model.location.objective
                 {
                     return new ScenarioReaction[]
                     {
-                        new PickUp(entity, PickUpMode.Generic)
+                        new HOGFramework.model.scenario.reaction.PickUp(entity, PickUpMode.Generic)
                     };
                 }
             }
@@ -67,6 +67,7 @@ namespace HOGFramework.model.location.objective
 
         public override void LoadFromJson(JsonData data, IImmutableOrderedDictionary<string, Entity> entityResolver, List<Entity> notUsedInObjectives)
         {
+            base.LoadFromJson(data, entityResolver, notUsedInObjectives);
             Entity = entityResolver[data["Entity"].ToString()];
             this.UIURL = data["UIURL"].ToString();
             JsonData jsonFragments = data["Fragments"];

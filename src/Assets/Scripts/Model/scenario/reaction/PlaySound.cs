@@ -1,5 +1,4 @@
 using System;
-using HOGFramework.model.music;
 using CustomCollections;
 using HOGFramework.systems;
 using LitJson;

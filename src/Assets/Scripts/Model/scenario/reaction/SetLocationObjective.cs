@@ -1,5 +1,4 @@
 using CustomCollections;
-using HOGFramework.behaviours.entities.entitybehaviours;
 using HOGFramework.systems;
 using LitJson;
 using UnityEngine;

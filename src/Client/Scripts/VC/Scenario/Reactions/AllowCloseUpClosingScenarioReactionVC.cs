@@ -8,5 +8,7 @@ public class AllowCloseUpClosingScenarioReactionVC : ScenarioReactionVC
             HOGFramework.model.Player.currentPlayer.TopmostLocation.LocationScript.MainChannel.Enqueue(new AllowCloseUpClosingState(HOGFramework.model.Player.currentPlayer.TopmostLocation, reaction.AllowClosing));
         else if (GameController.Instance.GetTopmostLocationVC() is CloseupVC)
             (GameController.Instance.GetTopmostLocationVC() as CloseupVC).SetAllowClosing(reaction.AllowClosing);
+        else if (GameController.Instance.GetTopmostLocationVC() is CloseupPuzzleVC)
+            (GameController.Instance.GetTopmostLocationVC() as CloseupPuzzleVC).SetAllowClosing(reaction.AllowClosing);
     }
 }

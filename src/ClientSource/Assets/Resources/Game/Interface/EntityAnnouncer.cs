@@ -1,7 +1,5 @@
 using FlatFramework;
 
-using HOGFramework.asset;
-using HOGUI;
 
 using HOGFramework.model.entity.inputbehaviour;
 using UnityEngine;

@@ -1,5 +1,4 @@
 using HOGFramework.model;
-using HOGFramework.controller.widgetcontroller;
 using UnityEngine;
 
 

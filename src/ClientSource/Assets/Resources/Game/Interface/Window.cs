@@ -1,11 +1,7 @@
 using System;
 using FlatFramework;
-using HOGFramework.controller.playercontroller;
-using HOGUI;
-using HOGUI.util;
 using UnityEngine;
 
-using FlatFramework.Util;
 
 using MouseButton = FlatFramework.MouseButton;
 

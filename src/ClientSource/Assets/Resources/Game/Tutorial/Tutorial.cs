@@ -77,7 +77,7 @@ public class TutorialUI : CustomMonoBehaviour
 
     Widget root = GetComponent<Widget>();
 
-    root.GetWidgetByPath("BtnSkip").OnMouseDown += BtnSkipMouseDown;
+    root.GetWidgetByPath("BtnSkip").OnMouseDown = BtnSkipMouseDown;
     
     Widget tutorialBubble = root.GetWidgetByPath("TutorialBubble");
 

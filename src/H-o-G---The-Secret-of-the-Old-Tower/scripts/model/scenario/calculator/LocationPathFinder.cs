@@ -1,7 +1,6 @@
 using CustomCollections;
 using HOGFramework.model.scenario.action;
 using HOGFramework.model.scenario.reaction;
-using System.Collections.Generic;
 
 namespace HOGFramework.model.scenario.calculator {
     public class LocationPathFinder {
@@ -73,13 +72,13 @@ namespace HOGFramework.model.scenario.calculator {
                     locationPortals.Add(currentCloseUp, new Dictionary<Location, ScenarioItem>());
                 }
                 if (!locationPortals[currentCloseUp].ContainsKey(currentLocation)) {
-                    locationPortals[currentCloseUp][currentLocation] = new ScenarioItem(new ExitCloseUp(), null, null);
+                    locationPortals[currentCloseUp][currentLocation] = new ScenarioItem(new HOGFramework.model.scenario.reaction.ExitCloseUp(), null, null);
                 }
             }
         }
 
         private void FindPaths() {
-            var queue = new Queue<Location>();
+            var queue = new System.Collections.Generic.Queue<Location>();
             paths.Add(TopmostLocation, new Node(0, null, null));
             queue.Enqueue(TopmostLocation);
             while (queue.Count > 0) {

@@ -1,4 +1,3 @@
-using CustomCollections.Util;
 using HOGFramework.model.location.objective;
 using HOGFramework.model.scenario.condition;
 using HOGFramework.model.scenario.reaction;

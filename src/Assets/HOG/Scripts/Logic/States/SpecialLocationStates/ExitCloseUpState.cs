@@ -28,14 +28,14 @@ public class ExitCloseUpState : LocationState
     {
         base.Setup();
 
+        Status = StateStatus.NeedTeardown;
+
         Player.currentPlayer.CurrentCloseUpLocation = null;
         if (!string.IsNullOrEmpty(goToLocationID))
         {
             GameController.Instance.FadeColor = fadeColor;
             Player.currentPlayer.GoToLocation(goToLocationID);
         }
-
-        Status = StateStatus.NeedTeardown;
     }
 
     public override void LoadFromJson(JsonData data)

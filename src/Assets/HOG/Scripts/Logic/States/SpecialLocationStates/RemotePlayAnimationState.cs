@@ -1,4 +1,3 @@
-using FlatFramework.location_data.animation;
 using HOGFramework;
 using HOGFramework.model;
 using LitJson;

@@ -1,0 +1,109 @@
+// Stand-in for the Unity player: builds the scenes from a table (the scene files are not written), runs the
+// frames at a fixed time step and plays the input commands of a script file or of standard input.
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Reflection;
+using UnityEngine;
+
+public static class Program
+{
+	const float FrameTime = 1f / 30f;
+
+	// Scene name → the code that makes its root GameObjects and the project's components on them.
+	static readonly Dictionary<string, Action> Scenes = new Dictionary<string, Action>();
+
+	public static int Main(string[] args)
+	{
+		TextReader input = Console.In;
+		for (int i = 0; i + 1 < args.Length; i++) {
+			if (args[i] == "--script") input = new StreamReader(args[++i]);
+			else if (args[i] == "--data") Application.persistentDataPath = Path.GetFullPath(args[++i]);
+		}
+		Application.SceneLoader = name => {
+			Action build;
+			if (Scenes.TryGetValue(name, out build)) build();
+			else Debug.LogError("No scene named " + name);
+		};
+		if (Scenes.Count > 0) Application.LoadLevel("Logos");
+		Frame();
+
+		string line;
+		while (!PlayerLoop.HasQuit && (line = input.ReadLine()) != null) {
+			var words = line.Trim().Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+			if (words.Length == 0 || words[0].StartsWith("#")) continue;
+			Console.WriteLine("> " + line.Trim());
+			Run(words);
+		}
+		return 0;
+	}
+
+	static void Frame()
+	{
+		PlayerLoop.Step(FrameTime);
+	}
+
+	static float Number(string text)
+	{
+		return float.Parse(text, CultureInfo.InvariantCulture);
+	}
+
+	static void Run(string[] words)
+	{
+		switch (words[0]) {
+			case "wait":
+				for (float t = 0; t < Number(words[1]); t += FrameTime) Frame();
+				break;
+			case "move":
+				Input.SetMousePosition(Number(words[1]), Number(words[2]));
+				Frame();
+				break;
+			case "down":
+			case "up":
+				Input.SetMousePosition(Number(words[1]), Number(words[2]));
+				Input.SetMouseButton(0, words[0] == "down");
+				Frame();
+				break;
+			case "click":
+				Run(new[] { "down", words[1], words[2] });
+				Run(new[] { "up", words[1], words[2] });
+				break;
+			case "key":
+				var key = (KeyCode)Enum.Parse(typeof(KeyCode), words[1], true);
+				Input.SetKey(key, true);
+				Frame();
+				Input.SetKey(key, false);
+				Frame();
+				break;
+			case "dump":
+				foreach (Transform transform in UnityEngine.Object.FindObjectsOfType(typeof(Transform))) {
+					if (transform.parent == null && transform.gameObject.activeInHierarchy) Dump(transform, "");
+				}
+				break;
+			case "quit":
+				PlayerLoop.Quit();
+				break;
+			default:
+				Console.WriteLine("Unknown command: " + words[0]);
+				break;
+		}
+	}
+
+	// Prints the active tree with names, positions and any component's "Text": it stands in for the screen.
+	static void Dump(Transform transform, string indent)
+	{
+		var text = "";
+		foreach (var component in transform.GetComponents<Component>()) {
+			var property = component.GetType().GetProperty("Text", BindingFlags.Public | BindingFlags.Instance);
+			if (property != null && property.PropertyType == typeof(string) && property.GetIndexParameters().Length == 0) {
+				text += " \"" + property.GetValue(component) + "\"";
+			}
+		}
+		Console.WriteLine("{0}{1} {2}{3}", indent, transform.name, transform.position, text);
+		for (int i = 0; i < transform.childCount; i++) {
+			var child = transform.GetChild(i);
+			if (child.gameObject.activeInHierarchy) Dump(child, indent + "  ");
+		}
+	}
+}
