@@ -11,8 +11,30 @@ public static class Program
 {
 	const float FrameTime = 1f / 30f;
 
-	// Scene name → the code that makes its root GameObjects and the project's components on them.
-	static readonly Dictionary<string, Action> Scenes = new Dictionary<string, Action>();
+	// Scene name → the project's components that the scene's code finds, on the scene's root GameObjects.
+	public static readonly Dictionary<string, Type[]> Scenes = new Dictionary<string, Type[]> {
+		{ "Logos", new[] { typeof(Logos) } },
+		{ "MainMenu", new[] { typeof(MainMenu) } },
+		{ "Game", new[] { typeof(GameController), typeof(ScenarioVC) } },
+		{ "FinalScreen", new Type[0] },
+	};
+
+	// Builds a scene: the camera with the controllers every scene has, then the scene's own object.
+	public static void BuildScene(string name)
+	{
+		Type[] components;
+		if (!Scenes.TryGetValue(name, out components)) {
+			Debug.LogError("No scene named " + name);
+			return;
+		}
+		var camera = new GameObject("Main Camera");
+		foreach (var type in new[] { typeof(CameraController), typeof(WidgetController), typeof(CursorController),
+			typeof(AudioManager), typeof(ScreenController), typeof(SurveyController) }) {
+			camera.AddComponent(type);
+		}
+		var scene = new GameObject(name);
+		foreach (var type in components) scene.AddComponent(type);
+	}
 
 	public static int Main(string[] args)
 	{
@@ -21,12 +43,8 @@ public static class Program
 			if (args[i] == "--script") input = new StreamReader(args[++i]);
 			else if (args[i] == "--data") Application.persistentDataPath = Path.GetFullPath(args[++i]);
 		}
-		Application.SceneLoader = name => {
-			Action build;
-			if (Scenes.TryGetValue(name, out build)) build();
-			else Debug.LogError("No scene named " + name);
-		};
-		if (Scenes.Count > 0) Application.LoadLevel("Logos");
+		Application.SceneLoader = BuildScene;
+		Application.LoadLevel("Logos");
 		Frame();
 
 		string line;
