@@ -193,7 +193,8 @@ namespace HOGFramework.model {
 			}
 
 			if (data.Exists("CurrentObjectiveIndex")) {
-				CurrentObjective = objectives[data["CurrentObjectiveIndex"].AsInt32()];
+				var currentObjectiveIndex = data["CurrentObjectiveIndex"].AsInt32();
+				CurrentObjective = currentObjectiveIndex >= 0 ? objectives[currentObjectiveIndex] : null;
 			} else {
 				this.CurrentObjective = objectives.Count > 0 ? objectives[0] : null;
 			}
@@ -245,9 +246,8 @@ namespace HOGFramework.model {
 				data["Objectives"].Add(Objectives[i].SaveToJson());
 			}
 
-			if (CurrentObjective != null) {
-				data["CurrentObjectiveIndex"] = objectives.IndexOf(CurrentObjective);
-			}
+			// -1 when there is none: on loading, the first objective must not come back as the current one
+			data["CurrentObjectiveIndex"] = objectives.IndexOf(CurrentObjective);
 
 			if (metaProperties.Count > 0) {
 				data["MetaProperties"] = new JsonData(JsonType.Array);

@@ -695,6 +695,12 @@ namespace HOGFramework.model
 					throw;
 
 				inventoryData = new JsonData(JsonType.Array);
+				// nothing read from the broken save stays in the new game
+				Inventory.Clear();
+				journalEntries.Clear();
+				objectives.Clear();
+				mapLocationReplacements.Clear();
+				currentCloseUpLocation = null;
 				LoadBlank(Name);
 				// In case of failure we will emidiately return false. That is we are loading the game in a failure so we should warn user and start over from the beginning.
 				return false;

@@ -20,8 +20,8 @@ public class Button : Widget {
 	[SerializeField]
 	private Label label;
 
-	private bool over;
-	private bool pressed;
+	protected bool over;
+	protected bool pressed;
 
 	public bool Enabled {
 		get {
@@ -75,7 +75,7 @@ public class Button : Widget {
 		get { return 1; }
 	}
 
-	private Body CurrentBody {
+	protected virtual Body CurrentBody {
 		get {
 			Body result;
 			if (!isEnabled) {
@@ -91,7 +91,7 @@ public class Button : Widget {
 		}
 	}
 
-	private void ReplaceBody(ref Body slot, Body value) {
+	protected void ReplaceBody(ref Body slot, Body value) {
 		if (value == slot) return;
 		if (slot != null && slot.transform.parent == transform) {
 			FlatFramework.Utils.ControlledDestroy(slot.gameObject);
@@ -108,12 +108,16 @@ public class Button : Widget {
 		if (body != null) body.Active = body == current;
 	}
 
-	private void UpdateBodies() {
+	// every body the widget may show
+	protected virtual Body[] Bodies {
+		get { return new[] { upBody, overBody, downBody, disabledBody }; }
+	}
+
+	protected void UpdateBodies() {
 		Body current = CurrentBody;
-		Show(upBody, current);
-		Show(overBody, current);
-		Show(downBody, current);
-		Show(disabledBody, current);
+		foreach (Body body in Bodies) {
+			Show(body, current);
+		}
 		if (current != null) {
 			Image.Fit(current, Size, false);
 			ZOrderer.Set(0, current.ZOrderer);

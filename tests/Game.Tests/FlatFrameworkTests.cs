@@ -1,0 +1,212 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Runtime.CompilerServices;
+using UnityEngine;
+using Xunit;
+
+// The FlatFramework through the game's own classes: .ani animations from Resources, SlideFilm,
+// TextOut, the runtime atlas and Sprite hit tests. Their resources are test data, under
+// TestAssets/Resources/FlatTests; Resources reads them while a test runs.
+public class FlatFrameworkTests : IDisposable
+{
+	readonly string gameDataPath;
+
+	public FlatFrameworkTests()
+	{
+		gameDataPath = Application.dataPath;
+		// Atlas reads the game's AtlasSettings once, in its static constructor: let it do so from the game's Resources.
+		RuntimeHelpers.RunClassConstructor(typeof(Atlas).TypeHandle);
+		Application.dataPath = FindTestAssets();
+		PlayerLoop.ClearScene();
+		PlayerLoop.Step(0.01f);
+	}
+
+	public void Dispose()
+	{
+		PlayerLoop.ClearScene();
+		Application.dataPath = gameDataPath;
+	}
+
+	static string FindTestAssets()
+	{
+		for (var dir = new DirectoryInfo(AppContext.BaseDirectory); dir != null; dir = dir.Parent)
+		{
+			string assets = Path.Combine(dir.FullName, "TestAssets");
+			if (Directory.Exists(Path.Combine(assets, "Resources", "FlatTests"))) return assets;
+		}
+		throw new DirectoryNotFoundException("TestAssets/Resources/FlatTests above " + AppContext.BaseDirectory);
+	}
+
+	static void Frames(int count, float dt = 0.01f)
+	{
+		for (int i = 0; i < count; i++) PlayerLoop.Step(dt);
+	}
+
+	[Fact]
+	public void AniFromResourcesMovesAndColoursItsBodyThenStopsAtItsEnd()
+	{
+		var animation = Body.GetByUrl("FlatTests/Move.ani").GetComponent<FlatAnimation>();
+		int stopped = 0;
+		animation.Stopped += () => stopped++;
+		var film = animation.GetChannel<BodyAnimationChannel>("Pic").SlideFilm;
+
+		Frames(25); // 0.25 s: half way to the 0.5 s key
+		Assert.True(animation.IsPlaying);
+		Assert.Equal(50, film.position.x, 0.01f);
+		Assert.Equal(25, film.position.y, 0.01f);
+		Assert.Equal(0.5f, film.color.g, 0.01f);
+		Assert.Equal(0.75f, film.color.a, 0.01f);
+
+		Frames(50); // 0.75 s: the last value holds until the 1 s key
+		var sprite = film.GetBody();
+		Assert.IsType<Sprite>(sprite);
+		Assert.Equal(100, sprite.transform.position.x, 0.01f);
+		Assert.Equal(50, sprite.transform.position.y, 0.01f);
+		Assert.Equal(new Color(1, 0, 0, 0.5f), sprite.calculatedColor);
+		Assert.True(animation.IsPlaying);
+		Assert.Equal(0, stopped);
+
+		Frames(30);
+		Assert.False(animation.IsPlaying);
+		Assert.Equal(1, stopped);
+		Assert.Equal(new Vector2(100, 50), (Vector2)film.position);
+		Frames(10);
+		Assert.Equal(1, stopped);
+	}
+
+	[Fact]
+	public void LoopedAniStartsOverAtItsEndAtItsSpeed()
+	{
+		var animation = Body.GetByUrl("FlatTests/Loop.ani").GetComponent<FlatAnimation>();
+		int stopped = 0;
+		animation.Stopped += () => stopped++;
+		var film = animation.GetChannel<BodyAnimationChannel>("Pic").SlideFilm;
+
+		Frames(75); // 0.75 s at speed 2: 1.5 s into a 1 s clip
+		Assert.True(animation.IsPlaying);
+		Assert.Equal(0, stopped);
+		Assert.Equal(50, film.position.x, 0.1f);
+	}
+
+	[Fact]
+	public void SlideFilmShowsTheBodyItsIndexNames()
+	{
+		var animation = Body.GetByUrl("FlatTests/Frames.ani").GetComponent<FlatAnimation>();
+		var film = animation.GetChannel<BodyAnimationChannel>("Film").SlideFilm;
+		Assert.Equal(2, film.bodies.Count);
+		Body red = film.bodies[0], green = film.bodies[1];
+
+		Frames(25); // 0.25 s: index 0
+		Assert.Same(red, film.GetBody());
+		Assert.True(red.gameObject.active);
+		Assert.False(green.gameObject.active);
+
+		Frames(50); // 0.75 s: index 1 from 0.5 s, held until the next key at 1 s
+		Assert.Same(green, film.GetBody());
+		Assert.False(red.gameObject.active);
+		Assert.True(green.gameObject.active);
+		Assert.Equal(new Vector2(16, 8), film.LocalBoundsStatic.Size);
+
+		Frames(50); // 1.25 s: index 0 again
+		Assert.Same(red, film.GetBody());
+		Assert.True(red.gameObject.active);
+		Assert.False(green.gameObject.active);
+	}
+
+	// The glyphs' left edges per line, top line first (one quad of 4 vertices a glyph).
+	static List<List<float>> GlyphLines(TextOut text, out List<float> lineBottoms)
+	{
+		Vector3[] vertices = text.GetComponent<MeshFilter>().sharedMesh.vertices;
+		var quads = new List<Vector3>();
+		for (int i = 0; i < vertices.Length; i += 4) quads.Add(vertices[i]);
+		var lines = quads.GroupBy(v => v.y).OrderByDescending(g => g.Key).ToList();
+		lineBottoms = lines.Select(g => g.Key).ToList();
+		return lines.Select(g => g.Select(v => v.x).OrderBy(x => x).ToList()).ToList();
+	}
+
+	[Fact]
+	public void TextOutWrapsAndAlignsTextInItsBox()
+	{
+		var text = new GameObject("Text").AddComponent<TextOut>();
+		text.BeginUpdate();
+		text.Font = FlatFont.GetByUrl("FlatTests/Test.font"); // a, b, c 6 px wide, space 4 px, lines 10 px
+		text.Scale = Vector2.one;
+		text.LineSpacing = 1;
+		text.Size = new Vector2(40, 100);
+		text.Text = "aa bb cc"; // "aa " and "bb " fill 32 px; "cc" would end at 44
+		text.EndUpdate();
+		Frames(1);
+
+		List<float> bottoms;
+		var lines = GlyphLines(text, out bottoms);
+		Assert.Equal(2, text.LinesCount);
+		Assert.Equal(new[] { 0f, 6, 16, 22 }, lines[0]);
+		Assert.Equal(new[] { 0f, 6 }, lines[1]);
+		Assert.Equal(new[] { 90f, 80 }, bottoms); // from the box's top down
+
+		text.Align = TextOut.Alignment.Right;
+		text.VerticalAlign = TextOut.VerticalAlignment.Bottom;
+		lines = GlyphLines(text, out bottoms);
+		Assert.Equal(new[] { 8f, 14, 24, 30 }, lines[0]); // the line's trailing space counts
+		Assert.Equal(new[] { 28f, 34 }, lines[1]);
+		Assert.Equal(new[] { 10f, 0 }, bottoms);
+
+		text.Align = TextOut.Alignment.Center;
+		text.Text = "a\rb"; // a line break
+		lines = GlyphLines(text, out bottoms);
+		Assert.Equal(new[] { new[] { 17f }, new[] { 17f } }, lines.Select(l => l.ToArray()));
+	}
+
+	[Fact]
+	public void AtlasPacksTwoImagesOnOnePageAndReturnsTheirUVs()
+	{
+		Atlas.TextureRect wide = Atlas.GetTexture("FlatTests/Atlas/Wide.png"); // 100x60 blue
+		Atlas.TextureRect tall = Atlas.GetTexture("FlatTests/Atlas/Tall.png"); // 25x50 yellow
+		Assert.Same(wide.texture, tall.texture);
+		Texture2D page = wide.texture;
+
+		foreach (var (place, width, height, colour) in new[] { (wide, 100, 60, Color.blue), (tall, 25, 50, new Color(1, 1, 0, 1)) })
+		{
+			Assert.Equal(width, place.width);
+			Assert.Equal(height, place.height);
+			// the UVs cover the image, less at most its border pixels, and only its pixels
+			int left = Mathf.RoundToInt(place.uvOffset.x * page.width), bottom = Mathf.RoundToInt(place.uvOffset.y * page.height);
+			int right = Mathf.RoundToInt((place.uvOffset.x + place.uvScale.x) * page.width);
+			int top = Mathf.RoundToInt((place.uvOffset.y + place.uvScale.y) * page.height);
+			Assert.InRange(right - left, width - 2, width);
+			Assert.InRange(top - bottom, height - 2, height);
+			foreach (Color pixel in page.GetPixels(left, bottom, right - left, top - bottom))
+				Assert.Equal(colour, pixel);
+		}
+		Assert.Same(wide, Atlas.GetTexture("FlatTests/Atlas/Wide"));
+
+		Assert.Throws<Exception>(() => Atlas.GetTexture("FlatTests/Atlas/Missing.png"));
+	}
+
+	[Fact]
+	public void SpriteHitsWhereItsImageIsOpaque()
+	{
+		// an image from Resources (through the hit maps): opaque in its bottom-left 4x4 of 8x8
+		var fromUrl = Body.GetByUrl("FlatTests/Mask.png").GetComponent<Sprite>();
+		fromUrl.position = new Vector3(10, 20, 0);
+		// a texture made in memory: one opaque pixel at (1, 0)
+		var texture = new Texture2D(2, 2);
+		texture.SetPixels(new[] { new Color(1, 1, 1, 0), Color.white, new Color(1, 1, 1, 0), new Color(1, 1, 1, 0) });
+		var fromTexture = new GameObject("Texture").AddComponent<Sprite>();
+		fromTexture.Content = texture;
+		fromTexture.scale = new Vector2(10, 10);
+		Frames(1);
+
+		Assert.True(fromUrl.HitParent(new Vector2(11, 21)));
+		Assert.True(fromUrl.HitParent(new Vector2(13.5f, 23.5f)));
+		Assert.False(fromUrl.HitParent(new Vector2(14.5f, 21))); // right half: transparent
+		Assert.False(fromUrl.HitParent(new Vector2(11, 24.5f))); // top half: transparent
+		Assert.False(fromUrl.HitParent(new Vector2(9.5f, 21))); // outside
+
+		Assert.True(fromTexture.HitParent(new Vector2(15, 5)));
+		Assert.False(fromTexture.HitParent(new Vector2(5, 5)));
+		Assert.False(fromTexture.HitParent(new Vector2(15, 15)));
+	}
+}
