@@ -647,8 +647,8 @@ public class GameController : CustomMonoBehaviour
 			AudioManager.Instance.StopSound(ambient, true);
 		if (hud != null)
 			hud.OnDestroy();
-		if (Instance == this)
-			Instance = null;
+		// Instance stays: destroyed, it compares equal to null, while the scene's other objects that are
+		// destroyed with it (the inventory's OnDestroy) still read it, as in Unity
 	}
 
 	#endregion

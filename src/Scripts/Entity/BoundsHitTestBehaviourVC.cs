@@ -22,9 +22,11 @@ public class BoundsHitTestBehaviourVC : HitTestBehaviourVC
     {
         if (BoundsHitTestBehaviour.Bounds != null)
             return BoundsHitTestBehaviour.Bounds.Value;
-        var bounds = GetComponent<EntityLocationAppearenceVC>().LocationAppearence.Bounds;
+        var appearenceVC = GetComponent<EntityLocationAppearenceVC>();
+        var bounds = appearenceVC.LocationAppearence.Bounds;
         FlatBounds localBounds = new FlatBounds();
-        localBounds.SetOriginSize(Vector2.zero, bounds.Size);
+        // the entity is scaled so that its graphics fill the bounds: in local space they span the graphics
+        localBounds.SetOriginSize(Vector2.zero, appearenceVC.Graphics != null ? appearenceVC.Graphics.LocalBoundsStatic.Size : bounds.Size);
         return localBounds;
     }
 

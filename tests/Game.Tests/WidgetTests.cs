@@ -1,0 +1,345 @@
+using System;
+using System.IO;
+using System.Reflection;
+using HOGFramework;
+using HOGFramework.model;
+using UnityEditor.AssetImporters;
+using UnityEngine;
+using Xunit;
+
+// Widgets, windows, audio, cursor and camera (issue 5), through the stand-in's frames and Input.
+// Points are given in a window root's space (a .wgt's own pixels; the root sits at world (-128, -24)) and
+// put on the screen by the camera's rule (ScreenController sets the screen's size in the scene):
+// screen = centre + (world - (512, 360)) * scale, scale = min(max(W / 1280, H / 768), min(W / 1024, H / 720)).
+// MainMenu.wgt: BtnPlay 540..740 x 420..480, BtnOptions 540..740 x 340..400.
+// Options.wgt (Back at 340,144): ChScreen 400..450 x 314..364; the Music row 400..880 x 524..574 with
+// BtnLeft 400..450, Volume 460..820, BtnRight 830..880; BtnOk 400..600 x 164..214.
+public class WidgetTests
+{
+	const float FrameTime = 1f / 30f;
+
+	static void Frames(int n = 1)
+	{
+		for (int i = 0; i < n; i++) PlayerLoop.Step(FrameTime);
+	}
+
+	// The mouse over a window root's point (x, y).
+	static void MoveTo(float x, float y)
+	{
+		float w = Screen.width, h = Screen.height;
+		float scale = Mathf.Min(Mathf.Max(w / 1280, h / 768), Mathf.Min(w / 1024, h / 720));
+		Input.SetMousePosition(0.5f * Screen.width + (x - 128 - 512) * scale, 0.5f * Screen.height + (y - 24 - 360) * scale);
+	}
+
+	static void Click(float x, float y)
+	{
+		MoveTo(x, y);
+		Frames();
+		Input.SetMouseButton(0, true);
+		Frames();
+		Input.SetMouseButton(0, false);
+		Frames();
+	}
+
+	// A fresh main menu, revealed, the mouse away from its buttons.
+	static void StartMainMenu()
+	{
+		PlayerLoop.ClearScene();
+		PlayerLoop.Step(FrameTime);
+		Input.SetMousePosition(0, 0);
+		Application.SceneLoader = Program.BuildScene;
+		Application.LoadLevel("MainMenu");
+		Frames(16);
+	}
+
+	static IngameOptions OpenOptions()
+	{
+		Click(640, 370); // MainMenu/BtnOptions
+		Frames(15);
+		return IngameOptions.Instance;
+	}
+
+	// Runs the .wgt importer on a test tree (not shipped by the game); its bodies and sounds come from Resources.
+	static Widget ImportWidget(string wgt)
+	{
+		string file = Path.Combine(Path.GetTempPath(), "widget-test-" + Guid.NewGuid().ToString("N") + ".wgt");
+		File.WriteAllText(file, wgt);
+		try
+		{
+			const BindingFlags internals = BindingFlags.Instance | BindingFlags.NonPublic;
+			var context = (AssetImportContext)Activator.CreateInstance(typeof(AssetImportContext), internals, null, new object[] { file }, null);
+			new WidgetImporter().OnImportAsset(context);
+			var root = (GameObject)typeof(AssetImportContext).GetProperty("mainObject", internals).GetValue(context);
+			return root.GetComponent<Widget>();
+		}
+		finally
+		{
+			File.Delete(file);
+		}
+	}
+
+	[Fact]
+	public void OptionsWindowOpensFromItsWgtRevealsAndClosesWhenHidden()
+	{
+		StartMainMenu();
+
+		IngameOptions.Show(MainMenu.Instance.transform);
+		Frames();
+		Widget root = WidgetController.Instance.GetWidgetByPath<Widget>("IngameOptions");
+		Assert.Equal(Widget.WidgetState.Revealing, root.State);
+		Assert.IsType<CheckBox>(IngameOptions.Instance["IngameOptions/Back/ChScreen"]);
+		Frames(15);
+		Assert.Equal(Widget.WidgetState.Normal, root.State);
+
+		IngameOptions.Instance.Hide();
+		Frames(15);
+		Assert.True(IngameOptions.Instance == null);
+		Assert.True(root == null);
+		Assert.Null(WidgetController.Instance.GetWidgetByPath<Widget>("IngameOptions"));
+	}
+
+	[Fact]
+	public void ClickAtAButtonReachesItsHandler()
+	{
+		StartMainMenu();
+
+		Click(640, 370); // BtnOptions opens the options
+
+		Assert.True(IngameOptions.Instance != null);
+	}
+
+	[Fact]
+	public void OpenWindowKeepsTheClickFromTheMenuBelow()
+	{
+		StartMainMenu();
+		OpenOptions();
+
+		Click(640, 450); // where MainMenu/BtnPlay is, under the options' back
+		Frames(2);
+
+		Assert.Equal("MainMenu", Application.loadedLevelName);
+		Assert.True(MainMenu.Instance != null);
+	}
+
+	[Fact]
+	public void RootAboveTakesTheClickWhereItIsHitAndEverywhereWhenItBlocks()
+	{
+		// (the root above blocks input, lies over the button, the click reaches the button below)
+		foreach (var (blocks, over, reaches) in new[] { (true, false, false), (false, true, false), (false, false, true) })
+		{
+			StartMainMenu();
+			Widget tip = Widget.InstantiateAndReveal("UI/InventoryTip.wgt"); // a 160x30 root
+			tip.position = over ? new Vector3(500, 330, 0) : Vector3.zero; // BtnOptions is at world 412..612 x 316..376
+			WidgetController.Instance.PushWidget(new WidgetDescriptor(tip, blocks, false));
+
+			Click(640, 370); // BtnOptions
+
+			Assert.Equal(reaches, IngameOptions.Instance != null);
+		}
+	}
+
+	[Fact]
+	public void DisabledButtonShowsItsDisabledBodyAndIgnoresTheClick()
+	{
+		StartMainMenu();
+		var button = WidgetController.Instance.GetWidgetByPath<Button>("MainMenu/BtnOptions");
+
+		button.Enabled = false;
+		Click(640, 370);
+
+		Assert.True(IngameOptions.Instance == null);
+		Assert.True(button.DisabledBody.gameObject.activeSelf);
+		Assert.False(button.UpBody.gameObject.activeSelf);
+	}
+
+	[Fact]
+	public void HoverEntersAndLeavesWithTheOverBodyAndTheSound()
+	{
+		StartMainMenu();
+		Widget root = ImportWidget(@"{""ClassName"": ""TGPicture"", ""Name"": ""HoverTest"", ""Widget"": [
+			{""ClassName"": ""TGButton"", ""Name"": ""Btn"", ""X"": 100, ""Y"": 100, ""Width"": 80, ""Height"": 40,
+			 ""UpGfxURL"": ""UI/Blank.png"", ""OverGfxURL"": ""UI/Blank.png"", ""MouseOverSoundURL"": ""UI/Sounds/Click.ogg""}]}");
+		root.position = new Vector3(-128, -24, 0);
+		WidgetController.Instance.PushWidget(new WidgetDescriptor(root));
+		var button = root.GetWidgetByPath<Button>("Btn");
+		int enters = 0, leaves = 0;
+		button.OnMouseEnter = (sender, position) => enters++;
+		button.OnMouseLeave = (sender, position) => leaves++;
+
+		MoveTo(140, 120);
+		Frames(2);
+		Assert.Equal(1, enters);
+		Assert.True(button.OverBody.gameObject.activeSelf && !button.UpBody.gameObject.activeSelf);
+		Assert.Contains(AudioManager.Instance.GetComponents<AudioSource>(), s => s.isPlaying && s.clip.name == "Click");
+
+		MoveTo(300, 120);
+		Frames(2);
+		Assert.Equal(1, leaves);
+		Assert.True(button.UpBody.gameObject.activeSelf && !button.OverBody.gameObject.activeSelf);
+	}
+
+	[Fact]
+	public void ButtonUnderAnOpeningWindowSeesTheMouseLeave()
+	{
+		StartMainMenu();
+		var button = WidgetController.Instance.GetWidgetByPath<Button>("MainMenu/BtnOptions");
+		int leaves = 0;
+		button.OnMouseLeave = (sender, position) => leaves++;
+
+		OpenOptions(); // the mouse stays where the button was, now over the options
+
+		Assert.Equal(1, leaves);
+		Assert.True(button.UpBody.gameObject.activeSelf && !button.OverBody.gameObject.activeSelf);
+	}
+
+	[Fact]
+	public void CheckBoxTogglesOnClick()
+	{
+		StartMainMenu();
+		var check = (CheckBox)OpenOptions()["IngameOptions/Back/ChScreen"];
+		bool before = check.Checked;
+
+		Click(425, 339);
+		Assert.Equal(!before, check.Checked);
+		Click(425, 339);
+		Assert.Equal(before, check.Checked);
+	}
+
+	[Fact]
+	public void ProgressBarMovesByItsButtonsAndTheMouseWheel()
+	{
+		StartMainMenu();
+		Player.currentPlayer.MusicVolume = 0.5f;
+		var bar = (ProgressBar)OpenOptions()["IngameOptions/Back/Music/Volume"];
+		Assert.Equal(50f, bar.Progress);
+
+		Click(855, 549); // Music/BtnRight
+		Assert.Equal(55f, bar.Progress);
+		Assert.Equal(0.55f, AudioManager.Instance.MusicVolume, 3);
+		Click(425, 549); // Music/BtnLeft
+		Click(425, 549);
+		Assert.Equal(45f, bar.Progress);
+
+		MoveTo(640, 549); // over the bar
+		Input.SetMouseScroll(0.1f);
+		Frames();
+		Assert.Equal(50f, bar.Progress);
+		Input.SetMouseScroll(-0.1f);
+		Frames();
+		Assert.Equal(45f, bar.Progress);
+		var animation = (FlatAnimation)bar.Body;
+		Assert.Equal(0.45f * animation.Length, animation.animation[animation.animation.clip.name].time, 3);
+	}
+
+	[Fact]
+	public void WheelMovesOnlyTheBarUnderTheMouseAndProgressStaysWithin0To100()
+	{
+		StartMainMenu();
+		Player.currentPlayer.MusicVolume = 1f;
+		Player.currentPlayer.SoundVolume = 0.5f;
+		IngameOptions options = OpenOptions();
+		var music = (ProgressBar)options["IngameOptions/Back/Music/Volume"];
+		int changes = 0;
+		music.OnProgressChange += () => changes++;
+
+		Click(855, 549); // Music/BtnRight at 100
+		MoveTo(640, 549); // over the music bar
+		Input.SetMouseScroll(0.1f);
+		Frames();
+
+		Assert.Equal(100f, music.Progress);
+		Assert.Equal(0, changes);
+		Assert.Equal(50f, ((ProgressBar)options["IngameOptions/Back/Sound/Volume"]).Progress);
+	}
+
+	[Fact]
+	public void EditBoxTakesTypedText()
+	{
+		StartMainMenu();
+		AddItemToInventoryScreen.Show(MainMenu.Instance.transform);
+		Frames(15);
+		var edit = (EditBox)AddItemToInventoryScreen.Instance["AddInventoryItemScreen/Window/Filter/EditBox"];
+
+		Input.AddInputString("abx");
+		Frames();
+		Input.AddInputString("\bd\r");
+		Frames();
+
+		Assert.Equal("abd", edit.Text);
+	}
+
+	[Fact]
+	public void SoundPlaysAndEnds()
+	{
+		StartMainMenu();
+
+		AudioManager.AudioEntry sound = AudioManager.Instance.PlaySound("UI/Sounds/Click.ogg");
+		Frames();
+		Assert.True(sound.AudioSource.isPlaying);
+
+		Frames(Mathf.CeilToInt(sound.Clip.length / FrameTime) + 2);
+		Assert.True(sound.AudioSource == null); // stopped and its source removed
+	}
+
+	[Fact]
+	public void MusicFadesOutOnChange()
+	{
+		StartMainMenu();
+		AudioManager.AudioEntry music = AudioManager.Instance.PlayMusic(AudioManager.GetClipByUrl("Music/music01_logo.ogg"), 1f, 0f, true, 0.5f);
+		Frames(2);
+		float volume = music.AudioSource.volume;
+
+		AudioManager.Instance.PlayCueMusic("UI/Sounds/Click.ogg");
+		Frames(3);
+		Assert.True(music.AudioSource.volume < volume);
+		Assert.True(music.AudioSource.isPlaying);
+		Assert.True(AudioManager.Instance.IsCueMusic);
+		Assert.NotSame(music, AudioManager.Instance.GetCurrentMusicEntry());
+
+		Frames(20);
+		Assert.True(music.AudioSource == null);
+	}
+
+	[Fact]
+	public void PlayingTheSameMusicAgainKeepsItWithoutFading()
+	{
+		StartMainMenu();
+		AudioClip clip = AudioManager.GetClipByUrl("Music/music01_logo.ogg");
+		AudioManager.AudioEntry music = AudioManager.Instance.PlayMusic(clip, 1f, 0f, true, 0.5f);
+		Frames(2);
+		float volume = music.AudioSource.volume;
+
+		Assert.Same(music, AudioManager.Instance.PlayMusic(clip, 1f, 0f, true, 0.5f));
+		Frames(5);
+
+		Assert.Equal(volume, music.AudioSource.volume);
+		Assert.True(music.AudioSource.isPlaying);
+	}
+
+	[Fact]
+	public void CursorBodyFollowsTheMouseAndChangesType()
+	{
+		StartMainMenu();
+		var cursorController = UnityEngine.Object.FindObjectOfType(typeof(CursorController)) as CursorController;
+		cursorController.ShowSystemCursor = false;
+		// as GameController makes it: the cursors' bodies under a container at the world origin
+		var container = new GameObject("Cursor Container").AddComponent<CursorContainer>();
+		container.CursorController = cursorController;
+		Frames(); // Start makes the system cursors
+		cursorController.Cursor = container[CursorType.Pointer];
+
+		MoveTo(640, 384); // world (512, 360)
+		Frames(2); // moved in LateUpdate, its transform follows in the next Update
+		Assert.Equal(new Vector2(512, 360), (Vector2)cursorController.Cursor.transform.position);
+
+		cursorController.Cursor = container[CursorType.Take];
+		Frames();
+		Assert.True(container[CursorType.Take].gameObject.activeSelf);
+		Assert.False(container[CursorType.Pointer].gameObject.activeSelf);
+
+		cursorController.ShowSystemCursor = true;
+		cursorController.Cursor = container[CursorType.Take];
+		Frames();
+		Assert.Equal("TAKE", CustomSysCursors.Name);
+	}
+}
