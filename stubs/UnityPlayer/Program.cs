@@ -1,5 +1,6 @@
 // Stand-in for the Unity player: builds the scenes from a table (the scene files are not written), runs the
-// frames at a fixed time step and plays the input commands of a script file or of standard input.
+// frames at a fixed time step and plays the input commands of a script file or of standard input. With
+// --menu it plays the editor instead: it calls an editor menu item in a Unity project folder (--project).
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -39,10 +40,14 @@ public static class Program
 	public static int Main(string[] args)
 	{
 		TextReader input = Console.In;
+		string menu = null, project = ".";
 		for (int i = 0; i + 1 < args.Length; i++) {
 			if (args[i] == "--script") input = new StreamReader(args[++i]);
 			else if (args[i] == "--data") Application.persistentDataPath = Path.GetFullPath(args[++i]);
+			else if (args[i] == "--menu") menu = args[++i];
+			else if (args[i] == "--project") project = args[++i];
 		}
+		if (menu != null) return RunMenuItem(menu, project) ? 0 : 1;
 		Application.SceneLoader = BuildScene;
 		Application.LoadLevel("Logos");
 		Frame();
@@ -55,6 +60,26 @@ public static class Program
 			Run(words);
 		}
 		return 0;
+	}
+
+	// The editor's part: in the project folder (the one holding Assets/Resources), calls the [MenuItem] method
+	// of this menu path, or the public static method of this full name ("Namespace.Type.Method").
+	public static bool RunMenuItem(string menu, string project)
+	{
+		Directory.SetCurrentDirectory(project);
+		Application.dataPath = Path.GetFullPath("Assets");
+		foreach (var assembly in new[] { typeof(GameController).Assembly, Assembly.Load("Assembly-CSharp-Editor") })
+			foreach (var type in assembly.GetTypes())
+				foreach (var method in type.GetMethods(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static)) {
+					bool named = method.IsPublic && type.FullName + "." + method.Name == menu;
+					foreach (var item in method.GetCustomAttributes<UnityEditor.MenuItem>()) named |= item.menuItem == menu;
+					if (named) {
+						method.Invoke(null, null);
+						return true;
+					}
+				}
+		Debug.LogError("No menu item " + menu);
+		return false;
 	}
 
 	static void Frame()

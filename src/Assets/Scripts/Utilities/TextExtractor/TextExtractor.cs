@@ -4,13 +4,13 @@ using HOGFramework.model;
 using HOGFramework.model.entity;
 using HOGFramework.model.scenario;
 using HOGFramework.model.scenario.reaction;
-using HOGFramework.model.scenario.trigger;
 using LitJson;
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Text.RegularExpressions;
 using UnityEngine;
+using Utils = FlatFramework.Utils;
 
 namespace Utilities.TextExtractor {
 
@@ -48,11 +48,11 @@ namespace Utilities.TextExtractor {
 
 		static string[] ExtractFromCode() {
 			List<string> result = new List<string>();
-			List<string> filenames = new List<string>(Directory.GetFiles(@"Assets\Game", @"*.cs", SearchOption.AllDirectories));
-			filenames.Add(@"Assets\HOGFramework\Model\Location\Objective\EntityListObjective.cs");
-			filenames.Add(@"Assets\HOGFramework\Model\Location\Objective\FROGObjective.cs");
-			filenames.Add(@"Assets\HOGFramework\Model\Scenario\Calculator\HintCalculator.cs");
-			filenames.Add(@"Assets\UI\MainMenu.cs");
+			List<string> filenames = new List<string>(Directory.GetFiles(@"Assets/Game", @"*.cs", SearchOption.AllDirectories));
+			filenames.Add(@"Assets/Scripts/Model/location/objective/EntityListObjective.cs");
+			filenames.Add(@"Assets/Scripts/Model/location/objective/FROGObjective.cs");
+			filenames.Add(@"H-o-G---The-Secret-of-the-Old-Tower/scripts/model/Scenario.cs");
+			filenames.Add(@"Assets/UI/MainMenu.cs");
 
 			for (int i = 0; i < filenames.Count; i++)
 				result.AddRange(ExtractFromCodeFile(filenames[i]));
@@ -80,7 +80,7 @@ namespace Utilities.TextExtractor {
 
 		static string[] ExtractFromSrt() {
 			List<string> result = new List<string>();
-			List<string> filenames = new List<string>(Directory.GetFiles(@"Assets\Resources", @"*.srt.txt", SearchOption.AllDirectories));
+			List<string> filenames = new List<string>(Directory.GetFiles(@"Assets/Resources", @"*.srt.txt", SearchOption.AllDirectories));
 
 			for (int i = 0; i < filenames.Count; i++)
 				result.AddRange(ExtractFromSrtFile(filenames[i]));
@@ -202,7 +202,7 @@ namespace Utilities.TextExtractor {
 
 		static string[] ExtractFromAnimations() {
 			List<string> result = new List<string>();
-			List<string> filenames = new List<string>(Directory.GetFiles(@"Assets\Resources", @"*.ani", SearchOption.AllDirectories));
+			List<string> filenames = new List<string>(Directory.GetFiles(@"Assets/Resources", @"*.ani", SearchOption.AllDirectories));
 
 			for (int i = 0; i < filenames.Count; i++)
 				result.AddRange(ExtractFromAnimationFile(filenames[i]));
@@ -212,7 +212,7 @@ namespace Utilities.TextExtractor {
 
 		static string[] ExtractFromLocationAnimations() {
 			List<string> result = new List<string>();
-			List<string> filenames = new List<string>(Directory.GetFiles(@"Assets\Resources", @"*.locani", SearchOption.AllDirectories));
+			List<string> filenames = new List<string>(Directory.GetFiles(@"Assets/Resources", @"*.locani", SearchOption.AllDirectories));
 
 			for (int i = 0; i < filenames.Count; i++)
 				result.AddRange(ExtractFromAnimationFile(filenames[i]));
@@ -261,7 +261,7 @@ namespace Utilities.TextExtractor {
 
 		static string[] ExtractFromWidgets() {
 			List<string> result = new List<string>();
-			List<string> filenames = new List<string>(Directory.GetFiles(@"Assets\Resources", @"*.wgt", SearchOption.AllDirectories));
+			List<string> filenames = new List<string>(Directory.GetFiles(@"Assets/Resources", @"*.wgt", SearchOption.AllDirectories));
 
 			for (int i = 0; i < filenames.Count; i++)
 				result.AddRange(ExtractFromWidgetFile(filenames[i]));
