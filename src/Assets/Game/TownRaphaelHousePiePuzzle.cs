@@ -1,5 +1,4 @@
 using HOGFramework.model;
-using HOGFramework.scenario;
 using UnityEngine;
 using System.Collections.Generic;
 

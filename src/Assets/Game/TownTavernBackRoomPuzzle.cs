@@ -1,5 +1,4 @@
 using HOGFramework.model;
-using HOGFramework.scenario;
 using HOGFramework.model.scenario.reaction;
 
 public class TownTavernBackRoomPuzzle : PuzzleScript

@@ -1,6 +1,5 @@
 using HOGFramework;
 using HOGFramework.model;
-using HOGFramework.scenario;
 using HOGFramework.model.scenario.reaction;
 using HOGFramework.model.entity;
 
