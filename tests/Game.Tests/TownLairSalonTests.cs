@@ -276,6 +276,7 @@ public class TownLairSalonTests
 			Frames(30);
 		}
 		Assert.Null(Meta("Fouquets_CylinderPuzzlePopUp", "PuzzleSolved"));
+		Assert.False(Shown("Fouquets_CylinderPuzzlePopUp.OpenedCylinder"));
 		Click(wheels[2].x, wheels[2].y);
 		Until(() => Meta("Fouquets_CylinderPuzzlePopUp", "PuzzleSolved") != null);
 
@@ -285,6 +286,8 @@ public class TownLairSalonTests
 		Assert.Equal(new Vector2(509, 216), Entity("Fouquets_CylinderPuzzlePopUp.06").LocationAppearence.Bounds.Center);
 		Assert.False(PuzzleUIShown());
 		Assert.NotNull(GC.GetTopmostLocationVC().GetActiveAnimation("OpenCylinder"));
+		Frames(20);	// the opening shows the poem
+		Assert.True(Shown("Fouquets_CylinderPuzzlePopUp.OpenedCylinder"));
 
 		Click(509, 455);	// the opened cylinder
 		Frames(5);

@@ -8,7 +8,7 @@
 //                                optional: the static bounds; default: the channels' boxes at time 0
 //   "Channel": [                 one channel or an array of them
 //     {
-//       "ClassId": "LivePicture" | "LiveText" | "LiveAudio",
+//       "ClassId": "LivePicture" | "LiveText" | "LiveAudio" | "LiveEntity",
 //       "Name": "Entity",        optional: the channel's name; default its number from 1: "01", "02"…
 //       "GfxURL": {"0": "UI/a.png", "1": "UI/b.ani"},   LivePicture: the bodies, numbered from 0
 //       "Looped": false,                                LivePicture: its videos loop
@@ -18,13 +18,16 @@
 //                                LiveText layout: Align 0 Left, 1 Right, 2 Center, 3 Justify;
 //                                VerticalAlign 0 Top, 1 Middle, 2 Bottom
 //       "AudioURL": {"0": "Sounds/a.ogg"},              LiveAudio: the clips
+//       "EntityID": "Door",      LiveEntity (.locani): the entity of the topmost location it animates
 //       "Position": [0, 0], "Scale": [1, 1], "Pivot": [0, 0], "Rotation": 0, "Color": [1, 1, 1, 1],
 //       "Blending": "Parent",    optional: the channel body's values where no key animates them
 //       "Key": [                 the key frames: a time in seconds and any of the values
 //         {"Time": 0, "Index": 0, "Position": [x, y], "Scale": [x, y], "Pivot": [x, y],
 //          "Rotation": degrees, "Color": [r, g, b, a], "Blending": "Parent" | "Diffuse" | "Intense"}
-//       ]                        "Index" (of the body, text or clip shown) in every channel, the others
-//     }                          in LivePicture channels only
+//       ]                        "Index" (of the body, text or clip shown) in every channel but LiveEntity,
+//                                the others in LivePicture channels only; LiveEntity keys take
+//          "Position", "Size", "Rotation", "Color", "AppearenceEnabled", "PerformanceEnabled" (true/false)
+//     }                          and start from the entity's own state
 //   ]
 // }
 // The clip lasts until its last key. An index holds until a later key changes it.
@@ -71,6 +74,11 @@ public class FlatAnimationImporter : ScriptedImporter
 
 		for (int i = 0; i < channels.Count; i++)
 		{
+			if (channels[i] is EntityAnimationChannel)
+			{
+				AddEntityKeys((EntityAnimationChannel)channels[i], channelsData[i]);
+				continue;
+			}
 			flatAnimation.AddChild(channels[i].GetComponent<Body>());
 			Fill(channels[i], channelsData[i]);
 			AddKeys(channels[i], channelsData[i], clip);
@@ -100,6 +108,10 @@ public class FlatAnimationImporter : ScriptedImporter
 			return go.AddComponent<TextAnimationChannel>();
 		case "LiveAudio":
 			return go.AddComponent<AudioAnimationChannel>();
+		case "LiveEntity":
+			var entityChannel = go.AddComponent<EntityAnimationChannel>();
+			entityChannel.entityID = data["EntityID"].ToString();
+			return entityChannel;
 		default:
 			throw new Exception(string.Format("Unknown channel class \"{0}\" in {1}", data["ClassId"], path));
 		}
@@ -197,6 +209,25 @@ public class FlatAnimationImporter : ScriptedImporter
 		}
 	}
 
+	static void AddEntityKeys(EntityAnimationChannel channel, JsonData data)
+	{
+		channel.BeginCurvesUpdate();
+		for (int i = 0; data.Exists("Key") && i < data["Key"].Count; i++)
+		{
+			JsonData key = data["Key"][i];
+			float time = key["Time"].AsSingle();
+			if (key.Exists("Position")) channel.SetPosition(time, ToVector2(key["Position"]), true);
+			if (key.Exists("Size")) channel.SetSize(time, ToVector2(key["Size"]), true);
+			if (key.Exists("Rotation")) channel.SetRotation(time, key["Rotation"].AsSingle(), true);
+			if (key.Exists("Color")) channel.SetColor(time, ToColor(key["Color"]), true);
+			if (key.Exists("AppearenceEnabled")) channel.SetAppearenceEnabled(time, key["AppearenceEnabled"].AsBool(), true);
+			if (key.Exists("PerformanceEnabled")) channel.SetPerformanceEnabled(time, key["PerformanceEnabled"].AsBool(), true);
+		}
+		channel.EndCurvesUpdate();
+		foreach (var entry in new List<KeyValuePair<string, AnimationCurve>>(channel.AnimationCurves))
+			channel.AddCurve(entry.Key, entry.Value);
+	}
+
 	static void SetIndex(AnimationChannel channel, float index)
 	{
 		if (channel is BodyAnimationChannel) ((BodyAnimationChannel)channel).SlideFilm.animatedBodyIndex = index;
@@ -212,7 +243,7 @@ public class FlatAnimationImporter : ScriptedImporter
 		foreach (var channel in channels)
 		{
 			var body = channel.GetComponent<Body>();
-			if (body is SlideAudio) continue;
+			if (body == null || body is SlideAudio) continue;
 			Vector2 size = body.LocalBoundsStatic.Size;
 			Vector2 position = new Vector2(At0(channel, "position.x", body.position.x), At0(channel, "position.y", body.position.y));
 			Vector2 scale = new Vector2(At0(channel, "scale.x", body.scale.x), At0(channel, "scale.y", body.scale.y));

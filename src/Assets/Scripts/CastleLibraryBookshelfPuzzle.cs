@@ -11,7 +11,7 @@ public class CastleLibraryBookshelfPuzzle : PuzzleScript
     string selectedBook = String.Empty;
     Entity selectedBookEntity;
     CyralinPuzzle.FloatEnv colorEnv = new CyralinPuzzle.FloatEnv(0, true,
-        new CyralinPuzzle.FloatEnv.EnvPoint() { value = 1 }, new CyralinPuzzle.FloatEnv.EnvPoint() { time = 0.5f, value = 0.5f }, new CyralinPuzzle.FloatEnv.EnvPoint() { time = 1, value = 1f });
+        new[] { new CyralinPuzzle.FloatEnv.EnvPoint() { value = 1 }, new CyralinPuzzle.FloatEnv.EnvPoint() { time = 0.5f, value = 0.5f }, new CyralinPuzzle.FloatEnv.EnvPoint() { time = 1, value = 1f } });
 
 
     string[] rightSequence = { "BookRiches", "BookPoor", "BookLove", "BookWar" };

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using General;
 
 using HOGFramework.model;
 using FlatFramework;
@@ -517,7 +516,7 @@ public class CastlePeloisRoomPuzzle : PuzzleScript
 		if (!MoonClickAllowed())
 			return base.EntityMouseDown(entity);
 		
-		if (entity.ID.StartsWith("Moon") && entity.ID.Length == 9)
+		if (entity.ID.StartsWith("Moon") && entity.ID.Length == 5)
 		{
 			int n = Convert.ToInt32(entity.ID.Substring(4, 1));
 			clickSequence.Add(n);

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using UnityEngine;
-using General;
 
 using HOGFramework.model;
 using FlatFramework;
@@ -182,7 +181,7 @@ public class CastleThroneRoomPuzzle : PuzzleScript
 		if (Location.Entities["StarLeft"].LocationAppearence.Enabled && Location.Entities["StarRight"].LocationAppearence.Enabled &&
 			Location.Entities["Handle"].LocationAppearence.Enabled)
 		{
-			if (!Location.MetaProperties.ContainsKey("PuzzleEnabled") || Location.MetaProperties["PuzzleEnabled"] != "1")
+			if (!Location.MetaProperties.ContainsKey("PuzzleEnabled"))
 			{
 				Location.MetaProperties["PuzzleEnabled"] = "1";
 				Location.MetaProperties["StartPuzzle"] = "1";

@@ -1,0 +1,387 @@
+using System.Linq;
+using HOGFramework.model;
+using UnityEngine;
+using Xunit;
+
+// The castle's first puzzles on the shipped data: the main hall (reached from IntroRoad) leads to the
+// library, music room, Pelois' room, throne room, treasure room and the gallery (CastleMainHallTop);
+// each room holds a close-up puzzle, and the parts a puzzle waits for are an inventory item of its room,
+// used on the puzzle's slot. Points are in the world (= location pixels, y up).
+public class CastlePuzzlesTests
+{
+	const float FrameTime = 1f / 30f;
+
+	static GameController GC { get { return GameController.Instance; } }
+	static Player P { get { return Player.currentPlayer; } }
+
+	static void Frames(int n)
+	{
+		for (int i = 0; i < n; i++) PlayerLoop.Step(FrameTime);
+	}
+
+	static void Move(float x, float y)
+	{
+		float scale = CameraController.Instance.GetScale();
+		Vector2 center = CameraController.ViewCenter;
+		Input.SetMousePosition(0.5f * Screen.width + (x - center.x) * scale, 0.5f * Screen.height + (y - center.y) * scale);
+		Frames(1);
+	}
+
+	// Presses the mouse at a point, keeps it down for some frames, and lets it go.
+	static void Click(float x, float y, int held = 1)
+	{
+		Move(x, y);
+		Input.SetMouseButton(0, true);
+		Frames(held);
+		Input.SetMouseButton(0, false);
+		Frames(1);
+	}
+
+	static void Click(Widget widget)
+	{
+		Vector2 center = widget.WorldBoundsStatic.Center;
+		Click(center.x, center.y);
+	}
+
+	// A new game at Intro with the tutorial's Key picked up (the tutorial keeps the first clicks).
+	static void NewGame()
+	{
+		PlayerLoop.ClearScene();
+		PlayerLoop.Step(FrameTime);
+		Input.SetMouseButton(0, false);
+		Player.RecreateCurrentPlayer();
+		Program.BuildScene("Game");
+		Frames(2);
+		Click(452, 516);
+		Frames(20);
+		Click(100, 100);
+		Frames(20);
+	}
+
+	static void GoTo(string locationId)
+	{
+		P.GoToLocation(locationId);
+		Frames(5);
+	}
+
+	static Entity Entity(string id)
+	{
+		string[] parts = id.Split('.');
+		return P.Locations[parts[0]].Entities[parts[1]];
+	}
+
+	static string Meta(string locationId, string name)
+	{
+		string value;
+		return P.Locations[locationId].MetaProperties.TryGetValue(name, out value) ? value : null;
+	}
+
+	static bool Playing(string clipName)
+	{
+		return AudioManager.Instance.GetComponents<AudioSource>().Any(s => s.clip != null && s.clip.name == clipName);
+	}
+
+	static bool Animating(string locationId, string animationId)
+	{
+		return P.Locations[locationId].ActiveAnimations.animations.ContainsKey(animationId);
+	}
+
+	static bool PuzzleUIShown()
+	{
+		var vc = GC.GetTopmostLocationVC() as PuzzleVC;
+		return vc != null && vc.PuzzleUIEnabled;
+	}
+
+	static void ClickCenter(string entityId, int held = 1)
+	{
+		Vector2 center = Entity(entityId).LocationAppearence.Bounds.Center;
+		Click(center.x, center.y, held);
+	}
+
+	// In the room: picks up the puzzle's parts (an inventory item), opens the close-up and uses the
+	// item on the slot at (x, y), which places the parts.
+	static void PlaceParts(string room, string item, string opener, string puzzle, float x, float y)
+	{
+		GoTo(room);
+		ClickCenter(room + "." + item);
+		Frames(20);
+		Click(100, 100);	// the announcer
+		Frames(20);
+		ClickCenter(room + "." + opener);
+		Frames(5);
+		Assert.Equal(puzzle, P.CurrentCloseUpLocation.ID);
+		Move(300, 15);
+		Frames(30);
+		Click(GC.hud.GetWidgetByPath("InvArea/Inv/Obj02"));	// Obj01 is the tutorial's Key
+		Assert.Equal(Entity(room + "." + item), P.Cursor);
+		Click(x, y);
+		Frames(5);
+		Assert.Null(P.Cursor);
+		Assert.DoesNotContain(Entity(room + "." + item), P.Inventory.Entities);
+	}
+
+	[Fact]
+	public void TheCastleIsReachedFromTheRoadAndItsExitsLeadToItsRooms()
+	{
+		NewGame();
+		GoTo("IntroRoad");
+
+		Click(90, 135);	// ToCastleMainHall, above the HUD
+		Frames(5);
+		Assert.Equal("CastleMainHall", P.CurrentLocation.ID);
+		foreach (var exit in new[] { "ToLibrary", "ToMusicRoom", "ToPeloisRoom", "ToThroneRoom", "ToTreasureRoom", "ToMainHallTop" })
+		{
+			ClickCenter("CastleMainHall." + exit);
+			Frames(5);
+			Assert.Equal("Castle" + exit.Substring(2), P.CurrentLocation.ID);
+			ClickCenter(P.CurrentLocation.ID + ".ToMainHall");
+			Frames(5);
+			Assert.Equal("CastleMainHall", P.CurrentLocation.ID);
+		}
+	}
+
+	[Fact]
+	public void TheBooksSwappedIntoOrderFinishTheBookshelfAndOpenThePassage()
+	{
+		NewGame();
+		PlaceParts("CastleLibrary", "Books", "Bookshelf", "CastleLibraryBookshelfPuzzle", 495, 340);
+		Assert.Equal("1", Meta("CastleLibraryBookshelfPuzzle", "PuzzleEnabled"));
+		Assert.False(Entity("CastleLibraryBookshelfPuzzle.BooksArea").LocationAppearence.Enabled);
+		Assert.True(PuzzleUIShown());
+
+		ClickCenter("CastleLibraryBookshelfPuzzle.BookRiches");	// a wrong swap: Riches and War
+		ClickCenter("CastleLibraryBookshelfPuzzle.BookWar");
+		Assert.Equal(571, Entity("CastleLibraryBookshelfPuzzle.BookRiches").LocationAppearence.Bounds.Min.x);
+		Assert.Null(Meta("CastleLibraryBookshelfPuzzle", "PuzzleFinished"));
+		ClickCenter("CastleLibraryBookshelfPuzzle.BookWar");	// back
+		ClickCenter("CastleLibraryBookshelfPuzzle.BookRiches");
+
+		ClickCenter("CastleLibraryBookshelfPuzzle.BookLove");
+		Assert.False(Playing("REWARD_ITEM_CONGRATULATIONS_POPUP_2"));
+		ClickCenter("CastleLibraryBookshelfPuzzle.BookPoor");
+
+		Assert.Equal("1", Meta("CastleLibraryBookshelfPuzzle", "PuzzleFinished"));
+		Assert.True(Playing("REWARD_ITEM_CONGRATULATIONS_POPUP_2"));
+		Frames(5);
+		Assert.Null(P.CurrentCloseUpLocation);
+		Assert.False(PuzzleUIShown());
+		Assert.True(Entity("CastleLibrary.Passage").LocationAppearence.Enabled);
+	}
+
+	[Fact]
+	public void ThePicturesTurnedToTheShipsEndTheGame()
+	{
+		NewGame();
+		Application.SceneLoader = Program.BuildScene;
+		GoTo("CastleMainHallTop");
+		ClickCenter("CastleMainHallTop.Pictures");
+		Frames(5);
+		Assert.Equal("CastleMainHallTopPuzzle", P.CurrentCloseUpLocation.ID);
+		Assert.True(PuzzleUIShown());
+
+		ClickCenter("CastleMainHallTopPuzzle.Btn02");	// pictures 2 and 4
+		Assert.True(Playing("Rotate"));
+		Assert.True(Animating("CastleMainHallTopPuzzle", "Pic02AB"));
+		Assert.True(Animating("CastleMainHallTopPuzzle", "Pic04AB"));
+		ClickCenter("CastleMainHallTopPuzzle.Btn04");	// still turning: ignored
+		Assert.False(Animating("CastleMainHallTopPuzzle", "Pic03AB"));
+		Frames(35);
+		Assert.Null(Meta("CastleMainHallTopPuzzle", "PuzzleFinished"));
+
+		ClickCenter("CastleMainHallTopPuzzle.Btn04");	// pictures 3 and 5
+		Assert.True(Animating("CastleMainHallTopPuzzle", "Pic05AB"));
+		Frames(35);
+
+		Assert.Equal("1", Meta("CastleMainHallTopPuzzle", "PuzzleFinished"));
+		Frames(2);
+		Assert.Equal("FinalScreen", Application.loadedLevelName);
+		Assert.True(GameController.Instance == null);
+	}
+
+	[Fact]
+	public void TheCrankedOrganPlaysFACEAndGivesTheEmerald()
+	{
+		NewGame();
+		PlaceParts("CastleMusicRoom", "OrganParts", "Organ", "CastleMusicRoomPuzzle", 500, 370);
+		Frames(2);
+		Assert.True(PuzzleUIShown());
+		Assert.False(Entity("CastleMusicRoomPuzzle.ToMusicRoom").LocationAppearence.Performance.Enabled);
+
+		ClickCenter("CastleMusicRoomPuzzle.Btn01", 3);	// not cranked: the keys are mute
+		Assert.False(Playing("F1"));
+
+		ClickCenter("CastleMusicRoomPuzzle.Crank");
+		Frames(2);
+		Assert.False(Entity("CastleMusicRoomPuzzle.Crank").LocationAppearence.Enabled);
+		Assert.True(Entity("CastleMusicRoomPuzzle.CrankRotating").LocationAppearence.Enabled);
+		Assert.True(Playing("CrankLoop"));
+
+		// G F A C (not yet), then E: the last four notes are F A C E; a held key glows and sounds
+		string[] keys = { "Btn02", "Btn01", "Btn03", "Btn05", "Btn07" }, notes = { "G1", "F1", "A1", "C2", "E2" };
+		for (int i = 0; i < keys.Length; i++)
+		{
+			Assert.False(Animating("CastleMusicRoomPuzzle", "Emerald"));
+			Vector2 center = Entity("CastleMusicRoomPuzzle." + keys[i]).LocationAppearence.Bounds.Center;
+			Move(center.x, center.y);
+			Input.SetMouseButton(0, true);
+			Frames(2);
+			Assert.True(Playing(notes[i]));
+			if (i == keys.Length - 1)
+				break;	// solved: the glow goes
+			Assert.True(Entity("CastleMusicRoomPuzzle." + keys[i] + "Glow").LocationAppearence.Enabled);
+			Input.SetMouseButton(0, false);
+			Frames(2);
+			Assert.False(Entity("CastleMusicRoomPuzzle." + keys[i] + "Glow").LocationAppearence.Enabled);
+		}
+		Input.SetMouseButton(0, false);
+		Frames(1);
+
+		Assert.True(Animating("CastleMusicRoomPuzzle", "Emerald"));
+		Assert.False(PuzzleUIShown());
+		Frames(45);	// the crank runs down
+		Assert.False(Playing("CrankLoop"));
+	}
+
+	// Lets the clock's hands turn for a second in one frame (they turn by the frame time).
+	static void WaitForTheHands()
+	{
+		PlayerLoop.Step(1f);
+	}
+
+	// Clicks a moon until the clock takes it (it refuses clicks while its hands move).
+	static void ClickMoon(int n)
+	{
+		Entity glow = Entity("CastlePeloisRoomPuzzle.Moon" + n + "Glow");
+		for (int i = 0; i < 50 && !glow.LocationAppearence.Enabled; i++)
+		{
+			ClickCenter("CastlePeloisRoomPuzzle.Moon" + n);
+			WaitForTheHands();
+		}
+		Assert.Equal("Game/CastlePeloisRoomPuzzle/GlowYellow.ani", glow.LocationAppearence.GraphicsURL);
+	}
+
+	[Fact]
+	public void TheMoonsInOppositePairsStopTheClockAndOpenIt()
+	{
+		NewGame();
+		PlaceParts("CastlePeloisRoom", "Moons", "Clock", "CastlePeloisRoomPuzzle", 508, 421);
+		Frames(2);
+		Assert.True(PuzzleUIShown());
+		Assert.False(Entity("CastlePeloisRoomPuzzle.ToPeloisRoom").LocationAppearence.Enabled);
+		float angle = Entity("CastlePeloisRoomPuzzle.BigCircle").LocationAppearence.Rotation;
+		Frames(10);
+		Assert.NotEqual(angle, Entity("CastlePeloisRoomPuzzle.BigCircle").LocationAppearence.Rotation);
+
+		// a wrong first moon (a side one) lights red while pressed and clears on release
+		Entity glow1 = Entity("CastlePeloisRoomPuzzle.Moon1Glow");
+		Move(Entity("CastlePeloisRoomPuzzle.Moon1").LocationAppearence.Bounds.Center.x, Entity("CastlePeloisRoomPuzzle.Moon1").LocationAppearence.Bounds.Center.y);
+		Input.SetMouseButton(0, true);
+		Frames(1);
+		Assert.True(glow1.LocationAppearence.Enabled);
+		Assert.Equal("Game/CastlePeloisRoomPuzzle/GlowRed.ani", glow1.LocationAppearence.GraphicsURL);
+		Input.SetMouseButton(0, false);
+		Frames(1);
+		Assert.False(glow1.LocationAppearence.Enabled);
+
+		int[] moons = { 0, 4, 2, 6, 1, 5, 3, 7 };
+		for (int i = 0; i < moons.Length; i++)
+		{
+			ClickMoon(moons[i]);
+			if (i > 0)
+				Assert.Equal("Game/CastlePeloisRoomPuzzle/GlowBlue.ani", Entity("CastlePeloisRoomPuzzle.Moon" + moons[i - 1] + "Glow").LocationAppearence.GraphicsURL);
+		}
+		Assert.False(Animating("CastlePeloisRoomPuzzle", "Open"));
+		for (int i = 0; i < 30 && !Animating("CastlePeloisRoomPuzzle", "Open"); i++) WaitForTheHands();
+
+		Assert.True(Animating("CastlePeloisRoomPuzzle", "Open"));
+		Assert.Equal(135f, (Entity("CastlePeloisRoomPuzzle.SmallCircle").LocationAppearence.Rotation % 360f + 360f) % 360f, 1);	// 90 - 45 * 7
+		Assert.All(Enumerable.Range(0, 8), n => Assert.False(Entity("CastlePeloisRoomPuzzle.Moon" + n + "Glow").LocationAppearence.Enabled));
+		Frames(1);
+		Assert.False(PuzzleUIShown());
+	}
+
+	// The centre of a cell of the throne room's wall grid (7 × 7 cells of 57 × 42 from Wall.Min + (27, 0)).
+	static void ClickCell(int x, int y)
+	{
+		Click(300 + 27 + x * 57 + 28, 200 + y * 42 + 21);
+	}
+
+	[Fact]
+	public void TheFiveRightCellsOfTheThroneWallOpenItOnce()
+	{
+		NewGame();
+		PlaceParts("CastleThroneRoom", "ThroneParts", "Throne", "CastleThroneRoomPuzzle", 260, 190);
+		Frames(40);
+		Assert.Equal("1", Meta("CastleThroneRoomPuzzle", "PuzzleEnabled"));
+		Assert.Equal("2", Meta("CastleThroneRoomPuzzle", "StartPuzzle"));
+		Assert.True(PuzzleUIShown());
+		Assert.False(Entity("CastleThroneRoomPuzzle.ToThroneRoom").LocationAppearence.Enabled);
+		Entity cell1 = Entity("CastleThroneRoomPuzzle.Cell01");
+		Assert.False(cell1.LocationAppearence.Enabled);
+
+		ClickCell(0, 0);	// wrong: marked, then cleared after 2 s
+		Assert.True(cell1.LocationAppearence.Enabled);
+		Assert.Equal("Game/CastleThroneRoomPuzzle/CellSelectionWrong.ani", cell1.LocationAppearence.GraphicsURL);
+		Assert.Equal(new Vector2(322, 195), cell1.LocationAppearence.Bounds.Min);
+		Frames(65);
+		Assert.False(cell1.LocationAppearence.Enabled);
+
+		int[][] cells = { new[] { 1, 6 }, new[] { 2, 2 }, new[] { 4, 5 }, new[] { 3, 1 }, new[] { 2, 0 } };
+		for (int i = 0; i < cells.Length; i++)
+		{
+			ClickCell(cells[i][0], cells[i][1]);
+			Entity cell = Entity("CastleThroneRoomPuzzle.Cell0" + (i + 1));
+			Assert.True(cell.LocationAppearence.Enabled);
+			Assert.Equal("Game/CastleThroneRoomPuzzle/CellSelection.ani", cell.LocationAppearence.GraphicsURL);
+		}
+		Assert.Equal("1", Meta("CastleThroneRoomPuzzle", "PuzzleEnabled"));
+		for (int i = 0; i < 90 && Meta("CastleThroneRoomPuzzle", "PuzzleEnabled") == "1"; i++) Frames(1);
+
+		Assert.Equal("2", Meta("CastleThroneRoomPuzzle", "PuzzleEnabled"));
+		Assert.True(Playing("REWARD_ITEM_CONGRATULATIONS_POPUP_2"));
+		Assert.False(cell1.LocationAppearence.Enabled);
+		Assert.False(PuzzleUIShown());
+		Frames(2);
+		Assert.True(Animating("CastleThroneRoomPuzzle", "Wall"));
+
+		// solved: it does not arm again, and a click on the wall is no sixth cell
+		ClickCell(0, 0);
+		Frames(5);
+		Assert.Equal("2", Meta("CastleThroneRoomPuzzle", "PuzzleEnabled"));
+		Assert.False(cell1.LocationAppearence.Enabled);
+		Assert.False(PuzzleUIShown());
+	}
+
+	[Fact]
+	public void TheGemsSwappedAcrossOpenTheChest()
+	{
+		NewGame();
+		GoTo("CastleTreasureRoom");
+		ClickCenter("CastleTreasureRoom.Chest");
+		Frames(5);
+		Assert.Equal("CastleTreasureRoomChestPopUp", P.CurrentCloseUpLocation.ID);
+		Assert.True(PuzzleUIShown());
+		string red = "Game/CastleTreasureRoomChestPopUp/GemRed.png", blue = "Game/CastleTreasureRoomChestPopUp/GemBlue.png";
+		System.Func<string[]> gems = () => Enumerable.Range(1, 7)
+			.Select(i => Entity(string.Format("CastleTreasureRoomChestPopUp.Cell{0:00}", i)).LocationAppearence.GraphicsURL).ToArray();
+		Assert.Equal(new[] { red, red, red, "", blue, blue, blue }, gems());
+
+		ClickCenter("CastleTreasureRoomChestPopUp.Cell01");	// too far from the gap
+		ClickCenter("CastleTreasureRoomChestPopUp.Cell03");	// red moves right
+		ClickCenter("CastleTreasureRoomChestPopUp.Cell04");	// not back to the left
+		Assert.Equal(new[] { red, red, "", red, blue, blue, blue }, gems());
+
+		foreach (int cell in new[] { 5, 6, 4, 2, 1, 3, 5, 7, 6, 4, 2, 3, 5 })
+			ClickCenter(string.Format("CastleTreasureRoomChestPopUp.Cell{0:00}", cell));
+		Assert.Null(Meta("CastleTreasureRoomChestPopUp", "PuzzleState"));
+		ClickCenter("CastleTreasureRoomChestPopUp.Cell04");
+		Frames(5);
+
+		Assert.Equal(new[] { blue, blue, blue, "", red, red, red }, gems());
+		Assert.Equal("1", Meta("CastleTreasureRoomChestPopUp", "PuzzleState"));
+		Assert.Null(P.CurrentCloseUpLocation);
+		Assert.Equal("CastleTreasureRoom", GC.GetTopmostLocationVC().Location.ID);
+		Assert.False(Entity("CastleTreasureRoom.Chest").LocationAppearence.Enabled);
+		Assert.True(Entity("CastleTreasureRoom.ChestOpen").LocationAppearence.Enabled);
+	}
+}
