@@ -156,6 +156,7 @@ public class ForestBeastTrap_Puzzle : PuzzleScript
 	private void ClearGearsState() {
 		foreach(var gear in this.gears.Values) {
 			gear.AffectedGears.Clear();
+			gear.ParentGear = null;
 			gear.Phi = 0;
 			gear.Direction = 0;
 		}
@@ -363,6 +364,7 @@ public class ForestBeastTrap_Puzzle : PuzzleScript
 			Location.Entities[keyVal.Key].LocationAppearence.Bounds = 
 				FlatBounds.OriginSize(keyVal.Value, startingSizes[keyVal.Key]);
 		}
+		this.gears = null;
 		FillGears();
 	}
 	

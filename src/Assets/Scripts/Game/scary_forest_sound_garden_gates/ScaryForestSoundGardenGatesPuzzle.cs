@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using HOGFramework;
 using HOGFramework.model;
 using FlatFramework;
-using CustomCollections;
 using LitJson;
 
 public class ScaryForestSoundGardenGatesPuzzle : PuzzleScript
@@ -60,7 +59,7 @@ public class ScaryForestSoundGardenGatesPuzzle : PuzzleScript
 			angle = source.angle;
 		}
 
-		public Circle(JsonData data, IImmutableOrderedDictionary<string, Entity> Entities)
+		public Circle(JsonData data, CustomCollections.IImmutableOrderedDictionary<string, Entity> Entities)
 		{
 			entity = Entities[data["Entity"].ToString()];
 			highlightEntity = Entities[data["HighlightEntity"].ToString()];
