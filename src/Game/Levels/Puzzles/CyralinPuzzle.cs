@@ -732,6 +732,7 @@ public class CyralinPuzzle : PuzzleScript
 			selectedPieceState.Angle += 360;
 
 		UpdateSelectedPieceBounds();
+		isRotating = true;
 		PieceMouseUp(selectedPiece);
 	}
 
@@ -791,6 +792,7 @@ public class CyralinPuzzle : PuzzleScript
 					                                     	piece["Positions"][j].AsString("Name", Guid.NewGuid().ToString()));
 					puzzlePiece.CorrectPositions[j] = piecePosition;
 				}
+				puzzleInfo.PuzzlePieces[i] = puzzlePiece;
 			}
 
 			minIndex = data["MinIndex"].AsInt32();
