@@ -1,5 +1,8 @@
 using System.Linq;
 using HOGFramework.model;
+using HOGFramework.model.entity;
+using HOGFramework.model.entity.inputbehaviour;
+using HOGFramework.model.scenario.reaction;
 using UnityEngine;
 using Xunit;
 
@@ -92,6 +95,18 @@ public class CastlePuzzlesTests
 		return vc != null && vc.PuzzleUIEnabled;
 	}
 
+	static bool Shown(string entityId)
+	{
+		return Entity(entityId).LocationAppearence.Enabled;
+	}
+
+	// The pictures of the gallery puzzle shown: "A" or "B" for each of the six.
+	static string PictureSides()
+	{
+		return string.Concat(Enumerable.Range(1, 6).Select(i =>
+			(Shown(string.Format("CastleMainHallTopPuzzle.PicA{0:00}", i)) ? "A" : "") + (Shown(string.Format("CastleMainHallTopPuzzle.PicB{0:00}", i)) ? "B" : "")));
+	}
+
 	static void ClickCenter(string entityId, int held = 1)
 	{
 		Vector2 center = Entity(entityId).LocationAppearence.Bounds.Center;
@@ -178,6 +193,7 @@ public class CastlePuzzlesTests
 		Frames(5);
 		Assert.Equal("CastleMainHallTopPuzzle", P.CurrentCloseUpLocation.ID);
 		Assert.True(PuzzleUIShown());
+		Assert.Equal("BAAAAB", PictureSides());
 
 		ClickCenter("CastleMainHallTopPuzzle.Btn02");	// pictures 2 and 4
 		Assert.True(Playing("Rotate"));
@@ -185,14 +201,18 @@ public class CastlePuzzlesTests
 		Assert.True(Animating("CastleMainHallTopPuzzle", "Pic04AB"));
 		ClickCenter("CastleMainHallTopPuzzle.Btn04");	// still turning: ignored
 		Assert.False(Animating("CastleMainHallTopPuzzle", "Pic03AB"));
+		Assert.Equal("BAAAAB", PictureSides());	// the turn shows the other side half-way
 		Frames(35);
 		Assert.Null(Meta("CastleMainHallTopPuzzle", "PuzzleFinished"));
+		Assert.False(Animating("CastleMainHallTopPuzzle", "Pic02AB"));
+		Assert.Equal("BBABAB", PictureSides());
 
 		ClickCenter("CastleMainHallTopPuzzle.Btn04");	// pictures 3 and 5
 		Assert.True(Animating("CastleMainHallTopPuzzle", "Pic05AB"));
 		Frames(35);
 
 		Assert.Equal("1", Meta("CastleMainHallTopPuzzle", "PuzzleFinished"));
+		Assert.Equal("BBBBBB", PictureSides());	// all six show the ships
 		Frames(2);
 		Assert.Equal("FinalScreen", Application.loadedLevelName);
 		Assert.True(GameController.Instance == null);
@@ -238,8 +258,22 @@ public class CastlePuzzlesTests
 
 		Assert.True(Animating("CastleMusicRoomPuzzle", "Emerald"));
 		Assert.False(PuzzleUIShown());
+		Entity emerald = Entity("CastleMusicRoomPuzzle.Emerald");
+		Assert.False(emerald.LocationAppearence.Enabled);	// it comes at the animation's end
 		Frames(45);	// the crank runs down
+		Assert.False(Animating("CastleMusicRoomPuzzle", "Emerald"));
 		Assert.False(Playing("CrankLoop"));
+		Assert.True(emerald.LocationAppearence.Enabled);
+		Assert.True(emerald.LocationAppearence.Performance.Enabled);
+		Assert.Equal(PickUpMode.ToInventory, emerald.LocationAppearence.Performance.FindInputBehaviours<PickableInputBehaviour>().Single().PickUpMode);
+
+		// a click takes it: it leaves the close-up for the inventory
+		ClickCenter("CastleMusicRoomPuzzle.Emerald");
+		Frames(20);
+		Click(100, 100);	// the announcer
+		Frames(20);
+		Assert.Contains(emerald, P.Inventory.Entities);
+		Assert.False(P.Locations["CastleMusicRoomPuzzle"].EntitiesInLocation.Contains(emerald));
 	}
 
 	// Lets the clock's hands turn for a second in one frame (they turn by the frame time).
@@ -294,10 +328,14 @@ public class CastlePuzzlesTests
 		for (int i = 0; i < 30 && !Animating("CastlePeloisRoomPuzzle", "Open"); i++) WaitForTheHands();
 
 		Assert.True(Animating("CastlePeloisRoomPuzzle", "Open"));
+		Assert.False(Shown("CastlePeloisRoomPuzzle.ClockOpen"));
 		Assert.Equal(135f, (Entity("CastlePeloisRoomPuzzle.SmallCircle").LocationAppearence.Rotation % 360f + 360f) % 360f, 1);	// 90 - 45 * 7
 		Assert.All(Enumerable.Range(0, 8), n => Assert.False(Entity("CastlePeloisRoomPuzzle.Moon" + n + "Glow").LocationAppearence.Enabled));
 		Frames(1);
 		Assert.False(PuzzleUIShown());
+		Frames(31);	// the clock opens
+		Assert.False(Animating("CastlePeloisRoomPuzzle", "Open"));
+		Assert.True(Shown("CastlePeloisRoomPuzzle.ClockOpen"));
 	}
 
 	// The centre of a cell of the throne room's wall grid (7 × 7 cells of 57 × 42 from Wall.Min + (27, 0)).
@@ -311,7 +349,14 @@ public class CastlePuzzlesTests
 	{
 		NewGame();
 		PlaceParts("CastleThroneRoom", "ThroneParts", "Throne", "CastleThroneRoomPuzzle", 260, 190);
+		Assert.True(Animating("CastleThroneRoomPuzzle", "Frame"));	// the frame lifts
+		Assert.True(Shown("CastleThroneRoomPuzzle.FrameLiftArea"));
+		ClickCell(1, 6);	// a right cell, but the frame is still down: no count
+		Assert.False(Shown("CastleThroneRoomPuzzle.Cell01"));
 		Frames(40);
+		Assert.False(Animating("CastleThroneRoomPuzzle", "Frame"));
+		Assert.False(Shown("CastleThroneRoomPuzzle.FrameLiftArea"));
+		Assert.False(Entity("CastleThroneRoomPuzzle.FrameLiftArea").LocationAppearence.Performance.Enabled);
 		Assert.Equal("1", Meta("CastleThroneRoomPuzzle", "PuzzleEnabled"));
 		Assert.Equal("2", Meta("CastleThroneRoomPuzzle", "StartPuzzle"));
 		Assert.True(PuzzleUIShown());
@@ -343,6 +388,10 @@ public class CastlePuzzlesTests
 		Assert.False(PuzzleUIShown());
 		Frames(2);
 		Assert.True(Animating("CastleThroneRoomPuzzle", "Wall"));
+		Assert.True(Shown("CastleThroneRoomPuzzle.Wall"));
+		Frames(31);	// the wall opens
+		Assert.False(Animating("CastleThroneRoomPuzzle", "Wall"));
+		Assert.False(Shown("CastleThroneRoomPuzzle.Wall"));
 
 		// solved: it does not arm again, and a click on the wall is no sixth cell
 		ClickCell(0, 0);
