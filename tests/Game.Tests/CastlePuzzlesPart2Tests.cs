@@ -2,77 +2,24 @@ using System.Linq;
 using HOGFramework.model;
 using UnityEngine;
 using Xunit;
+using static GameScene;
 
 // Issue 10's castle scripts on the shipped data: the piece puzzles (CyralinPuzzle through the torn portrait,
 // the beast chamber's letter and the chapel's window), the rose door, the ballroom gems, the lane's intro and
 // Caprice's cutscene. Points are in the world (= location pixels, y up).
 public class CastlePuzzlesPart2Tests
 {
-	const float FrameTime = 1f / 30f;
-
-	static GameController GC { get { return GameController.Instance; } }
-	static Player P { get { return Player.currentPlayer; } }
-
-	static void Frames(int n)
-	{
-		for (int i = 0; i < n; i++) PlayerLoop.Step(FrameTime);
-	}
-
-	static void Move(Vector2 point)
-	{
-		float scale = CameraController.Instance.GetScale();
-		Vector2 center = CameraController.ViewCenter;
-		Input.SetMousePosition(0.5f * Screen.width + (point.x - center.x) * scale, 0.5f * Screen.height + (point.y - center.y) * scale);
-		Frames(1);
-	}
-
-	static void Press(Vector2 point)
-	{
-		Move(point);
-		Input.SetMouseButton(0, true);
-		Frames(1);
-	}
-
-	static void Release()
-	{
-		Input.SetMouseButton(0, false);
-		Frames(1);
-	}
-
-	static void Click(Vector2 point)
-	{
-		Press(point);
-		Release();
-	}
-
-	static void Drag(Vector2 from, Vector2 to)
-	{
-		Press(from);
-		Move((from + to) * 0.5f);
-		Move(to);
-		Release();
-	}
-
 	static Vector2 Center(Location location, string entity)
 	{
 		return location.Entities[entity].LocationAppearence.Bounds.Center;
 	}
 
-	// A new game at Intro with the tutorial's Key taken (as in GameSceneTests), then at the given location.
+	// A new game at Intro with the tutorial's Key taken, then at the given location.
 	static Location NewGameAt(string locationId)
 	{
-		PlayerLoop.ClearScene();
-		PlayerLoop.Step(FrameTime);
-		Input.SetMouseButton(0, false);
-		Player.RecreateCurrentPlayer();
-		Program.BuildScene("Game");
-		Frames(2);
-		Click(new Vector2(452, 516));
-		Frames(20);
-		Click(new Vector2(100, 100));
-		Frames(20);
-		P.GoToLocation(locationId);
-		Frames(2);
+		NewGame();
+		PickUpKey();
+		GoTo(locationId);
 		return P.Locations[locationId];
 	}
 
@@ -81,11 +28,6 @@ public class CastlePuzzlesPart2Tests
 		Click(Center(P.CurrentLocation, entity));
 		Frames(5);
 		Assert.Equal(locationId, P.CurrentCloseUpLocation.ID);
-	}
-
-	static bool Playing(string clip)
-	{
-		return AudioManager.Instance.GetComponents<AudioSource>().Any(s => s.isPlaying && s.clip != null && s.clip.name == clip);
 	}
 
 	static bool Placed(Entity piece)

@@ -2,101 +2,13 @@ using System.Linq;
 using HOGFramework.model;
 using UnityEngine;
 using Xunit;
+using static GameScene;
 
 // The cave, beach, caravan camp and scary forest scripts on the shipped data (Resources/Game): CaveInterior
 // (cannon-ball scale), its floor-button puzzle, the crab close-up, the caravan-camp intro, the sound garden's
 // gates and notes, and the beast-trap gear train, each reached from Intro through IntroRoad's exit to the cave.
 public class CaveForestBeachTests
 {
-	const float FrameTime = 1f / 30f;
-
-	static GameController GC { get { return GameController.Instance; } }
-	static Player P { get { return Player.currentPlayer; } }
-
-	static void Frames(int n)
-	{
-		for (int i = 0; i < n; i++) PlayerLoop.Step(FrameTime);
-	}
-
-	static void Move(float x, float y)
-	{
-		float scale = CameraController.Instance.GetScale();
-		Vector2 center = CameraController.ViewCenter;
-		Input.SetMousePosition(0.5f * Screen.width + (x - center.x) * scale, 0.5f * Screen.height + (y - center.y) * scale);
-		Frames(1);
-	}
-
-	static void Press(float x, float y)
-	{
-		Move(x, y);
-		Input.SetMouseButton(0, true);
-		Frames(1);
-	}
-
-	static void Release()
-	{
-		Input.SetMouseButton(0, false);
-		Frames(1);
-	}
-
-	static void Click(float x, float y)
-	{
-		Press(x, y);
-		Release();
-	}
-
-	static void Click(string entityId)
-	{
-		Vector2 center = GC.GetEntityCenter(Entity(entityId));
-		Click(center.x, center.y);
-		Frames(5);
-	}
-
-	static void Drag(float x, float y, float toX, float toY)
-	{
-		Press(x, y);
-		Move(0.5f * (x + toX), 0.5f * (y + toY));
-		Move(toX, toY);
-		Release();
-	}
-
-	static Entity Entity(string id)
-	{
-		string[] parts = id.Split('.');
-		return P.Locations[parts[0]].Entities[parts[1]];
-	}
-
-	static string HintText()
-	{
-		return GC.IsHintVisible() ? GC.transform.Find("HintLine").GetComponent<HintLine>().Text : null;
-	}
-
-	static bool Playing(string clipName)
-	{
-		return AudioManager.Instance.GetComponents<AudioSource>().Any(s => s.isPlaying && s.clip != null && s.clip.name == clipName);
-	}
-
-	// A new game, the tutorial's Key picked up, at Intro.
-	static void NewGame()
-	{
-		PlayerLoop.ClearScene();
-		PlayerLoop.Step(FrameTime);
-		Input.SetMouseButton(0, false);
-		Player.RecreateCurrentPlayer();
-		Program.BuildScene("Game");
-		Frames(2);
-		Click(452, 516);	// the Key
-		Frames(20);
-		Click(100, 100);	// its announcer
-		Frames(20);
-	}
-
-	static void GoTo(string locationId)
-	{
-		P.GoToLocation(locationId);
-		Frames(5);
-	}
-
 	// An entity picked up to the inventory, its announcer clicked away.
 	static void PickUp(string entityId)
 	{
@@ -121,6 +33,7 @@ public class CaveForestBeachTests
 	static void ToCave()
 	{
 		NewGame();
+		PickUpKey();
 		Click(900, 350);	// Intro's exit to IntroRoad
 		Frames(5);
 		Click("IntroRoad.ToCaveInterior");
@@ -259,6 +172,7 @@ public class CaveForestBeachTests
 	public void TheCaravanCampIntroPlaysChapterOneAndGoesOnToTheCampWithTheCylinder()
 	{
 		NewGame();
+		PickUpKey();
 		GoTo("CaravanCampIntro");
 		Assert.Equal(1, P.CurrentChapter);
 		Assert.False(Cutscene.IsFinished());
@@ -276,6 +190,7 @@ public class CaveForestBeachTests
 	public void TheGatesLightWhenTheDisksAreTurnedAndSwapped()
 	{
 		NewGame();
+		PickUpKey();
 		GoTo("ScaryForest");
 		Click("ScaryForest.ToGates");
 		Assert.Equal("ScaryForestSoundGardenGatesPuzzle", P.CurrentLocation.ID);
@@ -302,6 +217,7 @@ public class CaveForestBeachTests
 	public void TheHarpNotesSlidToTheirHeightsPlayTheTune()
 	{
 		NewGame();
+		PickUpKey();
 		GoTo("ScaryForest");
 		Click("ScaryForest.ToHarps");
 		Assert.Equal("ScaryForestSoundGardenPuzzle", P.CurrentLocation.ID);
@@ -323,6 +239,7 @@ public class CaveForestBeachTests
 	public void TheTrapPartsPlacedOpenTheGearTrainPuzzle()
 	{
 		NewGame();
+		PickUpKey();
 		GoTo("ScaryForest");
 		PickUp("ScaryForest.TrapParts");
 		Click("ScaryForest.Trap");
@@ -340,6 +257,7 @@ public class CaveForestBeachTests
 	public void AJammedGearTrainDoesNotTurnAndAFreeOneTurnsTheGoldGear()
 	{
 		NewGame();
+		PickUpKey();
 		GoTo("ForestBeastTrap_Puzzle");
 		LocationVC vc = GC.GetTopmostLocationVC();
 		Drag(846, 271, 447, 373);	// Gear03 between the gold gears

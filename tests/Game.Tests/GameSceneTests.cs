@@ -5,99 +5,19 @@ using HOGFramework;
 using HOGFramework.model;
 using UnityEngine;
 using Xunit;
+using static GameScene;
 
 // The game scene (Program.BuildScene("Game")) on the shipped data in Resources/Game: Intro (Key, Well,
 // exit to IntroRoad), IntroRoad (Signpost, exits), Hall (Coin, Gem, Door, Baron, Ghost, Mirror, Chest
 // close-up), Study (hidden-object list), Cellar (FROG). Points are in the world (= location pixels, y up).
 public class GameSceneTests
 {
-	const float FrameTime = 1f / 30f;
-
-	static GameController GC { get { return GameController.Instance; } }
-	static Player P { get { return Player.currentPlayer; } }
-
-	static void Frames(int n)
-	{
-		for (int i = 0; i < n; i++) PlayerLoop.Step(FrameTime);
-	}
-
-	// Moves the mouse to a world point, whatever the screen's size (the player's full-screen option sets it).
-	static void Move(float x, float y)
-	{
-		float scale = CameraController.Instance.GetScale();
-		Vector2 center = CameraController.ViewCenter;
-		Input.SetMousePosition(0.5f * Screen.width + (x - center.x) * scale, 0.5f * Screen.height + (y - center.y) * scale);
-		Frames(1);
-	}
-
-	static void Click(float x, float y)
-	{
-		Move(x, y);
-		Input.SetMouseButton(0, true);
-		Frames(1);
-		Input.SetMouseButton(0, false);
-		Frames(1);
-	}
-
-	static void Click(Widget widget)
-	{
-		Vector2 center = widget.WorldBoundsStatic.Center;
-		Click(center.x, center.y);
-	}
-
-	static void Key(KeyCode key)
-	{
-		Input.SetKey(key, true);
-		Frames(1);
-		Input.SetKey(key, false);
-		Frames(1);
-	}
-
-	// A new game (as the main menu starts it: the player keeps the difficulty) in a fresh game scene, at Intro.
-	static void NewGame(Player.DifficultyMode difficulty = Player.DifficultyMode.Casual)
-	{
-		PlayerLoop.ClearScene();
-		PlayerLoop.Step(FrameTime);
-		Input.SetMouseButton(0, false);
-		Player.currentPlayer.Difficulty = difficulty;
-		Player.RecreateCurrentPlayer();
-		Program.BuildScene("Game");
-		Frames(2);
-	}
-
-	// The tutorial's one step: the Key, which goes to the inventory once its announcer is clicked away.
-	static void PickUpKey()
-	{
-		Click(452, 516);
-		Frames(20);
-		Click(100, 100);
-		Frames(20);
-	}
-
-	static void GoTo(string locationId)
-	{
-		P.GoToLocation(locationId);
-		Frames(2);
-	}
-
 	// Opens the sliding inventory and puts its first item on the cursor.
 	static void TakeFirstInventoryItem()
 	{
 		Move(300, 15);
 		Frames(30);
 		Click(GC.hud.GetWidgetByPath("InvArea/Inv/Obj01"));
-	}
-
-	static Entity Entity(string id)
-	{
-		string[] parts = id.Split('.');
-		return P.Locations[parts[0]].Entities[parts[1]];
-	}
-
-	// The hint line's text while it shows, else null.
-	static string HintText()
-	{
-		return GC.IsHintVisible() ? GC.transform.Find("HintLine").GetComponent<HintLine>().Text : null;
 	}
 
 	static T Child<T>(Component parent) where T : Component

@@ -3,6 +3,7 @@ using HOGFramework;
 using HOGFramework.model;
 using UnityEngine;
 using Xunit;
+using static GameScene;
 
 // The town, the lair and Fouquet's salon on the shipped data: Town (reached from IntroRoad) leads to
 // Raphael's kitchen (the pie), the dressing room (the disguise), the tavern box (a close-up), the salon
@@ -10,40 +11,8 @@ using Xunit;
 // Points are in the world (= location pixels, y up).
 public class TownLairSalonTests
 {
-	const float FrameTime = 1f / 30f;
-
-	static GameController GC { get { return GameController.Instance; } }
-	static Player P { get { return Player.currentPlayer; } }
-
-	static void Frames(int n)
-	{
-		for (int i = 0; i < n; i++) PlayerLoop.Step(FrameTime);
-	}
-
-	static void Move(float x, float y)
-	{
-		float scale = CameraController.Instance.GetScale();
-		Vector2 center = CameraController.ViewCenter;
-		Input.SetMousePosition(0.5f * Screen.width + (x - center.x) * scale, 0.5f * Screen.height + (y - center.y) * scale);
-		Frames(1);
-	}
-
-	static void Click(float x, float y)
-	{
-		Move(x, y);
-		Input.SetMouseButton(0, true);
-		Frames(1);
-		Input.SetMouseButton(0, false);
-		Frames(1);
-	}
-
-	static void Click(Widget widget)
-	{
-		Vector2 center = widget.WorldBoundsStatic.Center;
-		Click(center.x, center.y);
-	}
-
-	// Presses on one point, moves to another and lets go there.
+	// Presses on one point, moves to another and lets go there (straight there, two frames after: this file's
+	// own, not GameScene.Drag, which moves half way first).
 	static void Drag(float x0, float y0, float x1, float y1)
 	{
 		Move(x0, y0);
@@ -61,47 +30,9 @@ public class TownLairSalonTests
 		Frames(1);
 	}
 
-	// A new game in a fresh game scene, with the tutorial's Key picked up, at Intro.
-	static void NewGame()
-	{
-		PlayerLoop.ClearScene();
-		PlayerLoop.Step(FrameTime);
-		Input.SetMouseButton(0, false);
-		Player.RecreateCurrentPlayer();
-		Program.BuildScene("Game");
-		Frames(2);
-		Click(452, 516);	// the Key
-		Frames(20);
-		Click(100, 100);	// its announcer
-		Frames(20);
-	}
-
-	static void GoTo(string locationId)
-	{
-		P.GoToLocation(locationId);
-		Frames(2);
-	}
-
-	static Entity Entity(string id)
-	{
-		string[] parts = id.Split('.');
-		return P.Locations[parts[0]].Entities[parts[1]];
-	}
-
-	static string Meta(string location, string name)
-	{
-		string value;
-		return P.Locations[location].MetaProperties.TryGetValue(name, out value) ? value : null;
-	}
-
 	static bool Shown(string id) { return Entity(id).LocationAppearence.Enabled; }
 
 	static bool Active(string id) { return Entity(id).LocationAppearence.Performance.Enabled; }
-
-	static bool SoundPlays(string name)
-	{
-		return AudioManager.Instance.GetComponents<AudioSource>().Any(s => s.isPlaying && s.clip != null && s.clip.name == name);
-	}
 
 	static bool PuzzleUIShown() { return (GC.GetTopmostLocationVC() as PuzzleVC).PuzzleUIEnabled; }
 
@@ -129,6 +60,7 @@ public class TownLairSalonTests
 	public void ThePieIsBakedFromTheRoadInRaphaelsKitchen()
 	{
 		NewGame();
+		PickUpKey();
 		Click(900, 350);	// Intro → IntroRoad
 		Frames(5);
 		Click(570, 80);		// IntroRoad → Town
@@ -174,6 +106,7 @@ public class TownLairSalonTests
 	public void TheTavernBoxStaysShutUntilTheLetterIsRead()
 	{
 		NewGame();
+		PickUpKey();
 		GoTo("Town");
 		Click(470, 260);	// the tavern box
 		Frames(5);
@@ -191,6 +124,7 @@ public class TownLairSalonTests
 	public void TheTavernBoxOpensToItsCombination()
 	{
 		NewGame();
+		PickUpKey();
 		P.Locations["TownTavernBackRoomPuzzle"].MetaProperties["PuzzleEnabled"] = "1";	// as the beast chamber's letter sets it
 		GoTo("Town");
 		Click(470, 260);
@@ -225,6 +159,7 @@ public class TownLairSalonTests
 	public void TheDisguiseIsMadeOfFourItemsOnTheMannequin()
 	{
 		NewGame();
+		PickUpKey();
 		GoTo("TownTheaterDressingRoom");
 		string[] items = { "ItemNeclace", "ItemCloak", "ItemEyepatch", "ItemSash" };
 		for (int i = 0; i < 4; i++)
@@ -258,6 +193,7 @@ public class TownLairSalonTests
 	public void TheCylinderWheelsOpenTheCylinderAndItsPoemEnablesTheElementBox()
 	{
 		NewGame();
+		PickUpKey();
 		GoTo("FouquetsSalon");
 		Click(360, 330);	// the cylinder
 		Frames(5);
@@ -272,7 +208,7 @@ public class TownLairSalonTests
 		foreach (int wheel in new[] { 0, 2, 0, 0 })
 		{
 			Click(wheels[wheel].x, wheels[wheel].y);
-			Assert.True(SoundPlays("Rotate"));
+			Assert.True(Playing("Rotate"));
 			Frames(30);
 		}
 		Assert.Null(Meta("Fouquets_CylinderPuzzlePopUp", "PuzzleSolved"));
@@ -281,7 +217,7 @@ public class TownLairSalonTests
 		Until(() => Meta("Fouquets_CylinderPuzzlePopUp", "PuzzleSolved") != null);
 
 		Assert.Equal("1", Meta("Fouquets_CylinderPuzzlePopUp", "PuzzleSolved"));
-		Assert.True(SoundPlays("REWARD_ITEM_CONGRATULATIONS_POPUP_2"));
+		Assert.True(Playing("REWARD_ITEM_CONGRATULATIONS_POPUP_2"));
 		Assert.All(Enumerable.Range(1, 6), i => Assert.True(Shown("Fouquets_CylinderPuzzlePopUp.Glow0" + i)));
 		Assert.Equal(new Vector2(509, 216), Entity("Fouquets_CylinderPuzzlePopUp.06").LocationAppearence.Bounds.Center);
 		Assert.False(PuzzleUIShown());
@@ -300,6 +236,7 @@ public class TownLairSalonTests
 	public void TheElementKnobsGoBackOnAWrongSpotAndOpenTheBoxOnTheRightOnes()
 	{
 		NewGame();
+		PickUpKey();
 		GoTo("FouquetsSalon");
 		Click(730, 350);	// the element box
 		Frames(5);
@@ -311,9 +248,9 @@ public class TownLairSalonTests
 		Drag(325, 531, 325, 313);	// Btn01 up: right
 		Assert.Equal(293, Entity("FouquetsSalonPuzzle.Btn01").LocationAppearence.Bounds.Min.y);
 		Assert.Equal(231, Entity("FouquetsSalonPuzzle.Spring01").LocationAppearence.Bounds.Size.y, 3);
-		Assert.True(SoundPlays("BoxPuzzle_CorrectPosition"));
+		Assert.True(Playing("BoxPuzzle_CorrectPosition"));
 		Drag(440, 531, 440, 313);	// Btn02 up: wrong, all go back
-		Assert.True(SoundPlays("BoxPuzzle_WrongUseAllGoBack"));
+		Assert.True(Playing("BoxPuzzle_WrongUseAllGoBack"));
 		Assert.Equal(511, Entity("FouquetsSalonPuzzle.Btn01").LocationAppearence.Bounds.Min.y);
 		Assert.Equal(511, Entity("FouquetsSalonPuzzle.Btn02").LocationAppearence.Bounds.Min.y);
 
@@ -329,7 +266,7 @@ public class TownLairSalonTests
 		Until(() => Meta("FouquetsSalonPuzzle", "PuzzleFinished") != null);
 
 		Assert.Equal("1", Meta("FouquetsSalonPuzzle", "PuzzleFinished"));
-		Assert.True(SoundPlays("REWARD_ITEM_CONGRATULATIONS_POPUP_2"));
+		Assert.True(Playing("REWARD_ITEM_CONGRATULATIONS_POPUP_2"));
 		Assert.Equal(402, Entity("FouquetsSalonPuzzle.Btn02").LocationAppearence.Bounds.Min.y);
 		Assert.All(Enumerable.Range(1, 4), i => Assert.False(Active("FouquetsSalonPuzzle.Btn0" + i)));
 		Assert.True(Plays("FinishPuzzle"));
@@ -340,6 +277,7 @@ public class TownLairSalonTests
 	public void TheSkullsRouteTheBeamsAndOpenTheWayToTheInnerSanctum()
 	{
 		NewGame();
+		PickUpKey();
 		GoTo("Town");
 		Click(830, 260);	// Town → the lair
 		Frames(5);

@@ -6,6 +6,7 @@ using HOGFramework.model;
 using UnityEditor.AssetImporters;
 using UnityEngine;
 using Xunit;
+using static GameScene;
 
 // Widgets, windows, audio, cursor and camera (issue 5), through the stand-in's frames and Input.
 // Points are given in a window root's space (a .wgt's own pixels; the root sits at world (-128, -24)) and
@@ -16,13 +17,6 @@ using Xunit;
 // BtnLeft 400..450, Volume 460..820, BtnRight 830..880; BtnOk 400..600 x 164..214.
 public class WidgetTests
 {
-	const float FrameTime = 1f / 30f;
-
-	static void Frames(int n = 1)
-	{
-		for (int i = 0; i < n; i++) PlayerLoop.Step(FrameTime);
-	}
-
 	// The mouse over a window root's point (x, y).
 	static void MoveTo(float x, float y)
 	{
@@ -31,6 +25,7 @@ public class WidgetTests
 		Input.SetMousePosition(0.5f * Screen.width + (x - 128 - 512) * scale, 0.5f * Screen.height + (y - 24 - 360) * scale);
 	}
 
+	// A click at a window root's point (this file's own: GameScene's Click takes a location's world point).
 	static void Click(float x, float y)
 	{
 		MoveTo(x, y);
