@@ -5,6 +5,7 @@ using HOGFramework.model.entity.inputbehaviour;
 using HOGFramework.model.scenario.reaction;
 using UnityEngine;
 using Xunit;
+using static GameScene;
 
 // The castle's first puzzles on the shipped data: the main hall (reached from IntroRoad) leads to the
 // library, music room, Pelois' room, throne room, treasure room and the gallery (CastleMainHallTop);
@@ -12,78 +13,6 @@ using Xunit;
 // used on the puzzle's slot. Points are in the world (= location pixels, y up).
 public class CastlePuzzlesTests
 {
-	const float FrameTime = 1f / 30f;
-
-	static GameController GC { get { return GameController.Instance; } }
-	static Player P { get { return Player.currentPlayer; } }
-
-	static void Frames(int n)
-	{
-		for (int i = 0; i < n; i++) PlayerLoop.Step(FrameTime);
-	}
-
-	static void Move(float x, float y)
-	{
-		float scale = CameraController.Instance.GetScale();
-		Vector2 center = CameraController.ViewCenter;
-		Input.SetMousePosition(0.5f * Screen.width + (x - center.x) * scale, 0.5f * Screen.height + (y - center.y) * scale);
-		Frames(1);
-	}
-
-	// Presses the mouse at a point, keeps it down for some frames, and lets it go.
-	static void Click(float x, float y, int held = 1)
-	{
-		Move(x, y);
-		Input.SetMouseButton(0, true);
-		Frames(held);
-		Input.SetMouseButton(0, false);
-		Frames(1);
-	}
-
-	static void Click(Widget widget)
-	{
-		Vector2 center = widget.WorldBoundsStatic.Center;
-		Click(center.x, center.y);
-	}
-
-	// A new game at Intro with the tutorial's Key picked up (the tutorial keeps the first clicks).
-	static void NewGame()
-	{
-		PlayerLoop.ClearScene();
-		PlayerLoop.Step(FrameTime);
-		Input.SetMouseButton(0, false);
-		Player.RecreateCurrentPlayer();
-		Program.BuildScene("Game");
-		Frames(2);
-		Click(452, 516);
-		Frames(20);
-		Click(100, 100);
-		Frames(20);
-	}
-
-	static void GoTo(string locationId)
-	{
-		P.GoToLocation(locationId);
-		Frames(5);
-	}
-
-	static Entity Entity(string id)
-	{
-		string[] parts = id.Split('.');
-		return P.Locations[parts[0]].Entities[parts[1]];
-	}
-
-	static string Meta(string locationId, string name)
-	{
-		string value;
-		return P.Locations[locationId].MetaProperties.TryGetValue(name, out value) ? value : null;
-	}
-
-	static bool Playing(string clipName)
-	{
-		return AudioManager.Instance.GetComponents<AudioSource>().Any(s => s.clip != null && s.clip.name == clipName);
-	}
-
 	static bool Animating(string locationId, string animationId)
 	{
 		return P.Locations[locationId].ActiveAnimations.animations.ContainsKey(animationId);
@@ -107,10 +36,13 @@ public class CastlePuzzlesTests
 			(Shown(string.Format("CastleMainHallTopPuzzle.PicA{0:00}", i)) ? "A" : "") + (Shown(string.Format("CastleMainHallTopPuzzle.PicB{0:00}", i)) ? "B" : "")));
 	}
 
+	// Presses the mouse at the centre of an entity's bounds, keeps it down for some frames, and lets it go
+	// (not GameScene.Click(entityId), which clicks where the game finds the entity and runs 5 frames after).
 	static void ClickCenter(string entityId, int held = 1)
 	{
-		Vector2 center = Entity(entityId).LocationAppearence.Bounds.Center;
-		Click(center.x, center.y, held);
+		Press(Entity(entityId).LocationAppearence.Bounds.Center);	// down for one frame
+		Frames(held - 1);
+		Release();
 	}
 
 	// In the room: picks up the puzzle's parts (an inventory item), opens the close-up and uses the
@@ -118,6 +50,7 @@ public class CastlePuzzlesTests
 	static void PlaceParts(string room, string item, string opener, string puzzle, float x, float y)
 	{
 		GoTo(room);
+		Frames(3);
 		ClickCenter(room + "." + item);
 		Frames(20);
 		Click(100, 100);	// the announcer
@@ -139,7 +72,9 @@ public class CastlePuzzlesTests
 	public void TheCastleIsReachedFromTheRoadAndItsExitsLeadToItsRooms()
 	{
 		NewGame();
+		PickUpKey();
 		GoTo("IntroRoad");
+		Frames(3);
 
 		Click(90, 135);	// ToCastleMainHall, above the HUD
 		Frames(5);
@@ -159,6 +94,7 @@ public class CastlePuzzlesTests
 	public void TheBooksSwappedIntoOrderFinishTheBookshelfAndOpenThePassage()
 	{
 		NewGame();
+		PickUpKey();
 		PlaceParts("CastleLibrary", "Books", "Bookshelf", "CastleLibraryBookshelfPuzzle", 495, 340);
 		Assert.Equal("1", Meta("CastleLibraryBookshelfPuzzle", "PuzzleEnabled"));
 		Assert.False(Entity("CastleLibraryBookshelfPuzzle.BooksArea").LocationAppearence.Enabled);
@@ -187,8 +123,10 @@ public class CastlePuzzlesTests
 	public void ThePicturesTurnedToTheShipsEndTheGame()
 	{
 		NewGame();
+		PickUpKey();
 		Application.SceneLoader = Program.BuildScene;
 		GoTo("CastleMainHallTop");
+		Frames(3);
 		ClickCenter("CastleMainHallTop.Pictures");
 		Frames(5);
 		Assert.Equal("CastleMainHallTopPuzzle", P.CurrentCloseUpLocation.ID);
@@ -222,6 +160,7 @@ public class CastlePuzzlesTests
 	public void TheCrankedOrganPlaysFACEAndGivesTheEmerald()
 	{
 		NewGame();
+		PickUpKey();
 		PlaceParts("CastleMusicRoom", "OrganParts", "Organ", "CastleMusicRoomPuzzle", 500, 370);
 		Frames(2);
 		Assert.True(PuzzleUIShown());
@@ -298,6 +237,7 @@ public class CastlePuzzlesTests
 	public void TheMoonsInOppositePairsStopTheClockAndOpenIt()
 	{
 		NewGame();
+		PickUpKey();
 		PlaceParts("CastlePeloisRoom", "Moons", "Clock", "CastlePeloisRoomPuzzle", 508, 421);
 		Frames(2);
 		Assert.True(PuzzleUIShown());
@@ -308,13 +248,10 @@ public class CastlePuzzlesTests
 
 		// a wrong first moon (a side one) lights red while pressed and clears on release
 		Entity glow1 = Entity("CastlePeloisRoomPuzzle.Moon1Glow");
-		Move(Entity("CastlePeloisRoomPuzzle.Moon1").LocationAppearence.Bounds.Center.x, Entity("CastlePeloisRoomPuzzle.Moon1").LocationAppearence.Bounds.Center.y);
-		Input.SetMouseButton(0, true);
-		Frames(1);
+		Press(Entity("CastlePeloisRoomPuzzle.Moon1").LocationAppearence.Bounds.Center);
 		Assert.True(glow1.LocationAppearence.Enabled);
 		Assert.Equal("Game/CastlePeloisRoomPuzzle/GlowRed.ani", glow1.LocationAppearence.GraphicsURL);
-		Input.SetMouseButton(0, false);
-		Frames(1);
+		Release();
 		Assert.False(glow1.LocationAppearence.Enabled);
 
 		int[] moons = { 0, 4, 2, 6, 1, 5, 3, 7 };
@@ -348,6 +285,7 @@ public class CastlePuzzlesTests
 	public void TheFiveRightCellsOfTheThroneWallOpenItOnce()
 	{
 		NewGame();
+		PickUpKey();
 		PlaceParts("CastleThroneRoom", "ThroneParts", "Throne", "CastleThroneRoomPuzzle", 260, 190);
 		Assert.True(Animating("CastleThroneRoomPuzzle", "Frame"));	// the frame lifts
 		Assert.True(Shown("CastleThroneRoomPuzzle.FrameLiftArea"));
@@ -405,7 +343,9 @@ public class CastlePuzzlesTests
 	public void TheGemsSwappedAcrossOpenTheChest()
 	{
 		NewGame();
+		PickUpKey();
 		GoTo("CastleTreasureRoom");
+		Frames(3);
 		ClickCenter("CastleTreasureRoom.Chest");
 		Frames(5);
 		Assert.Equal("CastleTreasureRoomChestPopUp", P.CurrentCloseUpLocation.ID);
