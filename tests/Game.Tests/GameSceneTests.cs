@@ -186,7 +186,7 @@ public class GameSceneTests
 		Click(610, 450);	// the Baron under the close-up: the close-up keeps the click
 		Frames(5);
 		Assert.Equal("HallChest", P.CurrentCloseUpLocation.ID);
-		Assert.Null(SpeechBubble.Instance);
+		Assert.True(SpeechBubble.Instance == null);
 
 		Click(100, 650);	// outside the close-up
 		Frames(5);
@@ -287,7 +287,7 @@ public class GameSceneTests
 		Assert.True(Cutscene.IsFinished());
 		Assert.True(GC.hud.ControlsContainer.Active);
 		Assert.True(P.CurrentLocation.LocationScript.MainChannel.IsEmpty());
-		Assert.Null(IngameMenu.Instance);
+		Assert.True(IngameMenu.Instance == null);
 	}
 
 	[Fact]
@@ -308,7 +308,7 @@ public class GameSceneTests
 		Assert.Contains("Beware of the ghost.", (text as Label).Text);
 		Click(SpeechBubble.Instance["Speech/SpeechBubble/BtnNext"]);
 		Frames(5);
-		Assert.Null(SpeechBubble.Instance);
+		Assert.True(SpeechBubble.Instance == null);
 
 		Assert.True(ghost.LocationAppearence.Enabled);
 		Assert.True(ghost.LocationAppearence.Color.a < 1f);
