@@ -476,6 +476,11 @@ public class GameController : CustomMonoBehaviour
 		if (ScenarioVC.Instance == null)
 			gameObject.AddComponent<ScenarioVC>();
 
+		// the scene's AudioManager starts at its defaults: the player's volumes, as the options set them
+		AudioManager.Instance.SoundVolume = Player.currentPlayer.SoundVolume;
+		AudioManager.Instance.MusicVolume = Player.currentPlayer.MusicVolume;
+		AudioManager.Instance.DialogueVolume = Player.currentPlayer.DialogueVolume;
+
 		cursorController = FindObjectOfType(typeof(CursorController)) as CursorController;
 		CursorContainer = new GameObject("Cursor Container").AddComponent<CursorContainer>();
 		CursorContainer.CursorController = cursorController;
