@@ -1,4 +1,3 @@
-using System;
 using CustomCollections;
 using LitJson;
 
@@ -10,13 +9,7 @@ namespace HOGFramework.model.scenario {
     public abstract class ScenarioAction {
 
         public static ScenarioAction CreateFromJson(JsonData data, IImmutableDictionary<string, Location> locationResolver) {
-            var typeName = typeof(ScenarioAction).Namespace + ".action." + data["Type"].ToString();
-            var type = typeof(ScenarioAction).Assembly.GetType(typeName);
-            if (type == null || !typeof(ScenarioAction).IsAssignableFrom(type)) {
-                throw new Exception(string.Format("Unknown scenario action \"{0}\"", data["Type"]));
-            }
-
-            var action = (ScenarioAction)Activator.CreateInstance(type);
+            var action = ScenarioFactory.Create<ScenarioAction>(data, "action");
             action.LoadFromJson(data, locationResolver);
             return action;
         }

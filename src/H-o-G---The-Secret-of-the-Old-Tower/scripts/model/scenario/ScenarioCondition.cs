@@ -1,4 +1,3 @@
-using System;
 using CustomCollections;
 using LitJson;
 
@@ -11,13 +10,7 @@ namespace HOGFramework.model.scenario {
         private List<ScenarioReaction> failReactions = new List<ScenarioReaction>();
 
         public static ScenarioCondition CreateFromJson(JsonData data, IImmutableDictionary<string, Location> locationResolver) {
-            var typeName = typeof(ScenarioCondition).Namespace + ".condition." + data["Type"].ToString();
-            var type = typeof(ScenarioCondition).Assembly.GetType(typeName);
-            if (type == null || !typeof(ScenarioCondition).IsAssignableFrom(type)) {
-                throw new Exception(string.Format("Unknown scenario condition \"{0}\"", data["Type"]));
-            }
-
-            var condition = (ScenarioCondition)Activator.CreateInstance(type);
+            var condition = ScenarioFactory.Create<ScenarioCondition>(data, "condition");
             condition.LoadFromJson(data, locationResolver);
             return condition;
         }

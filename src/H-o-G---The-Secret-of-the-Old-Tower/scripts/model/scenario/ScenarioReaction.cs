@@ -1,4 +1,3 @@
-using System;
 using CustomCollections;
 using LitJson;
 
@@ -9,13 +8,7 @@ namespace HOGFramework.model.scenario {
     public abstract class ScenarioReaction {
 
         public static ScenarioReaction CreateFromJson(JsonData data, IImmutableDictionary<string, Location> locationResolver) {
-            var typeName = typeof(ScenarioReaction).Namespace + ".reaction." + data["Type"].ToString();
-            var type = typeof(ScenarioReaction).Assembly.GetType(typeName);
-            if (type == null || !typeof(ScenarioReaction).IsAssignableFrom(type)) {
-                throw new Exception(string.Format("Unknown scenario reaction \"{0}\"", data["Type"]));
-            }
-
-            var reaction = (ScenarioReaction)Activator.CreateInstance(type);
+            var reaction = ScenarioFactory.Create<ScenarioReaction>(data, "reaction");
             reaction.LoadFromJson(data, locationResolver);
             return reaction;
         }
