@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
 using System.Xml.Linq;
 using HOGFramework.model;
 using UnityEngine;
@@ -32,7 +33,8 @@ public class EditorToolsTests
 				""Performance"": {""InputBehaviours"": [{""Type"": ""Pickable"", ""GfxURL"": ""Game/Crypt/Skull Picked.png""}]}},
 				""InventoryAppearence"": {""GfxURL"": ""Game/Crypt/SkullInv.png""}},
 			{""ID"": ""Candle"", ""LocationAppearence"": {""GfxURL"": ""Game/Crypt/Candle.ani""}},
-			{""ID"": ""Bone"", ""LocationAppearence"": {""GfxURL"": ""UI/Bone.png""}}]}");
+			{""ID"": ""Bone"", ""Caption"": ""Old bone"", ""LocationAppearence"": {""GfxURL"": ""UI/Bone.png""}},
+			{""ID"": ""Bat"", ""LocationAppearence"": {""GfxURL"": ""GameExtra/Bat.png""}}]}");
 		Write(p, R + "Game/Scenario.txt", @"{""Items"": [
 			{""Action"": {""Type"": ""MouseDown"", ""Entity"": ""Crypt.Skull""},
 				""Condition"": {""Type"": ""PickedUp"", ""Entity"": ""Intro.Lamp"", ""FailReactions"": [{""Type"": ""Think"", ""Thought"": ""Too dark.""}]},
@@ -58,6 +60,7 @@ public class EditorToolsTests
 			"Creak.ogg", "Theme.ogg", "Shared.png", "Unused.png", "Icon.png", "Bell.ogg" })
 			Write(p, R + "Game/Crypt/" + file, "data");
 		Write(p, R + "UI/Bone.png", "data");
+		Write(p, R + "GameExtra/Bat.png", "data");
 		Write(p, "Assets/Game/Riddle.cs", "class Riddle { string a = \"$Pull the lever$\", b = \"$Costs 5$$$\", c = \"plain\"; }");
 		Write(p, "Assets/Scripts/Model/location/objective/EntityListObjective.cs", "class E { string a = \"$Take a look here$\"; }");
 		Write(p, "Assets/Scripts/Model/location/objective/FROGObjective.cs", "class F { }");
@@ -87,7 +90,8 @@ public class EditorToolsTests
 	{
 		string project = MakeProject();
 		try {
-			RunInProject(project, "HOG/Second Hour/Extract");
+			// A file outside Game/ whose path starts with it must not make the extractor walk up forever.
+			Assert.True(Task.Run(() => RunInProject(project, "HOG/Second Hour/Extract")).Wait(TimeSpan.FromMinutes(1)));
 
 			// Used only by Crypt (directly, through its animation, or by the scenario) and in Game/Crypt/: moved.
 			var expected = new[] { "Skull.png", "Skull\\ Picked.png", "SkullInv.png", "Flame.png", "Crackle.ogg", "Wind.ogg",
@@ -95,7 +99,7 @@ public class EditorToolsTests
 				.SelectMany(f => new[] { f, f + ".meta" })
 				.Select(f => string.Format("git mv Assets/Resources/Game/Crypt/{0} Assets/Bundles/Generic.2/Game/Crypt/{0}", f));
 			// Not moved: Shared.png (Intro uses it), Unused.png (no user), Icon.png (a widget uses it), Bell.ogg (played
-			// in Intro) and UI/Bone.png (outside Crypt's folder).
+			// in Intro), UI/Bone.png and GameExtra/Bat.png (outside Crypt's folder).
 			Assert.Equal(expected.Order(), File.ReadAllLines(Path.Combine(project, "SecondHour.txt")).Order());
 			Assert.True(Directory.Exists(Path.Combine(project, "Assets/Bundles/Generic.2/Game/Crypt")));
 		} finally {
@@ -113,16 +117,17 @@ public class EditorToolsTests
 			var items = XDocument.Load(Path.Combine(project, "textresources.csv")).Root.Elements("Item")
 				.Select(i => (Original: i.Element("Original").Value, Translation: i.Element("Translation").Value)).ToList();
 			var originals = items.Select(i => i.Original).ToList();
+			// Each original is what Translator looks up: the text inside $...$, with an entity caption's hint.
 			foreach (string text in new[] { "Pull the lever", "Costs 5$", "Take a look here", "I should go there", "New game",
-				"Dust falls.", "#O#Lamp", "Light me", "Burn", "Crypt door", "Your name" })
+				"Dust falls.", "Lamp", "#O#Old bone", "Light me", "Burn", "Crypt door", "Your name",
+				"Gate", "Crypt", "Too dark.", "Who goes there?", "Find the bones.", "The crypt is cold." })
 				Assert.Contains(text, originals);
-			foreach (string text in new[] { "Gate", "Crypt", "Too dark.", "Who goes there?", "Find the bones.", "The crypt is cold." })
-				Assert.Contains(originals, o => o.Trim('$') == text);
+			Assert.DoesNotContain(originals, o => o.Contains('$') && o != "Costs 5$");
 			Assert.Single(originals, "Pull the lever");
 			Assert.DoesNotContain("Not a game text", originals);
 			Assert.DoesNotContain("plain", originals);
 			Assert.DoesNotContain(originals, o => o.Trim().Length == 0);
-			Assert.Equal("Lamp", items.Single(i => i.Original == "#O#Lamp").Translation);
+			Assert.Equal("Old bone", items.Single(i => i.Original == "#O#Old bone").Translation);
 		} finally {
 			Directory.Delete(project, true);
 		}

@@ -451,7 +451,7 @@ namespace Utilities.SecondHourExtractor
           if (isRemovable)
           {
             string directory = url;
-            while (url.StartsWith("Assets/Resources/Game") &&
+            while (directory.StartsWith("Assets/Resources/Game") &&
                    Path.GetDirectoryName(directory) != "Assets/Resources/Game")
               directory = Path.GetDirectoryName(directory);
             

@@ -18,32 +18,35 @@ namespace Utilities.TextExtractor {
 
 		static readonly Regex codeRegex = new Regex(@"\$(([^$]|\$\$)*)\$");
 
-		static string[] ExtractFromCodeFile(string fileUrl) {
+		// The texts inside $...$, as Translator looks them up.
+		static string[] ExtractFromText(string fileString) {
 			List<string> result = new List<string>();
 
-			Debug.Log(string.Format("Extracting text resources from: {0}", fileUrl));
+			Match match = codeRegex.Match(fileString);
 
-			using (TextReader fileStream = new StreamReader(fileUrl)) {
-				string fileString = fileStream.ReadToEnd();
+			while (match.Success) {
+				if (match.Groups.Count == 3) {
+					Group textGroup = match.Groups[1];  // Vital: 0 matches the whole match, not the group itself!
 
-				Match match = codeRegex.Match(fileString);
+					if (textGroup.Captures.Count == 1)
+						result.Add(textGroup.Captures[0].Value.Replace(@"$$", @"$"));
+					else
+						Debug.LogWarning("textGroup.Captures.Count != 1");
+				} else
+					Debug.LogWarning("match.Groups.Count != 3");
 
-				while (match.Success) {
-					if (match.Groups.Count == 3) {
-						Group textGroup = match.Groups[1];  // Vital: 0 matches the whole match, not the group itself!
-
-						if (textGroup.Captures.Count == 1)
-							result.Add(textGroup.Captures[0].Value.Replace(@"$$", @"$"));
-						else
-							Debug.LogWarning("textGroup.Captures.Count != 1");
-					} else
-						Debug.LogWarning("match.Groups.Count != 3");
-
-					match = match.NextMatch();
-				}
+				match = match.NextMatch();
 			}
 
 			return result.ToArray();
+		}
+
+		static string[] ExtractFromCodeFile(string fileUrl) {
+			Debug.Log(string.Format("Extracting text resources from: {0}", fileUrl));
+
+			using (TextReader fileStream = new StreamReader(fileUrl)) {
+				return ExtractFromText(fileStream.ReadToEnd());
+			}
 		}
 
 		static string[] ExtractFromCode() {
@@ -94,22 +97,13 @@ namespace Utilities.TextExtractor {
 			Debug.Log(string.Format("Extracting text resources from location: {0}", location.ID));
 
 			if (!string.IsNullOrEmpty(location.Caption))
-				result.Add(location.Caption);
+				result.AddRange(ExtractFromText(location.Caption));
 
 			for (int i = 0; i < location.Entities.Count; i++) {
 				Entity entity = location.Entities[i];
 
-				if (!string.IsNullOrEmpty(entity.Caption)) {
-					string caption = entity.Caption;
-
-					caption = caption.Trim('$');
-
-					if (!(caption.StartsWith(@"#GO#") || caption.StartsWith(@"#O#"))) {
-						caption = @"#O#" + caption;
-
-						result.Add(caption);
-					}
-				}
+				if (!string.IsNullOrEmpty(entity.Caption))
+					result.AddRange(ExtractFromText(entity.Caption));
 			}
 
 			return result.ToArray();
@@ -134,13 +128,13 @@ namespace Utilities.TextExtractor {
 					AddObjective addObjective = reaction as AddObjective;
 
 					if (think != null)
-						result.Add(think.Thought);
+						result.AddRange(ExtractFromText(think.Thought));
 
 					if (speech != null)
-						result.Add(speech.Text);
+						result.AddRange(ExtractFromText(speech.Text));
 
 					if (addObjective != null)
-						result.Add(addObjective.Text);
+						result.AddRange(ExtractFromText(addObjective.Text));
 				}
 			}
 
