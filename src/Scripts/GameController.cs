@@ -225,8 +225,10 @@ public class GameController : CustomMonoBehaviour
 		UpdateLocationObjectiveVC();
 	}
 
+	// a travel brings the interface back (a cutscene before it may have left it hidden)
 	private void CurrentLocationChanged()
 	{
+		hud.ControlsContainer.Active = true;
 		Fade();
 		ShowCurrentLocation();
 	}

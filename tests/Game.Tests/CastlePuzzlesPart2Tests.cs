@@ -392,5 +392,6 @@ public class CastlePuzzlesPart2Tests
 		Frames(10);
 		Assert.True(Cutscene.IsFinished());
 		Assert.Equal("CastleLane", P.CurrentLocation.ID);
+		Assert.True(GC.hud.ControlsContainer.Active);	// the travel brings the interface back
 	}
 }

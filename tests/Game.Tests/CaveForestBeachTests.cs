@@ -180,6 +180,7 @@ public class CaveForestBeachTests
 		Frames(5);
 
 		Assert.Equal("CaravanCamp", P.CurrentLocation.ID);
+		Assert.True(GC.hud.ControlsContainer.Active);
 		Assert.Contains(Entity("CaveInterior_SunkenChestPopup.Obj_cylinder"), P.Inventory.Entities);
 		Assert.False(P.Locations["CaveInterior_SunkenChestPopup"].EntitiesInLocation.Contains(Entity("CaveInterior_SunkenChestPopup.Obj_cylinder")));
 		Click("CaravanCamp.ToForest");
