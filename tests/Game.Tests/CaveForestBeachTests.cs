@@ -234,6 +234,7 @@ public class CaveForestBeachTests
 		Assert.NotNull(GC.GetTopmostLocationVC().GetActiveAnimation("Final"));
 		Frames(40);
 		Assert.Equal("ScaryForest", P.CurrentLocation.ID);
+		Assert.Null(GC.transform.Find("PuzzleArea"));	// the bar went with the puzzle
 	}
 
 	[Fact]

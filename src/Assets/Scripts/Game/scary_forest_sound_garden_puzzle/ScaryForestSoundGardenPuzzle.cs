@@ -179,7 +179,7 @@ public class ScaryForestSoundGardenPuzzle : PuzzleScript
 	{
 		base.Update();
 
-		if(this.LocationVC != null && !puzzleUIShown)
+		if(this.LocationVC != null && this.LocationVC.UpdateLogic && !puzzleUIShown)
 		{
 			puzzleUIShown = true;
 			(this.LocationVC as PuzzleVC).EnablePuzzleUI();
