@@ -59,6 +59,10 @@ public class CaveInterior_EntranceFloorLogicPuzzle : PuzzleScript {
 		}
 	}
 	
+	public override bool ShowPuzzleUIAutomatically() {
+		return false;
+	}
+	
 	public override void Activate() {
 		base.Activate();
 		if(Location.MetaProperties.ContainsKey("PuzzleState") && Location.MetaProperties["PuzzleState"] == "1") {

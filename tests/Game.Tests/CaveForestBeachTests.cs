@@ -143,6 +143,7 @@ public class CaveForestBeachTests
 		Click("CaveInterior.ToFloorPuzzle");
 		Assert.Equal("CaveInterior_EntranceFloorLogicPuzzle", P.CurrentLocation.ID);
 		var puzzleVC = Assert.IsType<PuzzleVC>(GC.GetTopmostLocationVC());
+		Assert.False(puzzleVC.PuzzleUIEnabled);	// no bar, so no Skip, before the piece is placed
 
 		Click("CaveInterior_EntranceFloorLogicPuzzle.Off5");
 		Assert.Contains("This slot is missing a button piece.", HintText());
