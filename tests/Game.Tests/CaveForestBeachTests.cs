@@ -197,6 +197,7 @@ public class CaveForestBeachTests
 		Click("ScaryForest.ToGates");
 		Assert.Equal("ScaryForestSoundGardenGatesPuzzle", P.CurrentLocation.ID);
 		Assert.True(((PuzzleVC)GC.GetTopmostLocationVC()).PuzzleUIEnabled);
+		Assert.False(GC.transform.Find("PuzzleArea/BtnBack/BtnSkip").gameObject.activeSelf);	// Skip comes after a while
 		Entity glow15 = Entity("ScaryForestSoundGardenGatesPuzzle.Glow_01_05"), glow26 = Entity("ScaryForestSoundGardenGatesPuzzle.Glow_02_06");
 		Assert.False(glow15.LocationAppearence.Enabled);
 

@@ -241,6 +241,8 @@ public class GameSceneTests
 		Assert.Contains("Pick this up", HintText());
 		Assert.Equal(1, GC.transform.Find("Hint Targets").childCount);
 		Assert.False(button.Active);
+		Frames(30 * 10);
+		Assert.False(button.Active);	// still recharging
 
 		for (int i = 0; i < 30 * 60 && !button.Active; i++) Frames(1);
 		Assert.True(button.Active);
