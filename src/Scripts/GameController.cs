@@ -145,8 +145,14 @@ public class GameController : CustomMonoBehaviour
 		return closeUpVC != null ? closeUpVC : locationVC;
 	}
 
+	// The entity's centre in its location, or its cell's when the inventory panel shows it.
 	public Vector2 GetEntityCenter(Entity entity)
 	{
+		var inventory = LocationObjectiveVC as LocationNoObjectiveVC;
+		if (inventory != null && inventory.EntityVCs.ContainsKey(entity))
+			foreach (Image cell in inventory.EntityImages)
+				if (cell.Active && cell.Body == inventory.EntityVCs[entity].InventoryAppearenceVC)
+					return cell.WorldBoundsStatic.Center;
 		Vector2 center = entity.LocationAppearence != null ? entity.LocationAppearence.Bounds.Center : Vector2.zero;
 		LocationVC entityLocationVC = GetLocationVC(entity.Location);
 		if (entityLocationVC == null)

@@ -100,6 +100,22 @@ public class CaveForestBeachTests
 	}
 
 	[Fact]
+	public void TheUseThisHereHintPointsFirstAtTheItemsInventoryCell()
+	{
+		ToCave();
+		Click("CaveInterior.ToBeachArea");
+		Click("BeachScene.Rope");
+		PickUp("BeachScene_RopeWithHandingBallPopup.Cannonball");
+		Click(100, 650);	// out of the close-up
+		Click("BeachScene.ToCave");
+
+		Click(GC.hud.GetWidgetByPath("Right/BtnHint"));
+		Assert.Contains("Use this here", HintText());
+		Vector2 cell = GC.hud.GetWidgetByPath("InvArea/Inv/Obj02").WorldBoundsStatic.Center;
+		Assert.Equal(cell, GC.transform.Find("Hint Targets").GetChild(0).GetComponent<HintTarget>().position);
+	}
+
+	[Fact]
 	public void AWrongWeightDropsTheChestAndGivesTheBallsBack()
 	{
 		ToCave();
