@@ -59,4 +59,18 @@ public class StartTests
 		Assert.DoesNotContain("\n  Intro (", output);
 		Assert.Contains("\n          Key (", output);
 	}
+
+	[Fact]
+	public void AnUnreadableSaveIsWarnedOfAndTheNewGameIsKeptAfterARestart()
+	{
+		string data = NewDataFolder();
+		Run(data, SkipLogosAndPlay);
+		File.WriteAllText(Directory.GetFiles(data, "Hall.loc", SearchOption.AllDirectories)[0], "garbage");
+		// the box's OK (world 512, 290), Play again, the key, the exit to the road
+		string output = Run(data, SkipLogosAndPlay + "dump\nclick 960 435\nwait 2\nclick 960 639\nwait 2\nclick 870 774\nwait 2\nclick 960 540\nwait 2\nclick 1512 525\nwait 3\n");
+		Assert.Contains("InformationBox (", output);
+		output = Run(data, SkipLogosAndPlay + "dump\n");
+		Assert.Contains("\n  IntroRoad (", output);
+		Assert.Contains("\n          Key (", output);
+	}
 }

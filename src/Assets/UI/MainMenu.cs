@@ -14,10 +14,13 @@ public class MainMenu : Window
 
 	private void BtnPlayMouseDown(Widget sender, Vector2 localPosition, FlatFramework.MouseButton mouseButton)
 	{
-		// continues the saved game; LoadData starts the new one when there is none to continue
+		// continues the saved game; one that cannot be read is warned of, and Play then starts over from the beginning
 		if (!Player.currentPlayer.LoadData())
 		{
-			Debug.Log("No saved game to continue: a new game starts.");
+			Player.RecreateCurrentPlayer();
+			Player.SaveGameData();
+			InformationBox.Show(CursorController.transform, "The saved game could not be loaded. Press Play to start a new game.");
+			return;
 		}
 		Player.SaveGameData();
 
