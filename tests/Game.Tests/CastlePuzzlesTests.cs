@@ -254,6 +254,15 @@ public class CastlePuzzlesTests
 		Release();
 		Assert.False(glow1.LocationAppearence.Enabled);
 
+		// a right moon, then a wrong one once the hands have stopped: the sequence clears, and the clock takes moons again
+		ClickMoon(0);
+		for (int i = 0; i < 50 && Shown("CastlePeloisRoomPuzzle.Moon0Glow"); i++)
+		{
+			ClickCenter("CastlePeloisRoomPuzzle.Moon1");
+			WaitForTheHands();
+		}
+		Assert.False(Shown("CastlePeloisRoomPuzzle.Moon0Glow"));
+
 		int[] moons = { 0, 4, 2, 6, 1, 5, 3, 7 };
 		for (int i = 0; i < moons.Length; i++)
 		{

@@ -549,6 +549,7 @@ public class CastlePeloisRoomPuzzle : PuzzleScript
 				
 				smallCircle.Animator = new InfiniteRotationAnimator(smallCircle);
 				bigCircle.Animator = new InfiniteRotationAnimator(bigCircle);
+				showcaseStopping = false;
 			}
 		}
 		return base.EntityMouseUp(entity);
