@@ -18,6 +18,7 @@ public static class Program
 		{ "MainMenu", new[] { typeof(MainMenu) } },
 		{ "Game", new[] { typeof(GameController), typeof(ScenarioVC) } },
 		{ "FinalScreen", new Type[0] },
+		{ "TestScene", new[] { typeof(TestScene) } },
 	};
 
 	// Builds a scene: the camera with the controllers every scene has, then the scene's own object.
@@ -33,23 +34,24 @@ public static class Program
 			typeof(AudioManager), typeof(ScreenController), typeof(SurveyController) }) {
 			camera.AddComponent(type);
 		}
-		var scene = new GameObject(name);
+		var scene = name == "TestScene" ? camera : new GameObject(name);	// its script drives the camera's cursor controller
 		foreach (var type in components) scene.AddComponent(type);
 	}
 
 	public static int Main(string[] args)
 	{
 		TextReader input = Console.In;
-		string menu = null, project = ".";
+		string menu = null, project = ".", first = "Logos";
 		for (int i = 0; i + 1 < args.Length; i++) {
 			if (args[i] == "--script") input = new StreamReader(args[++i]);
 			else if (args[i] == "--data") Application.persistentDataPath = Path.GetFullPath(args[++i]);
 			else if (args[i] == "--menu") menu = args[++i];
 			else if (args[i] == "--project") project = args[++i];
+			else if (args[i] == "--scene") first = args[++i];
 		}
 		if (menu != null) return RunMenuItem(menu, project) ? 0 : 1;
 		Application.SceneLoader = BuildScene;
-		Application.LoadLevel("Logos");
+		Application.LoadLevel(first);
 		Frame();
 
 		string line;

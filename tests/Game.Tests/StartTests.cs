@@ -1,17 +1,18 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using Xunit;
 
 // The start as the README runs it: the host (stubs/UnityPlayer) plays a script of input commands.
 public class StartTests
 {
-	static string Run(string dataFolder, string script)
+	static string Run(string dataFolder, string script, params string[] options)
 	{
 		var scriptFile = Path.Combine(dataFolder, "..", Path.GetFileName(dataFolder) + ".txt");
 		File.WriteAllText(scriptFile, script);
 		var start = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true, UseShellExecute = false };
-		foreach (var argument in new[] { Path.Combine(AppContext.BaseDirectory, "UnityPlayer.dll"), "--data", dataFolder, "--script", scriptFile }) {
+		foreach (var argument in new[] { Path.Combine(AppContext.BaseDirectory, "UnityPlayer.dll"), "--data", dataFolder, "--script", scriptFile }.Concat(options)) {
 			start.ArgumentList.Add(argument);
 		}
 		using (var host = Process.Start(start)) {
@@ -72,5 +73,14 @@ public class StartTests
 		output = Run(data, SkipLogosAndPlay + "dump\n");
 		Assert.Contains("\n  IntroRoad (", output);
 		Assert.Contains("\n          Key (", output);
+	}
+
+	[Fact]
+	public void TheTestSceneStartsByNameWithTheHUDAndThePointer()
+	{
+		string output = Run(NewDataFolder(), "move 960 540\nwait 1\ndump\n", "--scene", "TestScene");
+		Assert.Contains("\nHUD (", output);
+		Assert.Contains("\n    Pointer (512.0, 360.0, ", output);	// the screen's centre
+		Assert.DoesNotContain("Logos", output);
 	}
 }
