@@ -100,6 +100,22 @@ public class CaveForestBeachTests
 	}
 
 	[Fact]
+	public void TheUseThisHereHintPointsFirstAtTheItemsInventoryCell()
+	{
+		ToCave();
+		Click("CaveInterior.ToBeachArea");
+		Click("BeachScene.Rope");
+		PickUp("BeachScene_RopeWithHandingBallPopup.Cannonball");
+		Click(100, 650);	// out of the close-up
+		Click("BeachScene.ToCave");
+
+		Click(GC.hud.GetWidgetByPath("Right/BtnHint"));
+		Assert.Contains("Use this here", HintText());
+		Vector2 cell = GC.hud.GetWidgetByPath("InvArea/Inv/Obj02").WorldBoundsStatic.Center;
+		Assert.Equal(cell, GC.transform.Find("Hint Targets").GetChild(0).GetComponent<HintTarget>().position);
+	}
+
+	[Fact]
 	public void AWrongWeightDropsTheChestAndGivesTheBallsBack()
 	{
 		ToCave();
@@ -143,6 +159,7 @@ public class CaveForestBeachTests
 		Click("CaveInterior.ToFloorPuzzle");
 		Assert.Equal("CaveInterior_EntranceFloorLogicPuzzle", P.CurrentLocation.ID);
 		var puzzleVC = Assert.IsType<PuzzleVC>(GC.GetTopmostLocationVC());
+		Assert.False(puzzleVC.PuzzleUIEnabled);	// no bar, so no Skip, before the piece is placed
 
 		Click("CaveInterior_EntranceFloorLogicPuzzle.Off5");
 		Assert.Contains("This slot is missing a button piece.", HintText());
@@ -180,6 +197,7 @@ public class CaveForestBeachTests
 		Frames(5);
 
 		Assert.Equal("CaravanCamp", P.CurrentLocation.ID);
+		Assert.True(GC.hud.ControlsContainer.Active);
 		Assert.Contains(Entity("CaveInterior_SunkenChestPopup.Obj_cylinder"), P.Inventory.Entities);
 		Assert.False(P.Locations["CaveInterior_SunkenChestPopup"].EntitiesInLocation.Contains(Entity("CaveInterior_SunkenChestPopup.Obj_cylinder")));
 		Click("CaravanCamp.ToForest");
@@ -195,6 +213,7 @@ public class CaveForestBeachTests
 		Click("ScaryForest.ToGates");
 		Assert.Equal("ScaryForestSoundGardenGatesPuzzle", P.CurrentLocation.ID);
 		Assert.True(((PuzzleVC)GC.GetTopmostLocationVC()).PuzzleUIEnabled);
+		Assert.False(GC.transform.Find("PuzzleArea/BtnBack/BtnSkip").gameObject.activeSelf);	// Skip comes after a while
 		Entity glow15 = Entity("ScaryForestSoundGardenGatesPuzzle.Glow_01_05"), glow26 = Entity("ScaryForestSoundGardenGatesPuzzle.Glow_02_06");
 		Assert.False(glow15.LocationAppearence.Enabled);
 
@@ -233,6 +252,7 @@ public class CaveForestBeachTests
 		Assert.NotNull(GC.GetTopmostLocationVC().GetActiveAnimation("Final"));
 		Frames(40);
 		Assert.Equal("ScaryForest", P.CurrentLocation.ID);
+		Assert.Null(GC.transform.Find("PuzzleArea"));	// the bar went with the puzzle
 	}
 
 	[Fact]
