@@ -171,6 +171,9 @@ public class CastlePuzzlesPart2Tests
 		Click(new Vector2(100, 300));	// the gem's announcer
 		Frames(20);
 		Assert.Contains(puzzle.Entities["Blue"], P.Inventory.Entities);
+		Frames(10);	// with the gem taken the way leads back to the hall, and no more into the puzzle
+		Assert.Equal("CastleUpperHallCursed", P.CurrentLocation.ID);
+		Assert.False(P.Locations["CastleUpperHallCursed"].Entities["ToPortraitPuzzle"].LocationAppearence.Performance.Enabled);
 	}
 
 	[Fact]
@@ -261,6 +264,9 @@ public class CastlePuzzlesPart2Tests
 		Frames(60);
 		Assert.Contains("Entry32", P.JournalEntries);
 		Assert.True(puzzle.Entities["Block"].LocationAppearence.Enabled);
+		Click(Center(puzzle, "Block"));	// the way out
+		Frames(5);
+		Assert.Equal("CastleBeastChamber", P.CurrentLocation.ID);
 	}
 
 	[Fact]
@@ -391,6 +397,11 @@ public class CastlePuzzlesPart2Tests
 		Input.SetKey(KeyCode.Escape, false);
 		Frames(10);
 		Assert.True(Cutscene.IsFinished());
+		Assert.Equal("CastleLane", P.CurrentLocation.ID);
+
+		GoTo("IntroRoad");	// once played, the way leads on to the lane
+		Click(new Vector2(250, 100));
+		Frames(5);
 		Assert.Equal("CastleLane", P.CurrentLocation.ID);
 	}
 }

@@ -176,6 +176,7 @@ public class CaveForestBeachTests
 		GoTo("CaravanCampIntro");
 		Assert.Equal(1, P.CurrentChapter);
 		Assert.False(Cutscene.IsFinished());
+		Assert.True(Playing("intro_narration2"));
 		RunQueue();
 		Frames(5);
 

@@ -140,8 +140,11 @@ public class GameSceneTests
 		NewGame();
 		PickUpKey();
 		GoTo("IntroRoad");
-		Click(520, 360);	// the Signpost: a thought and the objective
+		Click(520, 360);	// the Signpost: a thought, then the objective
 		Frames(5);
+		Assert.Contains("The road leads to the old tower.", HintText());
+		for (int i = 0; i < 30 * 10 && !(HintText() ?? "").Contains("Open the door"); i++) Frames(1);
+		Assert.Contains("Open the door of the hall.", HintText());
 		GoTo("Hall");
 
 		TakeFirstInventoryItem();
@@ -154,6 +157,22 @@ public class GameSceneTests
 		Assert.Contains("The door opens.", HintText());
 		Assert.Contains("Door", P.JournalEntries);
 		Assert.Equal(PlayerObjective.ObjectiveState.Completed, P.Objectives.Single(o => o.ID == "Door").State);
+	}
+
+	[Fact]
+	public void AnExitAndAPickUpShowTheirCursorsWhileHovered()
+	{
+		NewGame();
+		Move(452, 516);	// the Key
+		Assert.Equal(GC.CursorContainer[CursorType.Take], GC.Cursor);
+		PickUpKey();
+		Assert.Null(GC.Cursor);
+
+		Move(880, 350);	// the way to the road
+		Assert.Equal("MoveRight", GC.Cursor.name);
+		Assert.Equal("Road", GC.Cursor.transform.Find("Caption").GetComponent<SlideText>().texts[0]);
+		Move(600, 100);
+		Assert.Null(GC.Cursor);
 	}
 
 	[Fact]
@@ -211,6 +230,9 @@ public class GameSceneTests
 		Frames(5);
 		Assert.Null(P.CurrentLocation.CurrentObjective);
 		Assert.IsType<LocationNoObjectiveVC>(GC.LocationObjectiveVC);
+		Click(100, 100);	// the last page's reward, announced
+		Frames(20);
+		Assert.Contains(Entity("Study.Lens"), P.Inventory.Entities);
 	}
 
 	[Fact]

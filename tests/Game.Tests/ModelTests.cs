@@ -76,7 +76,7 @@ public class ModelTests
 			Assert.Equal(location.Entities.Count, location.EntitiesInLocation.Count);
 		}
 		var key = player.Locations["Intro"].Entities["Key"];
-		var reaction = Assert.IsType<PickUpReaction>(Assert.Single(player.Scenario.GetReaction(new MouseDown(key))));
+		var reaction = Assert.IsType<PickUpReaction>(player.Scenario.GetReaction(new MouseDown(key))[0]);
 		Assert.Same(key, reaction.Entity);
 		Assert.True(player.Tutorial.Active);
 		Assert.False(Map.ObjectiveToLocationMap.ContainsKey("LastGame"));

@@ -254,6 +254,38 @@ public class ScreensTests
 	}
 
 	[Fact]
+	public void AVisitedCastleRoomIsReachedFromTheMapInTheLanesChapter()
+	{
+		NewGameWithoutTutorial();
+		P.GoToLocation("CastleLaneIntro");
+		for (int i = 0; i < 30 * 20 && P.CurrentLocation.ID != "CastleLane"; i++) Frames(1);
+		GoTo("CastleMainHall");
+		Frames(30);
+		Map.Show(GC.transform);	// as the HUD's map button opens it
+		Frames(15);
+		foreach (Transform group in Map.Instance["Map/Points"].transform)
+			foreach (Transform point in group)
+				if (point.GetComponent<Image>() != null) Assert.True(P.Locations.ContainsKey(point.name), point.name);
+		Click(Map.Instance["Map/Points/03/CastleLane"]);
+		Frames(5);
+		Assert.Equal("CastleLane", P.CurrentLocation.ID);
+	}
+
+	[Fact]
+	public void PickingUpAnElementShowsTheTalisman()
+	{
+		NewGameWithoutTutorial();
+		GoTo("TownSquare");
+		Click("TownSquare.Wolfsbane");
+		Frames(20);
+		Click(100, 100);	// its announcer
+		Frames(20);
+		Assert.NotNull(TalismanPopup.Instance);
+		Assert.True((TalismanPopup.Instance["TalismanPopup/Back/Wolfsbane"] as Button).Enabled);
+		Assert.Equal("My Talisman of Protection is not quite complete.", HintText());
+	}
+
+	[Fact]
 	public void TheTalismanShowsItsElementsAndCompletesWithAllFour()
 	{
 		NewGameWithoutTutorial();

@@ -69,7 +69,11 @@ public class TownLairSalonTests
 		Click(110, 260);	// Town → the kitchen
 		Frames(5);
 		Assert.Equal("TownRaphaelHousePiePuzzle", P.CurrentLocation.ID);
-		Assert.False(Shown("TownRaphaelHousePiePuzzle.BerriesArea"));	// all three bowls are there
+		Assert.False(Shown("TownRaphaelHousePiePuzzle.BowlRaspberries"));
+		Click(240, 190);	// the berries are brought
+		Frames(2);
+		Assert.True(Shown("TownRaphaelHousePiePuzzle.BowlRaspberries") && Shown("TownRaphaelHousePiePuzzle.BowlBlackberries") && Shown("TownRaphaelHousePiePuzzle.BowlBlueberries"));
+		Assert.False(Shown("TownRaphaelHousePiePuzzle.BerriesArea"));
 
 		DragTo("TownRaphaelHousePiePuzzle.BowlRaspberries", "TownRaphaelHousePiePuzzle.MixingBowl");	// not before the mix
 		Assert.True(Shown("TownRaphaelHousePiePuzzle.BowlRaspberries"));
