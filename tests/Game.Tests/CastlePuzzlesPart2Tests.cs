@@ -4,7 +4,7 @@ using UnityEngine;
 using Xunit;
 using static GameScene;
 
-// Issue 10's castle scripts on the shipped data: the piece puzzles (CyralinPuzzle through the torn portrait,
+// The castle scripts on the shipped data: the piece puzzles (CyralinPuzzle through the torn portrait,
 // the beast chamber's letter and the chapel's window), the rose door, the ballroom gems, the lane's intro and
 // Caprice's cutscene. Points are in the world (= location pixels, y up).
 public class CastlePuzzlesPart2Tests

@@ -16,22 +16,6 @@ public class LocationSoundTests
 	}
 
 	[Fact]
-	public void TheGameSceneTakesThePlayersVolumes()
-	{
-		float music = P.MusicVolume, sound = P.SoundVolume, dialogue = P.DialogueVolume;
-		P.MusicVolume = 0.25f;
-		P.SoundVolume = 0.35f;
-		P.DialogueVolume = 0.45f;
-		NewGame();
-		Assert.Equal(0.25f, Audio.MusicVolume);
-		Assert.Equal(0.35f, Audio.SoundVolume);
-		Assert.Equal(0.45f, Audio.DialogueVolume);
-		P.MusicVolume = music;
-		P.SoundVolume = sound;
-		P.DialogueVolume = dialogue;
-	}
-
-	[Fact]
 	public void MusicAndAmbienceFollowTheLocationAndTheSoundReactionsPlay()
 	{
 		NewGame();

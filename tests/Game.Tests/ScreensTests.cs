@@ -7,7 +7,7 @@ using UnityEngine;
 using Xunit;
 using static GameScene;
 
-// The screens (notes/screens-and-tools.md §1), each opened as a player opens it: the main menu's buttons,
+// The screens, each opened as a player opens it: the main menu's buttons,
 // Escape and the HUD's buttons in the game scene, a reaction; the screens no code calls are driven once.
 public class ScreensTests
 {

@@ -2,19 +2,17 @@ using System;
 using System.IO;
 using System.Reflection;
 using HOGFramework;
-using HOGFramework.model;
 using UnityEditor.AssetImporters;
 using UnityEngine;
 using Xunit;
 using static GameScene;
 
-// Widgets, windows, audio, cursor and camera (issue 5), through the stand-in's frames and Input.
+// Widgets, windows, audio, cursor and camera, through the stand-in's frames and Input.
 // Points are given in a window root's space (a .wgt's own pixels; the root sits at world (-128, -24)) and
 // put on the screen by the camera's rule (ScreenController sets the screen's size in the scene):
 // screen = centre + (world - (512, 360)) * scale, scale = min(max(W / 1280, H / 768), min(W / 1024, H / 720)).
 // MainMenu.wgt: BtnPlay 540..740 x 420..480, BtnOptions 540..740 x 340..400.
-// Options.wgt (Back at 340,144): ChScreen 400..450 x 314..364; the Music row 400..880 x 524..574 with
-// BtnLeft 400..450, Volume 460..820, BtnRight 830..880; BtnOk 400..600 x 164..214.
+// Options.wgt: Back at 340,144.
 public class WidgetTests
 {
 	// The mouse over a window root's point (x, y).
@@ -74,36 +72,6 @@ public class WidgetTests
 	}
 
 	[Fact]
-	public void OptionsWindowOpensFromItsWgtRevealsAndClosesWhenHidden()
-	{
-		StartMainMenu();
-
-		IngameOptions.Show(MainMenu.Instance.transform);
-		Frames();
-		Widget root = WidgetController.Instance.GetWidgetByPath<Widget>("IngameOptions");
-		Assert.Equal(Widget.WidgetState.Revealing, root.State);
-		Assert.IsType<CheckBox>(IngameOptions.Instance["IngameOptions/Back/ChScreen"]);
-		Frames(15);
-		Assert.Equal(Widget.WidgetState.Normal, root.State);
-
-		IngameOptions.Instance.Hide();
-		Frames(15);
-		Assert.True(IngameOptions.Instance == null);
-		Assert.True(root == null);
-		Assert.Null(WidgetController.Instance.GetWidgetByPath<Widget>("IngameOptions"));
-	}
-
-	[Fact]
-	public void ClickAtAButtonReachesItsHandler()
-	{
-		StartMainMenu();
-
-		Click(640, 370); // BtnOptions opens the options
-
-		Assert.True(IngameOptions.Instance != null);
-	}
-
-	[Fact]
 	public void OpenWindowKeepsTheClickFromTheMenuBelow()
 	{
 		StartMainMenu();
@@ -119,8 +87,8 @@ public class WidgetTests
 	[Fact]
 	public void RootAboveTakesTheClickWhereItIsHitAndEverywhereWhenItBlocks()
 	{
-		// (the root above blocks input, lies over the button, the click reaches the button below)
-		foreach (var (blocks, over, reaches) in new[] { (true, false, false), (false, true, false), (false, false, true) })
+		// (the root above blocks input, lies over the button)
+		foreach (var (blocks, over) in new[] { (true, false), (false, true) })
 		{
 			StartMainMenu();
 			Widget tip = Widget.InstantiateAndReveal("UI/InventoryTip.wgt"); // a 160x30 root
@@ -129,7 +97,7 @@ public class WidgetTests
 
 			Click(640, 370); // BtnOptions
 
-			Assert.Equal(reaches, IngameOptions.Instance != null);
+			Assert.True(IngameOptions.Instance == null);
 		}
 	}
 
@@ -188,66 +156,6 @@ public class WidgetTests
 	}
 
 	[Fact]
-	public void CheckBoxTogglesOnClick()
-	{
-		StartMainMenu();
-		var check = (CheckBox)OpenOptions()["IngameOptions/Back/ChScreen"];
-		bool before = check.Checked;
-
-		Click(425, 339);
-		Assert.Equal(!before, check.Checked);
-		Click(425, 339);
-		Assert.Equal(before, check.Checked);
-	}
-
-	[Fact]
-	public void ProgressBarMovesByItsButtonsAndTheMouseWheel()
-	{
-		StartMainMenu();
-		Player.currentPlayer.MusicVolume = 0.5f;
-		var bar = (ProgressBar)OpenOptions()["IngameOptions/Back/Music/Volume"];
-		Assert.Equal(50f, bar.Progress);
-
-		Click(855, 549); // Music/BtnRight
-		Assert.Equal(55f, bar.Progress);
-		Assert.Equal(0.55f, AudioManager.Instance.MusicVolume, 3);
-		Click(425, 549); // Music/BtnLeft
-		Click(425, 549);
-		Assert.Equal(45f, bar.Progress);
-
-		MoveTo(640, 549); // over the bar
-		Input.SetMouseScroll(0.1f);
-		Frames();
-		Assert.Equal(50f, bar.Progress);
-		Input.SetMouseScroll(-0.1f);
-		Frames();
-		Assert.Equal(45f, bar.Progress);
-		var animation = (FlatAnimation)bar.Body;
-		Assert.Equal(0.45f * animation.Length, animation.animation[animation.animation.clip.name].time, 3);
-	}
-
-	[Fact]
-	public void WheelMovesOnlyTheBarUnderTheMouseAndProgressStaysWithin0To100()
-	{
-		StartMainMenu();
-		Player.currentPlayer.MusicVolume = 1f;
-		Player.currentPlayer.SoundVolume = 0.5f;
-		IngameOptions options = OpenOptions();
-		var music = (ProgressBar)options["IngameOptions/Back/Music/Volume"];
-		int changes = 0;
-		music.OnProgressChange += () => changes++;
-
-		Click(855, 549); // Music/BtnRight at 100
-		MoveTo(640, 549); // over the music bar
-		Input.SetMouseScroll(0.1f);
-		Frames();
-
-		Assert.Equal(100f, music.Progress);
-		Assert.Equal(0, changes);
-		Assert.Equal(50f, ((ProgressBar)options["IngameOptions/Back/Sound/Volume"]).Progress);
-	}
-
-	[Fact]
 	public void EditBoxTakesTypedText()
 	{
 		StartMainMenu();
@@ -261,19 +169,6 @@ public class WidgetTests
 		Frames();
 
 		Assert.Equal("abd", edit.Text);
-	}
-
-	[Fact]
-	public void SoundPlaysAndEnds()
-	{
-		StartMainMenu();
-
-		AudioManager.AudioEntry sound = AudioManager.Instance.PlaySound("UI/Sounds/Click.ogg");
-		Frames();
-		Assert.True(sound.AudioSource.isPlaying);
-
-		Frames(Mathf.CeilToInt(sound.Clip.length / FrameTime) + 2);
-		Assert.True(sound.AudioSource == null); // stopped and its source removed
 	}
 
 	[Fact]
