@@ -344,7 +344,7 @@ public class CastlePuzzlesPart2Tests
 	}
 
 	[Fact]
-	public void SixGemsSwappedInSevenMovesOpenTheBallroomWhereCapriceEndsTheGame()
+	public void SixGemsSwappedInSevenMovesOpenTheBallroom()
 	{
 		Location hall = NewGameAt("CastleUpperHallCursed");
 		OpenCloseUp("CastleBallroomDoorPopUp", "ToBallRoomPuzzle");
@@ -370,10 +370,18 @@ public class CastlePuzzlesPart2Tests
 		Click(Center(hall, "ToBallRoom"));
 		Frames(5);
 		Assert.Equal("CastleBallroom", P.CurrentLocation.ID);
+	}
 
-		Click(Center(P.CurrentLocation, "Caprice"));
+	[Fact]
+	public void CapriceInTheBallroomGoesOnToTheFinalScreen()
+	{
+		Location ballroom = NewGameAt("CastleBallroom");
+		Application.SceneLoader = Program.BuildScene;
+		Click(Center(ballroom, "Caprice"));
 		Frames(10);
-		Assert.Equal("FinalScreen", Application.loadedLevelName);
+		Assert.Equal("CapriceCutscene", P.CurrentLocation.ID);
+		Assert.True(GameController.Instance == null);
+		Assert.True(OnFinalScreen());
 	}
 
 	[Fact]

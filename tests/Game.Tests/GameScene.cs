@@ -145,6 +145,12 @@ static class GameScene
 		return GC.IsHintVisible() ? GC.transform.Find("HintLine").GetComponent<HintLine>().Text : null;
 	}
 
+	// Whether the host's FinalScreen scene stands (its root object, by name).
+	public static bool OnFinalScreen()
+	{
+		return Object.FindObjectsOfType(typeof(Transform)).Any(t => t.name == "FinalScreen" && ((Transform)t).parent == null);
+	}
+
 	// Whether a sound of that clip plays now.
 	public static bool Playing(string clipName)
 	{
