@@ -95,7 +95,6 @@ namespace UnityEngine
         // Setting it sets every state's wrap mode.
         public WrapMode wrapMode
         {
-            get { return wrap; }
             set
             {
                 wrap = value;
@@ -153,12 +152,6 @@ namespace UnityEngine
         public void Stop()
         {
             foreach (AnimationState s in states) { s.enabled = false; s.time = 0f; }
-        }
-
-        public void Stop(string name)
-        {
-            AnimationState s = this[name];
-            if (s != null) { s.enabled = false; s.time = 0f; }
         }
 
         // Writes the playing states' curves at their current times.

@@ -52,9 +52,6 @@ namespace UnityEngine
         }
 
         public static RuntimePlatform platform { get { return RuntimePlatform.LinuxPlayer; } }
-        public static bool isEditor { get { return false; } }
-        public static bool isPlaying { get { return true; } }
-        public static string loadedLevelName { get; internal set; } = "";
 
         // Deferred to the end of the frame: the scene is cleared, then SceneLoader builds the level.
         public static void LoadLevel(string name) { pendingLevel = name; }

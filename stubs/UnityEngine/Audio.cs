@@ -12,9 +12,6 @@ namespace UnityEngine
         private AudioClip() { }
 
         public float length { get; private set; }
-        public int samples { get; private set; }
-        public int frequency { get; private set; }
-        public int channels { get; private set; }
 
         // Length from the Ogg Vorbis file's headers (nothing is decoded for playback).
         internal static AudioClip FromFile(string path)
@@ -23,12 +20,7 @@ namespace UnityEngine
             try
             {
                 using (VorbisReader reader = new VorbisReader(path))
-                {
                     clip.length = (float)reader.TotalTime.TotalSeconds;
-                    clip.samples = (int)reader.TotalSamples;
-                    clip.frequency = reader.SampleRate;
-                    clip.channels = reader.Channels;
-                }
             }
             catch (Exception e)
             {
@@ -59,7 +51,6 @@ namespace UnityEngine
         public float volume { get; set; } = 1f;
         public float pan { get; set; }
         public float pitch { get; set; } = 1f;
-        public bool mute { get; set; }
         public AudioVelocityUpdateMode velocityUpdateMode { get; set; }
         public float time { get; set; }
         public bool isPlaying { get { return playing; } }
@@ -107,7 +98,6 @@ namespace UnityEngine
             volume = s.volume;
             pan = s.pan;
             pitch = s.pitch;
-            mute = s.mute;
             velocityUpdateMode = s.velocityUpdateMode;
         }
     }

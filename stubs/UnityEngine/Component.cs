@@ -22,11 +22,7 @@ namespace UnityEngine
 
         public Component GetComponent(Type type) { return gameObjectRef.GetComponent(type); }
         public T GetComponent<T>() { return gameObjectRef.GetComponent<T>(); }
-        public Component[] GetComponents(Type type) { return gameObjectRef.GetComponents(type); }
         public T[] GetComponents<T>() { return gameObjectRef.GetComponents<T>(); }
-        public Component GetComponentInChildren(Type type) { return gameObjectRef.GetComponentInChildren(type); }
-        public T GetComponentInChildren<T>() { return gameObjectRef.GetComponentInChildren<T>(); }
-        public T[] GetComponentsInChildren<T>(bool includeInactive = false) { return gameObjectRef.GetComponentsInChildren<T>(includeInactive); }
 
         // Engine components: what happens when their GameObject becomes active or inactive.
         internal virtual void OnActivated() { }

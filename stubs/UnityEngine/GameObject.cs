@@ -13,7 +13,6 @@ namespace UnityEngine
         private readonly Transform transformComponent;
         private bool activeSelfFlag = true;
         internal bool isAsset;      // part of a loaded resource (prefab): never gets messages
-        internal bool keepOnLoad;   // DontDestroyOnLoad
 
         public int layer { get; set; }
 
@@ -28,7 +27,6 @@ namespace UnityEngine
         }
 
         public Transform transform { get { return transformComponent; } }
-        public GameObject gameObject { get { return this; } }
 
         public bool activeSelf { get { return activeSelfFlag; } }
 
@@ -46,22 +44,20 @@ namespace UnityEngine
         public bool active
         {
             get { return activeSelfFlag; }
-            set { SetActive(value); }
-        }
-
-        public void SetActive(bool value)
-        {
-            if (value == activeSelfFlag) return;
-            bool wasActive = activeInHierarchy;
-            activeSelfFlag = value;
-            Lifecycle.ActiveChanged(this, wasActive);
+            set
+            {
+                if (value == activeSelfFlag) return;
+                bool wasActive = activeInHierarchy;
+                activeSelfFlag = value;
+                Lifecycle.ActiveChanged(this, wasActive);
+            }
         }
 
         public void SetActiveRecursively(bool state)
         {
             foreach (Transform child in transformComponent.children.ToArray())
                 child.gameObject.SetActiveRecursively(state);
-            SetActive(state);
+            active = state;
         }
 
         internal void SetActiveFlagSilently(bool value) { activeSelfFlag = value; }
@@ -83,8 +79,7 @@ namespace UnityEngine
                 return null;
             }
             foreach (RequireComponent required in componentType.GetCustomAttributes(typeof(RequireComponent), true))
-                foreach (Type t in new[] { required.m_Type0, required.m_Type1, required.m_Type2 })
-                    if (t != null && GetComponent(t) == null) AddComponent(t);
+                if (GetComponent(required.m_Type0) == null) AddComponent(required.m_Type0);
             Component component = (Component)Activator.CreateInstance(componentType, true);
             Attach(component);
             Lifecycle.Added(component);
@@ -110,21 +105,6 @@ namespace UnityEngine
         }
 
         public T[] GetComponents<T>() { return Cast<T>(GetComponents(typeof(T))); }
-
-        public Component GetComponentInChildren(Type type)
-        {
-            if (!activeInHierarchy) return null;
-            Component own = GetComponent(type);
-            if (own != null) return own;
-            foreach (Transform child in transformComponent.children)
-            {
-                Component found = child.gameObject.GetComponentInChildren(type);
-                if (found != null) return found;
-            }
-            return null;
-        }
-
-        public T GetComponentInChildren<T>() { return (T)(object)GetComponentInChildren(typeof(T)); }
 
         public Component[] GetComponentsInChildren(Type type, bool includeInactive = false)
         {

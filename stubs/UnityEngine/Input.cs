@@ -11,7 +11,6 @@ namespace UnityEngine
         private static readonly bool[] buttonsUp = new bool[3];
         private static readonly HashSet<KeyCode> keys = new HashSet<KeyCode>();
         private static readonly HashSet<KeyCode> keysDown = new HashSet<KeyCode>();
-        private static readonly HashSet<KeyCode> keysUp = new HashSet<KeyCode>();
 
         // In pixels, origin at the bottom-left of the screen.
         public static Vector3 mousePosition { get { return mouse; } }
@@ -20,19 +19,11 @@ namespace UnityEngine
         public static bool GetMouseButtonDown(int button) { return Valid(button) && buttonsDown[button]; }
         public static bool GetMouseButtonUp(int button) { return Valid(button) && buttonsUp[button]; }
 
-        public static bool GetKey(KeyCode key) { return keys.Contains(key); }
         public static bool GetKeyDown(KeyCode key) { return keysDown.Contains(key); }
-        public static bool GetKeyUp(KeyCode key) { return keysUp.Contains(key); }
 
-        public static bool anyKey { get { return keys.Count > 0 || buttons[0] || buttons[1] || buttons[2]; } }
-        public static bool anyKeyDown { get { return keysDown.Count > 0 || buttonsDown[0] || buttonsDown[1] || buttonsDown[2]; } }
-
-        public static string inputString { get { return typed; } }
-        public static float GetAxis(string axisName) { return axisName == "Mouse ScrollWheel" ? scroll : 0f; }
-        private static string typed = string.Empty;
-        private static float scroll;
-        public static void AddInputString(string text) { typed += text; }
-        public static void SetMouseScroll(float delta) { scroll = delta; }
+        // The host types no text and turns no wheel.
+        public static string inputString { get { return string.Empty; } }
+        public static float GetAxis(string axisName) { return 0f; }
 
         private static bool Valid(int button) { return button >= 0 && button < buttons.Length; }
 
@@ -50,7 +41,7 @@ namespace UnityEngine
         {
             if (keys.Contains(key) == pressed) return;
             if (pressed) { keys.Add(key); keysDown.Add(key); }
-            else { keys.Remove(key); keysUp.Add(key); }
+            else keys.Remove(key);
         }
 
         // Called by PlayerLoop.Step after each frame.
@@ -58,9 +49,6 @@ namespace UnityEngine
         {
             for (int i = 0; i < buttons.Length; i++) buttonsDown[i] = buttonsUp[i] = false;
             keysDown.Clear();
-            typed = string.Empty;
-            scroll = 0f;
-            keysUp.Clear();
         }
     }
 

@@ -10,16 +10,14 @@ namespace UnityEngine
     internal static class Lifecycle
     {
         private static readonly Dictionary<(Type, string), MethodInfo> methodCache = new Dictionary<(Type, string), MethodInfo>();
-        private static readonly Type[] noArgs = Type.EmptyTypes;
-        private static readonly Type[] boolArg = { typeof(bool) };
 
-        private static MethodInfo FindMethod(Type type, string name, Type[] args)
+        private static MethodInfo FindMethod(Type type, string name)
         {
             if (methodCache.TryGetValue((type, name), out MethodInfo found)) return found;
             const BindingFlags flags = BindingFlags.DeclaredOnly | BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
             for (Type t = type; t != null && t.Assembly != typeof(Object).Assembly; t = t.BaseType)
             {
-                found = t.GetMethod(name, flags, null, args, null);
+                found = t.GetMethod(name, flags, null, Type.EmptyTypes, null);
                 if (found != null) break;
             }
             methodCache[(type, name)] = found;
@@ -28,23 +26,17 @@ namespace UnityEngine
 
         public static void Send(MonoBehaviour target, string message)
         {
-            MethodInfo method = FindMethod(target.GetType(), message, noArgs);
-            if (method != null) Invoke(method, target, null);
-        }
-
-        public static void Send(MonoBehaviour target, string message, bool argument)
-        {
-            MethodInfo method = FindMethod(target.GetType(), message, boolArg);
-            if (method != null) Invoke(method, target, new object[] { argument });
+            MethodInfo method = FindMethod(target.GetType(), message);
+            if (method != null) Invoke(method, target);
         }
 
         // As Unity does, an exception in a script is logged and the frame goes on
         // (unless the host asks for it with PlayerLoop.RethrowExceptions).
-        private static void Invoke(MethodInfo method, object target, object[] args)
+        private static void Invoke(MethodInfo method, object target)
         {
             try
             {
-                method.Invoke(target, args);
+                method.Invoke(target, null);
             }
             catch (TargetInvocationException e)
             {

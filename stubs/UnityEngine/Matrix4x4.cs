@@ -63,8 +63,6 @@ namespace UnityEngine
             return m;
         }
 
-        public static Matrix4x4 Scale(Vector3 s) { return TRS(Vector3.zero, Quaternion.identity, s); }
-
         public static Matrix4x4 operator *(Matrix4x4 a, Matrix4x4 b)
         {
             Matrix4x4 r = new Matrix4x4();
@@ -101,17 +99,6 @@ namespace UnityEngine
                 m20 * v.x + m21 * v.y + m22 * v.z);
         }
 
-        public Matrix4x4 transpose
-        {
-            get
-            {
-                Matrix4x4 r = new Matrix4x4();
-                for (int i = 0; i < 4; i++)
-                    for (int j = 0; j < 4; j++) r[i, j] = this[j, i];
-                return r;
-            }
-        }
-
         // Gauss-Jordan elimination; a singular matrix gives zero, as Unity does.
         public Matrix4x4 inverse
         {
@@ -145,9 +132,6 @@ namespace UnityEngine
                 return m;
             }
         }
-
-        public static bool operator ==(Matrix4x4 a, Matrix4x4 b) { return a.Equals(b); }
-        public static bool operator !=(Matrix4x4 a, Matrix4x4 b) { return !a.Equals(b); }
 
         public bool Equals(Matrix4x4 o)
         {

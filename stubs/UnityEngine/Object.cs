@@ -30,8 +30,6 @@ namespace UnityEngine
             set { objectName = value ?? ""; }
         }
 
-        public int GetInstanceID() { return instanceId; }
-
         // A destroyed object compares equal to null, as in Unity.
         private static bool IsNull(Object o) { return (object)o == null || o.isDestroyed; }
 
@@ -43,8 +41,6 @@ namespace UnityEngine
         }
 
         public static bool operator !=(Object x, Object y) { return !(x == y); }
-
-        public static implicit operator bool(Object o) { return !IsNull(o); }
 
         public override bool Equals(object other)
         {
@@ -84,45 +80,11 @@ namespace UnityEngine
             return clone.GetComponents<Component>()[Array.IndexOf(component.gameObject.GetComponents<Component>(), component)];
         }
 
-        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation)
-        {
-            Object clone = Instantiate(original);
-            Transform t = clone is GameObject g ? g.transform : clone is Component c ? c.transform : null;
-            if (t != null)
-            {
-                t.position = position;
-                t.rotation = rotation;
-            }
-            return clone;
-        }
-
-        public static T Instantiate<T>(T original) where T : Object { return (T)Instantiate((Object)original); }
-
         // Deferred to the end of the frame (PlayerLoop.Step).
         public static void Destroy(Object obj)
         {
             if (IsNull(obj)) return;
             PlayerLoop.ScheduleDestroy(obj);
-        }
-
-        public static void Destroy(Object obj, float delay)
-        {
-            if (IsNull(obj)) return;
-            PlayerLoop.ScheduleDestroy(obj, Time.time + delay);
-        }
-
-        public static void DestroyImmediate(Object obj)
-        {
-            if (IsNull(obj)) return;
-            obj.DestroyNow();
-        }
-
-        public static void DestroyImmediate(Object obj, bool allowDestroyingAssets) { DestroyImmediate(obj); }
-
-        public static void DontDestroyOnLoad(Object target)
-        {
-            GameObject go = target as GameObject ?? (target as Component)?.gameObject;
-            if (go != null) go.transform.root.gameObject.keepOnLoad = true;
         }
 
         public static Object FindObjectOfType(Type type)
@@ -131,17 +93,7 @@ namespace UnityEngine
             return found.Length > 0 ? found[0] : null;
         }
 
-        public static T FindObjectOfType<T>() where T : Object { return (T)FindObjectOfType(typeof(T)); }
-
         public static Object[] FindObjectsOfType(Type type) { return FindObjectsOfType(type, false); }
-
-        public static T[] FindObjectsOfType<T>() where T : Object
-        {
-            Object[] found = FindObjectsOfType(typeof(T));
-            T[] result = new T[found.Length];
-            for (int i = 0; i < found.Length; i++) result[i] = (T)found[i];
-            return result;
-        }
 
         // Looks through the live scene objects on active GameObjects (not loaded resources).
         private static Object[] FindObjectsOfType(Type type, bool firstOnly)

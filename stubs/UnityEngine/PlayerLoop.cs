@@ -1,6 +1,5 @@
 // Part of the stand-in for the Unity engine: the stand-in's entry point for the host (not a Unity API).
-// The host calls Step once a frame, Quit when the player closes the game, SetFocus on focus changes,
-// and ClearScene to drop the scene's objects.
+// The host calls Step once a frame and Quit when the player closes the game; ClearScene drops the scene's objects.
 using System;
 using System.Collections.Generic;
 
@@ -15,13 +14,10 @@ namespace UnityEngine
         // True once a quit went through (Application.Quit not cancelled, or Quit()).
         public static bool HasQuit { get; private set; }
 
-        private static readonly List<KeyValuePair<Object, float>> pendingDestroys = new List<KeyValuePair<Object, float>>();
+        private static readonly List<Object> pendingDestroys = new List<Object>();
         private static float fixedTimeAccumulator;
 
-        internal static void ScheduleDestroy(Object obj, float atTime = float.NegativeInfinity)
-        {
-            pendingDestroys.Add(new KeyValuePair<Object, float>(obj, atTime));
-        }
+        internal static void ScheduleDestroy(Object obj) { pendingDestroys.Add(obj); }
 
         // One frame: Start, FixedUpdate, Update, animation and audio, LateUpdate, then the deferred
         // work of the frame (input edges, destroys, quit, level load).
@@ -54,8 +50,6 @@ namespace UnityEngine
                 string level = Application.pendingLevel;
                 Application.pendingLevel = null;
                 ClearScene();
-                Application.loadedLevelName = level;
-                Time.levelLoadTime = Time.time;
                 if (Application.SceneLoader != null) Application.SceneLoader(level);
                 else Debug.LogError("Application.LoadLevel: no scene loader for \"" + level + "\"");
             }
@@ -77,18 +71,12 @@ namespace UnityEngine
             return true;
         }
 
-        public static void SetFocus(bool focused)
-        {
-            foreach (MonoBehaviour b in ActiveComponents<MonoBehaviour>())
-                if (b.awoken && !b.isDestroyed) Lifecycle.Send(b, "OnApplicationFocus", focused);
-        }
-
-        // Destroys every scene object not kept by DontDestroyOnLoad (loaded resources stay).
+        // Destroys every scene object (loaded resources stay).
         public static void ClearScene()
         {
             foreach (GameObject go in GameObject.sceneObjects.ToArray())
-                if (!go.isDestroyed && !go.isAsset && !go.keepOnLoad && go.transform.parent == null) go.DestroyNow();
-            pendingDestroys.RemoveAll(p => p.Key.isDestroyed);
+                if (!go.isDestroyed && !go.isAsset && go.transform.parent == null) go.DestroyNow();
+            pendingDestroys.RemoveAll(o => o.isDestroyed);
             GameObject.sceneObjects.RemoveAll(go => go.isDestroyed || go.isAsset);
         }
 
@@ -141,11 +129,10 @@ namespace UnityEngine
         {
             for (int round = 0; round < 100 && pendingDestroys.Count > 0; round++)
             {
-                List<KeyValuePair<Object, float>> due = pendingDestroys.FindAll(p => p.Value <= Time.time);
-                if (due.Count == 0) break;
-                pendingDestroys.RemoveAll(p => p.Value <= Time.time);
-                foreach (KeyValuePair<Object, float> p in due)
-                    if (!p.Key.isDestroyed) p.Key.DestroyNow();
+                Object[] due = pendingDestroys.ToArray();
+                pendingDestroys.Clear();
+                foreach (Object o in due)
+                    if (!o.isDestroyed) o.DestroyNow();
             }
         }
     }

@@ -3,16 +3,7 @@ namespace UnityEngine
 {
     public static class Random
     {
-        private static System.Random generator = new System.Random();
-        private static int currentSeed;
-
-        public static int seed
-        {
-            get { return currentSeed; }
-            set { currentSeed = value; generator = new System.Random(value); }
-        }
-
-        public static float value { get { return (float)generator.NextDouble(); } }
+        private static readonly System.Random generator = new System.Random();
 
         // Float range: min and max both included.
         public static float Range(float min, float max) { return min + (float)generator.NextDouble() * (max - min); }

@@ -14,7 +14,6 @@ namespace UnityEngine
         internal TextAsset(byte[] data) { this.data = data; }
 
         public string text { get { return System.Text.Encoding.UTF8.GetString(data); } }
-        public byte[] bytes { get { return (byte[])data.Clone(); } }
         public override string ToString() { return text; }
     }
 
@@ -30,8 +29,6 @@ namespace UnityEngine
         }
 
         public Object Load(string name, Type type) { return null; }
-        public bool Contains(string name) { return false; }
-        public void Unload(bool unloadAllLoadedObjects) { }
     }
 
     public static class Resources
@@ -39,10 +36,6 @@ namespace UnityEngine
         private static readonly Dictionary<string, Object> cache = new Dictionary<string, Object>();
         private static readonly Dictionary<(string, string, Type), string> resolved = new Dictionary<(string, string, Type), string>();
         private static readonly HashSet<string> importing = new HashSet<string>();
-
-        public static Object Load(string path) { return Load(path, typeof(Object)); }
-
-        public static T Load<T>(string path) where T : Object { return Load(path, typeof(T)) as T; }
 
         // Finds `path` as a file, or `path.*`; a missing resource gives null.
         public static Object Load(string path, Type systemTypeInstance)

@@ -5,7 +5,6 @@ namespace UnityEngine
     {
         public int width { get; set; }
         public int height { get; set; }
-        public int refreshRate { get; set; }
     }
 
     public static class Screen
@@ -13,12 +12,12 @@ namespace UnityEngine
         public static int width { get; private set; } = 1280;
         public static int height { get; private set; } = 768;
         public static bool fullScreen { get; set; }
-        public static bool showCursor { get; set; } = true;
+        public static bool showCursor { set { } }
 
         // The desktop's resolution.
         public static Resolution currentResolution
         {
-            get { return new Resolution { width = 1920, height = 1080, refreshRate = 60 }; }
+            get { return new Resolution { width = 1920, height = 1080 }; }
         }
 
         public static void SetResolution(int newWidth, int newHeight, bool full)

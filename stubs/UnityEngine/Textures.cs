@@ -14,7 +14,7 @@ namespace UnityEngine
     {
         public virtual int width { get; protected set; }
         public virtual int height { get; protected set; }
-        public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
+        public FilterMode filterMode { set { } }
         public TextureWrapMode wrapMode { get; set; } = TextureWrapMode.Repeat;
     }
 
@@ -29,11 +29,8 @@ namespace UnityEngine
         {
             this.width = width;
             this.height = height;
-            this.format = format;
             pixels = new byte[width * height * 4];
         }
-
-        public TextureFormat format { get; private set; }
 
         // PNG/JPG through StbImageSharp; its rows run top-down, so they are flipped.
         internal static Texture2D FromFile(string path)
@@ -99,8 +96,6 @@ namespace UnityEngine
 
         // Nothing to upload.
         public void Apply() { }
-        public void Apply(bool updateMipmaps) { }
-        public void Apply(bool updateMipmaps, bool makeNoLongerReadable) { }
 
         internal override Object CloneAsset()
         {

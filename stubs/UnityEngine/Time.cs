@@ -6,19 +6,12 @@ namespace UnityEngine
         public static float time { get; internal set; }
         public static float deltaTime { get; internal set; }
         public static float smoothDeltaTime { get; internal set; }
-        public static float unscaledDeltaTime { get; internal set; }
-        public static float realtimeSinceStartup { get; internal set; }
-        public static float timeSinceLevelLoad { get { return time - levelLoadTime; } }
         public static int frameCount { get; internal set; }
-        public static float fixedDeltaTime { get; set; } = 0.02f;
-        public static float timeScale { get; set; } = 1f;
-
-        internal static float levelLoadTime;
+        public static float fixedDeltaTime { get; } = 0.02f;
+        public static float timeScale { get; } = 1f;
 
         internal static void Advance(float rawDelta)
         {
-            unscaledDeltaTime = rawDelta;
-            realtimeSinceStartup += rawDelta;
             deltaTime = rawDelta * timeScale;
             smoothDeltaTime = frameCount == 0 ? deltaTime : smoothDeltaTime + (deltaTime - smoothDeltaTime) * 0.2f;
             time += deltaTime;

@@ -23,16 +23,6 @@ namespace UnityEngine
             set { SetParent(value, true); }
         }
 
-        public Transform root
-        {
-            get
-            {
-                Transform t = this;
-                while (t.parentTransform != null) t = t.parentTransform;
-                return t;
-            }
-        }
-
         public int childCount { get { return children.Count; } }
         public int GetChildCount() { return children.Count; }
 
@@ -41,8 +31,6 @@ namespace UnityEngine
             if (index < 0 || index >= children.Count) throw new UnityException("Transform child out of bounds");
             return children[index];
         }
-
-        public void SetParent(Transform newParent) { SetParent(newParent, true); }
 
         public void SetParent(Transform newParent, bool worldPositionStays)
         {

@@ -66,7 +66,7 @@ public class CastlePuzzlesPart2Tests
 	// Points inside a piece (within its inscribed circle), the first towards the middle of the board.
 	static System.Collections.Generic.IEnumerable<Vector2> Grips(Vector2 center, Vector2 toMiddle, float reach)
 	{
-		Vector2 direction = toMiddle.magnitude > 0 ? toMiddle.normalized : Vector2.right;
+		Vector2 direction = toMiddle.magnitude > 0 ? toMiddle.normalized : new Vector2(1, 0);
 		foreach (float fraction in new[] { 1f, 0.5f, 0f })
 			for (int step = 0; step < 12; step++) {
 				float radians = (step % 2 == 0 ? 1 : -1) * ((step + 1) / 2) * 30 * Mathf.Deg2Rad;

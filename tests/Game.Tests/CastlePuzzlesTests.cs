@@ -152,7 +152,7 @@ public class CastlePuzzlesTests
 		Assert.Equal("1", Meta("CastleMainHallTopPuzzle", "PuzzleFinished"));
 		Assert.Equal("BBBBBB", PictureSides());	// all six show the ships
 		Frames(2);
-		Assert.Equal("FinalScreen", Application.loadedLevelName);
+		Assert.True(OnFinalScreen());
 		Assert.True(GameController.Instance == null);
 	}
 

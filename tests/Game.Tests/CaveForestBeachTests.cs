@@ -56,10 +56,11 @@ public class CaveForestBeachTests
 	static void RunQueue()
 	{
 		FlowChannel channel = P.CurrentLocation.LocationScript.MainChannel;
+		bool escape = false;
 		for (int i = 0; i < 30 * 20 && !channel.IsEmpty(); i++)
 		{
 			if (!Cutscene.IsFinished())
-				Input.SetKey(KeyCode.Escape, !Input.GetKey(KeyCode.Escape));
+				Input.SetKey(KeyCode.Escape, escape = !escape);
 			Frames(1);
 		}
 		Input.SetKey(KeyCode.Escape, false);

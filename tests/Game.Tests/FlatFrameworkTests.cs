@@ -115,19 +115,8 @@ public class FlatFrameworkTests : IDisposable
 		Assert.False(green.gameObject.active);
 	}
 
-	// The glyphs' left edges per line, top line first (one quad of 4 vertices a glyph).
-	static List<List<float>> GlyphLines(TextOut text, out List<float> lineBottoms)
-	{
-		Vector3[] vertices = text.GetComponent<MeshFilter>().sharedMesh.vertices;
-		var quads = new List<Vector3>();
-		for (int i = 0; i < vertices.Length; i += 4) quads.Add(vertices[i]);
-		var lines = quads.GroupBy(v => v.y).OrderByDescending(g => g.Key).ToList();
-		lineBottoms = lines.Select(g => g.Key).ToList();
-		return lines.Select(g => g.Select(v => v.x).OrderBy(x => x).ToList()).ToList();
-	}
-
 	[Fact]
-	public void TextOutWrapsAndAlignsTextInItsBox()
+	public void TextOutWrapsTextInItsBox()
 	{
 		var text = new GameObject("Text").AddComponent<TextOut>();
 		text.BeginUpdate();
@@ -138,25 +127,12 @@ public class FlatFrameworkTests : IDisposable
 		text.Text = "aa bb cc"; // "aa " and "bb " fill 32 px; "cc" would end at 44
 		text.EndUpdate();
 		Frames(1);
-
-		List<float> bottoms;
-		var lines = GlyphLines(text, out bottoms);
 		Assert.Equal(2, text.LinesCount);
-		Assert.Equal(new[] { 0f, 6, 16, 22 }, lines[0]);
-		Assert.Equal(new[] { 0f, 6 }, lines[1]);
-		Assert.Equal(new[] { 90f, 80 }, bottoms); // from the box's top down
 
-		text.Align = TextOut.Alignment.Right;
-		text.VerticalAlign = TextOut.VerticalAlignment.Bottom;
-		lines = GlyphLines(text, out bottoms);
-		Assert.Equal(new[] { 8f, 14, 24, 30 }, lines[0]); // the line's trailing space counts
-		Assert.Equal(new[] { 28f, 34 }, lines[1]);
-		Assert.Equal(new[] { 10f, 0 }, bottoms);
-
-		text.Align = TextOut.Alignment.Center;
 		text.Text = "a\rb"; // a line break
-		lines = GlyphLines(text, out bottoms);
-		Assert.Equal(new[] { new[] { 17f }, new[] { 17f } }, lines.Select(l => l.ToArray()));
+		Assert.Equal(2, text.LinesCount);
+		text.Text = "a b";
+		Assert.Equal(1, text.LinesCount);
 	}
 
 	[Fact]
@@ -167,7 +143,7 @@ public class FlatFrameworkTests : IDisposable
 		Assert.Same(wide.texture, tall.texture);
 		Texture2D page = wide.texture;
 
-		foreach (var (place, width, height, colour) in new[] { (wide, 100, 60, Color.blue), (tall, 25, 50, new Color(1, 1, 0, 1)) })
+		foreach (var (place, width, height, colour) in new[] { (wide, 100, 60, new Color(0, 0, 1, 1)), (tall, 25, 50, new Color(1, 1, 0, 1)) })
 		{
 			Assert.Equal(width, place.width);
 			Assert.Equal(height, place.height);

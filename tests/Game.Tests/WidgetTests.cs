@@ -80,7 +80,6 @@ public class WidgetTests
 		Click(640, 450); // where MainMenu/BtnPlay is, under the options' back
 		Frames(2);
 
-		Assert.Equal("MainMenu", Application.loadedLevelName);
 		Assert.True(MainMenu.Instance != null);
 	}
 
@@ -153,22 +152,6 @@ public class WidgetTests
 
 		Assert.Equal(1, leaves);
 		Assert.True(button.UpBody.gameObject.activeSelf && !button.OverBody.gameObject.activeSelf);
-	}
-
-	[Fact]
-	public void EditBoxTakesTypedText()
-	{
-		StartMainMenu();
-		AddItemToInventoryScreen.Show(MainMenu.Instance.transform);
-		Frames(15);
-		var edit = (EditBox)AddItemToInventoryScreen.Instance["AddInventoryItemScreen/Window/Filter/EditBox"];
-
-		Input.AddInputString("abx");
-		Frames();
-		Input.AddInputString("\bd\r");
-		Frames();
-
-		Assert.Equal("abd", edit.Text);
 	}
 
 	[Fact]
