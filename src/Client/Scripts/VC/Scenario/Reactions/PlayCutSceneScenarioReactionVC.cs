@@ -16,8 +16,8 @@ public class PlayCutSceneScenarioReactionVC : ScenarioReactionVC
                 var relativeUrl = Utils.UrlConvert(reaction.AudioUrl, UrlType.ResourcesRelative, UrlType.ResourcesRelativeWithoutExtension);
                 audioClip = Bundles.LoadResource(relativeUrl, typeof(AudioClip)) as AudioClip;
             }
-            VideoClip videoClip = Body.GetByUrl(reaction.Url.Replace("?", HOGFramework.PerformanceAssessor.Performance == HOGFramework.PerformanceLevel.High ? "hi" : "lo")).GetComponent<VideoClip>();
-	        GameController.Instance.ShowCutscene(videoClip, audioClip, reaction.SubtitlesUrl, reaction.ShowInterfaceOnFinish, reaction.ShowSkip, reaction.LevelToLoadOnFinish, !string.IsNullOrEmpty(reaction.WaitAfterCutscene) ? System.Convert.ToInt32(reaction.WaitAfterCutscene) / 1000f : 0);
+            VideoClip videoClip = Body.GetByUrl(reaction.Url).GetComponent<VideoClip>();
+	        GameController.Instance.ShowCutscene(videoClip, audioClip, reaction.SubtitlesUrl, reaction.ShowInterfaceOnFinish, reaction.ShowSkip, reaction.LevelToLoadOnFinish, System.Convert.ToInt32(reaction.WaitAfterCutscene) / 1000f);
         }
     }
 }
