@@ -113,14 +113,10 @@ namespace HOGFramework {
 		}
 
 		/// <summary>
-		/// "0xAARRGGBB" (or "0xRRGGBB", opaque) to a colour.
+		/// "0xAARRGGBB" to a colour.
 		/// </summary>
 		public static Color StringToColor(string value) {
-			string hex = value.StartsWith("0x", StringComparison.OrdinalIgnoreCase) ? value.Substring(2) : value.TrimStart('#');
-			uint argb = Convert.ToUInt32(hex, 16);
-			if (hex.Length <= 6) {
-				argb |= 0xFF000000;
-			}
+			uint argb = Convert.ToUInt32(value, 16);
 			return new Color(((argb >> 16) & 0xFF) / 255f, ((argb >> 8) & 0xFF) / 255f, (argb & 0xFF) / 255f, ((argb >> 24) & 0xFF) / 255f);
 		}
 

@@ -27,7 +27,6 @@ public class CameraController : MonoBehaviour {
     private static float Scale {
         get {
             float width = Screen.width, height = Screen.height;
-            if (width <= 0f || height <= 0f) return 1f;
             float cover = Mathf.Max(width / DesignWidth, height / DesignHeight);
             float fit = Mathf.Min(width / LocationWidth, height / LocationHeight);
             return Mathf.Min(cover, fit);

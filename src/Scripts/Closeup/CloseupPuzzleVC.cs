@@ -30,8 +30,6 @@ public class CloseupPuzzleVC : PuzzleVC
 
     public override bool HitLocal(UnityEngine.Vector2 v)
     {
-        if (!Location.Entities.ContainsKey("Back"))
-            return true;
         return Location.Entities["Back"].LocationAppearence.Bounds.Contains(v);
     }
 
@@ -56,7 +54,7 @@ public class CloseupPuzzleVC : PuzzleVC
         if (Location.Entities.ContainsKey("Back"))
         {
             backVC = GetEntityVC(Location.Entities["Back"]);
-            EntityLocationAppearenceVC backAppearenceVC = backVC != null ? backVC.gameObject.GetComponent<EntityLocationAppearenceVC>() : null;
+            EntityLocationAppearenceVC backAppearenceVC = backVC.gameObject.GetComponent<EntityLocationAppearenceVC>();
             if (backAppearenceVC != null)
                 exitButtonPosition = backAppearenceVC.LocationAppearence.Bounds.Max - new UnityEngine.Vector2(74f, 54f);
         }

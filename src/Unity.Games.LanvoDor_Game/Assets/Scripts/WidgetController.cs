@@ -26,20 +26,6 @@ public class WidgetController : CustomMonoBehaviour
         get { return GetComponent<ZOrderer>() ?? gameObject.AddComponent<ZOrderer>(); }
     }
 
-    /// <summary>
-    /// True while a pushed root holds back the handler of the application losing focus.
-    /// </summary>
-    public bool BlocksLossFocusHandler
-    {
-        get
-        {
-            foreach (WidgetDescriptor descriptor in descriptors)
-                if (descriptor.BlocksLossFocusHandler && descriptor.Widget != null)
-                    return true;
-            return false;
-        }
-    }
-
     public void Awake()
     {
         Instance = this;
