@@ -4,7 +4,7 @@ using UnityEngine;
 using Xunit;
 using static GameScene;
 
-// Issue 10's castle scripts on the shipped data: the piece puzzles (CyralinPuzzle through the torn portrait,
+// The castle scripts on the shipped data: the piece puzzles (CyralinPuzzle through the torn portrait,
 // the beast chamber's letter and the chapel's window), the rose door, the ballroom gems, the lane's intro and
 // Caprice's cutscene. Points are in the world (= location pixels, y up).
 public class CastlePuzzlesPart2Tests
@@ -66,7 +66,7 @@ public class CastlePuzzlesPart2Tests
 	// Points inside a piece (within its inscribed circle), the first towards the middle of the board.
 	static System.Collections.Generic.IEnumerable<Vector2> Grips(Vector2 center, Vector2 toMiddle, float reach)
 	{
-		Vector2 direction = toMiddle.magnitude > 0 ? toMiddle.normalized : Vector2.right;
+		Vector2 direction = toMiddle.magnitude > 0 ? toMiddle.normalized : new Vector2(1, 0);
 		foreach (float fraction in new[] { 1f, 0.5f, 0f })
 			for (int step = 0; step < 12; step++) {
 				float radians = (step % 2 == 0 ? 1 : -1) * ((step + 1) / 2) * 30 * Mathf.Deg2Rad;
@@ -350,7 +350,7 @@ public class CastlePuzzlesPart2Tests
 	}
 
 	[Fact]
-	public void SixGemsSwappedInSevenMovesOpenTheBallroomWhereCapriceEndsTheGame()
+	public void SixGemsSwappedInSevenMovesOpenTheBallroom()
 	{
 		Location hall = NewGameAt("CastleUpperHallCursed");
 		OpenCloseUp("CastleBallroomDoorPopUp", "ToBallRoomPuzzle");
@@ -376,10 +376,18 @@ public class CastlePuzzlesPart2Tests
 		Click(Center(hall, "ToBallRoom"));
 		Frames(5);
 		Assert.Equal("CastleBallroom", P.CurrentLocation.ID);
+	}
 
-		Click(Center(P.CurrentLocation, "Caprice"));
+	[Fact]
+	public void CapriceInTheBallroomGoesOnToTheFinalScreen()
+	{
+		Location ballroom = NewGameAt("CastleBallroom");
+		Application.SceneLoader = Program.BuildScene;
+		Click(Center(ballroom, "Caprice"));
 		Frames(10);
-		Assert.Equal("FinalScreen", Application.loadedLevelName);
+		Assert.Equal("CapriceCutscene", P.CurrentLocation.ID);
+		Assert.True(GameController.Instance == null);
+		Assert.True(OnFinalScreen());
 	}
 
 	[Fact]
