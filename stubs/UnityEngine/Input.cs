@@ -21,9 +21,10 @@ namespace UnityEngine
 
         public static bool GetKeyDown(KeyCode key) { return keysDown.Contains(key); }
 
-        // The host types no text and turns no wheel.
+        // The host types no text.
         public static string inputString { get { return string.Empty; } }
-        public static float GetAxis(string axisName) { return 0f; }
+        public static float GetAxis(string axisName) { return axisName == "Mouse ScrollWheel" ? scroll : 0f; }
+        private static float scroll;
 
         private static bool Valid(int button) { return button >= 0 && button < buttons.Length; }
 
@@ -37,6 +38,8 @@ namespace UnityEngine
             if (pressed) buttonsDown[button] = true; else buttonsUp[button] = true;
         }
 
+        public static void SetMouseScroll(float delta) { scroll = delta; }
+
         public static void SetKey(KeyCode key, bool pressed)
         {
             if (keys.Contains(key) == pressed) return;
@@ -49,6 +52,7 @@ namespace UnityEngine
         {
             for (int i = 0; i < buttons.Length; i++) buttonsDown[i] = buttonsUp[i] = false;
             keysDown.Clear();
+            scroll = 0f;
         }
     }
 

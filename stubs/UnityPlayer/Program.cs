@@ -114,6 +114,10 @@ public static class Program
 				Run(new[] { "down", words[1], words[2] });
 				Run(new[] { "up", words[1], words[2] });
 				break;
+			case "scroll":
+				Input.SetMouseScroll(Number(words[1]));
+				Frame();
+				break;
 			case "key":
 				var key = (KeyCode)Enum.Parse(typeof(KeyCode), words[1], true);
 				Input.SetKey(key, true);

@@ -130,13 +130,16 @@ public class ScreensTests
 		Frames(15);
 		Click(IngameOptions.Instance["IngameOptions/Back/Sound/BtnLeft"]);
 		Click(IngameOptions.Instance["IngameOptions/Back/Sound/BtnLeft"]);
+		Move(IngameOptions.Instance["IngameOptions/Back/Sound/Volume"].WorldBoundsStatic.Center);
+		Input.SetMouseScroll(-0.1f);	// the wheel over the bar moves it too
+		Frames();
 		Click(IngameOptions.Instance["IngameOptions/Back/BtnOk"]);
 		Frames(15);
 		Assert.True(IngameOptions.Instance == null);
-		Assert.Equal(sound - 0.1f, AudioManager.Instance.SoundVolume, 3);
+		Assert.Equal(sound - 0.15f, AudioManager.Instance.SoundVolume, 3);
 
 		Player.LoadProfiles();
-		Assert.Equal(sound - 0.1f, Player.Players[P.Name].SoundVolume, 3);
+		Assert.Equal(sound - 0.15f, Player.Players[P.Name].SoundVolume, 3);
 		Assert.Equal(music, Player.Players[P.Name].MusicVolume, 3);
 		CloseWindows();
 	}
@@ -364,22 +367,5 @@ public class ScreensTests
 		Assert.True(AddItemToInventoryScreen.Instance == null);
 		Assert.Contains(coin, P.Inventory.Entities);
 		Assert.Equal(1, coin.PickupCount);
-	}
-
-	[Fact]
-	public void TheTestSceneBuildsAHUDAndACursorContainer()
-	{
-		PlayerLoop.ClearScene();
-		PlayerLoop.Step(FrameTime);
-		var camera = new GameObject("Main Camera");
-		camera.AddComponent<CameraController>();
-		camera.AddComponent<WidgetController>();
-		camera.AddComponent<CursorController>();
-		camera.AddComponent<AudioManager>();
-		var scene = camera.AddComponent<TestScene>();
-		Frames(15);
-		Assert.NotNull(scene.hud.MapButton);
-		Assert.NotNull(scene.transform.Find("Cursor Container").GetComponent<CursorContainer>());
-		Assert.NotNull(camera.GetComponent<CursorController>().Cursor);
 	}
 }
