@@ -122,7 +122,7 @@ public abstract class AnimationChannel : CustomMonoBehaviour
 	protected void SetKeyframeValue(string curveName, float time, float value, bool replaceIfExists)
 	{
 		if (!this.AnimationCurves.ContainsKey(curveName)) {
-			this.AnimationCurves.Add(curveName, new AnimationCurve());
+			this.AddCurve(curveName, new AnimationCurve());
 		}
 		var curve = this.AnimationCurves[curveName];
 		for (int i = 0; i < curve.length; i++) {

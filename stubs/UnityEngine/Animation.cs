@@ -22,6 +22,7 @@ namespace UnityEngine
         internal List<Binding> bindings = new List<Binding>();
 
         public WrapMode wrapMode { get; set; }
+        public bool legacy { get; set; }
 
         // The time of the last key over all curves.
         public float length

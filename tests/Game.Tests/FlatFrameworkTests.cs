@@ -51,6 +51,8 @@ public class FlatFrameworkTests : IDisposable
 		int stopped = 0;
 		animation.Stopped += () => stopped++;
 		var film = animation.GetChannel<BodyAnimationChannel>("Pic").SlideFilm;
+		// the keys set at import are the channel's own curves in every instance
+		Assert.Equal(3, animation.GetChannel<BodyAnimationChannel>("Pic").AnimationCurves["position.x"].length);
 
 		Frames(25); // 0.25 s: half way to the 0.5 s key
 		Assert.True(animation.IsPlaying);
@@ -139,24 +141,23 @@ public class FlatFrameworkTests : IDisposable
 	public void AtlasPacksTwoImagesOnOnePageAndReturnsTheirUVs()
 	{
 		Atlas.TextureRect wide = Atlas.GetTexture("FlatTests/Atlas/Wide.png"); // 100x60 blue
-		Atlas.TextureRect tall = Atlas.GetTexture("FlatTests/Atlas/Tall.png"); // 25x50 yellow
+		Atlas.TextureRect tall = Atlas.GetTexture("FlatTests/Atlas/Tall.png"); // 20x50 yellow
 		Assert.Same(wide.texture, tall.texture);
 		Texture2D page = wide.texture;
 
-		foreach (var (place, width, height, colour) in new[] { (wide, 100, 60, new Color(0, 0, 1, 1)), (tall, 25, 50, new Color(1, 1, 0, 1)) })
+		foreach (var (place, width, height, colour) in new[] { (wide, 100, 60, new Color(0, 0, 1, 1)), (tall, 20, 50, new Color(1, 1, 0, 1)) })
 		{
-			Assert.Equal(width, place.width);
-			Assert.Equal(height, place.height);
-			// the UVs cover the image, less at most its border pixels, and only its pixels
+			// the UVs cover the whole image, and the padding around it repeats its edge
 			int left = Mathf.RoundToInt(place.uvOffset.x * page.width), bottom = Mathf.RoundToInt(place.uvOffset.y * page.height);
 			int right = Mathf.RoundToInt((place.uvOffset.x + place.uvScale.x) * page.width);
 			int top = Mathf.RoundToInt((place.uvOffset.y + place.uvScale.y) * page.height);
-			Assert.InRange(right - left, width - 2, width);
-			Assert.InRange(top - bottom, height - 2, height);
-			foreach (Color pixel in page.GetPixels(left, bottom, right - left, top - bottom))
+			Assert.Equal(width, right - left);
+			Assert.Equal(height, top - bottom);
+			foreach (Color pixel in page.GetPixels(left - 1, bottom - 1, right - left + 2, top - bottom + 2))
 				Assert.Equal(colour, pixel);
 		}
 		Assert.Same(wide, Atlas.GetTexture("FlatTests/Atlas/Wide"));
+		Assert.Equal(new Vector2(100, 60), Body.GetByUrl("FlatTests/Atlas/Wide.png").GetComponent<Body>().LocalBoundsStatic.Size);
 
 		Assert.Throws<Exception>(() => Atlas.GetTexture("FlatTests/Atlas/Missing.png"));
 	}
@@ -173,7 +174,11 @@ public class FlatFrameworkTests : IDisposable
 		var fromTexture = new GameObject("Texture").AddComponent<Sprite>();
 		fromTexture.Content = texture;
 		fromTexture.scale = new Vector2(10, 10);
+		// an atlas name that the atlas does not find: nothing to show or hit
+		var unknown = new GameObject("Unknown").AddComponent<Sprite>();
+		unknown.Content = "";
 		Frames(1);
+		Assert.False(unknown.HitParent(Vector2.zero));
 
 		Assert.True(fromUrl.HitParent(new Vector2(11, 21)));
 		Assert.True(fromUrl.HitParent(new Vector2(13.5f, 23.5f)));

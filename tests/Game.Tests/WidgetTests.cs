@@ -141,6 +141,25 @@ public class WidgetTests
 	}
 
 	[Fact]
+	public void ChildWidgetsAreOrderedByDepthThroughContainersThatAreNoWidgets()
+	{
+		var parent = new GameObject("Parent");
+		var container = new GameObject("Container");
+		container.transform.parent = parent.transform;
+		container.transform.localPosition = new Vector3(0, 0, 5);
+		var nested = new GameObject("Nested").AddComponent<Image>();	// at z 5 - 4 = 1
+		nested.transform.parent = container.transform;
+		nested.transform.localPosition = new Vector3(0, 0, -4);
+		var direct = new GameObject("Direct").AddComponent<Image>();	// at z 3
+		direct.transform.parent = parent.transform;
+		direct.transform.localPosition = new Vector3(0, 0, 3);
+
+		var widgets = new System.Collections.Generic.List<Widget>();
+		Widget.GetChildWidgets(widgets, parent);
+		Assert.Equal(new Widget[] { nested, direct }, widgets);
+	}
+
+	[Fact]
 	public void ButtonUnderAnOpeningWindowSeesTheMouseLeave()
 	{
 		StartMainMenu();

@@ -51,6 +51,7 @@ public class FlatAnimationImporter : ScriptedImporter
 
 		var clip = new AnimationClip();
 		clip.name = "Default";
+		clip.legacy = true; // played by the legacy Animation component
 		clip.wrapMode = data.AsBool("Loop", false) ? WrapMode.Loop : WrapMode.Once;
 		var animation = root.AddComponent<Animation>();
 		animation.AddClip(clip, clip.name);
@@ -93,6 +94,8 @@ public class FlatAnimationImporter : ScriptedImporter
 		flatAnimation.localBoundsStaticSize = bounds.Size;
 
 		flatAnimation.Active = true; // FlatAnimation.Awake leaves it unset
+		ctx.AddObjectToAsset("Animation", root);
+		ctx.AddObjectToAsset(clip.name, clip);
 		ctx.SetMainObject(root);
 	}
 
@@ -199,9 +202,6 @@ public class FlatAnimationImporter : ScriptedImporter
 		}
 		channel.EndCurvesUpdate();
 
-		// the curves are kept in the channel too, so that an instance's own keys join them
-		foreach (var entry in new List<KeyValuePair<string, AnimationCurve>>(channel.AnimationCurves))
-			channel.AddCurve(entry.Key, entry.Value);
 		if (indexField != null && indexCurve.length > 0)
 		{
 			channel.AddCurve(indexField, indexCurve);
@@ -224,8 +224,6 @@ public class FlatAnimationImporter : ScriptedImporter
 			if (key.Exists("PerformanceEnabled")) channel.SetPerformanceEnabled(time, key["PerformanceEnabled"].AsBool(), true);
 		}
 		channel.EndCurvesUpdate();
-		foreach (var entry in new List<KeyValuePair<string, AnimationCurve>>(channel.AnimationCurves))
-			channel.AddCurve(entry.Key, entry.Value);
 	}
 
 	static void SetIndex(AnimationChannel channel, float index)

@@ -55,6 +55,7 @@ public class FlatFontImporter : ScriptedImporter
 
 		var go = new GameObject(Path.GetFileNameWithoutExtension(ctx.assetPath));
 		go.AddComponent<FlatFont>().Load(descriptor);
+		ctx.AddObjectToAsset("Font", go);
 		ctx.SetMainObject(go);
 	}
 }

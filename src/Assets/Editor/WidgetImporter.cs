@@ -40,6 +40,7 @@ public class WidgetImporter : ScriptedImporter
 	{
 		JsonData data = JsonMapper.ToObject(File.ReadAllText(ctx.assetPath));
 		Widget root = CreateWidget(data);
+		ctx.AddObjectToAsset("Widget", root.gameObject);
 		ctx.SetMainObject(root.gameObject);
 	}
 

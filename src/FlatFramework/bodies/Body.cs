@@ -122,7 +122,7 @@ public abstract partial class Body : CustomMonoBehaviour, IZWritable {
     }
 
     public ZOrderer ZOrderer {
-        get { return GetComponent<ZOrderer>() ?? gameObject.AddComponent<ZOrderer>(); }
+        get { ZOrderer zOrderer = GetComponent<ZOrderer>(); return zOrderer != null ? zOrderer : gameObject.AddComponent<ZOrderer>(); }
     }
 
     public virtual int ZOrdererChildrenLowBound {

@@ -51,7 +51,7 @@ public class ColoredRectangle : Widget {
 	}
 	
 	public override Shader GetShader(Body.Blending blending) {
-		switch (calculatedBlending) {
+		switch (blending) {
 			case Body.Blending.Intense: 
 				return Shader.Find("FlatFramework/SpriteIntense"); 
 		}

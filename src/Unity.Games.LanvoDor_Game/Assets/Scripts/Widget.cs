@@ -109,7 +109,7 @@ public class Widget : Body
             {
                 GameObject child = currentObject.transform.GetChild(i).gameObject;
                 gameObjects.Enqueue(child);
-                widgetZ.Add(child, widgetZ[child.transform.parent.gameObject] + child.transform.position.z);
+                widgetZ.Add(child, widgetZ[child.transform.parent.gameObject] + child.transform.localPosition.z);
             }
         }
 

@@ -23,7 +23,7 @@ public class WidgetController : CustomMonoBehaviour
     /// </summary>
     public ZOrderer ZOrderer
     {
-        get { return GetComponent<ZOrderer>() ?? gameObject.AddComponent<ZOrderer>(); }
+        get { ZOrderer zOrderer = GetComponent<ZOrderer>(); return zOrderer != null ? zOrderer : gameObject.AddComponent<ZOrderer>(); }
     }
 
     public void Awake()

@@ -250,11 +250,11 @@ public class Atlas
                     evictTexture(freeRects[i].texture);
                     return allocate(width, height);
                 }
-                return useExistingTexture(i, width, height, paddingSize);
+                return useExistingTexture(i, widthWithPadding, heightWithPadding, paddingSize);
             }
         }
 
-        return useNewTexture(width, height, paddingSize);
+        return useNewTexture(widthWithPadding, heightWithPadding, paddingSize);
     }
 
     public static TextureRect GetTexture(string url)
@@ -302,7 +302,7 @@ public class Atlas
             throw new System.Exception(string.Format("Image {0} is not found", url));
         }
         TextureRect place = allocate(newLoadedTexture.width, newLoadedTexture.height);            
-        place.texture.SetPixels(place.left, place.top, newLoadedTexture.width, newLoadedTexture.height, newLoadedTexture.GetPixels()); 
+        place.texture.SetPixels(place.left + place.margin, place.top + place.margin, newLoadedTexture.width, newLoadedTexture.height, newLoadedTexture.GetPixels()); 
 
         int margin = place.margin;
         int pixelLeft = place.left + margin;

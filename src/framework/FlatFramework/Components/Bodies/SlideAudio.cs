@@ -12,7 +12,8 @@ public class SlideAudio : Body {
 	
 	private AudioSource AudioSource {
 		get {
-			return GetComponent<AudioSource>() ?? gameObject.AddComponent<AudioSource>();
+			AudioSource audioSource = GetComponent<AudioSource>();
+			return audioSource != null ? audioSource : gameObject.AddComponent<AudioSource>();
 		}
 	}
 	

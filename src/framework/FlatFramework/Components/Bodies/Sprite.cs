@@ -64,7 +64,8 @@ public class Sprite : Body {
 		get {
 			if (type == ContentType.None) return null;
 			if (Type == ContentType.Atlas) {
-				return Atlas.GetTexture(Atlas_Url).texture;
+				Atlas.TextureRect textureRect = Atlas.GetTexture(Atlas_Url);
+				return textureRect != null ? textureRect.texture : null;
 			}
 			return Texture_Texture;
 		}
@@ -98,7 +99,7 @@ public class Sprite : Body {
 				if (textureRect == null) {
 					return Vector2.zero;
 				}
-				return new Vector2(textureRect.width, textureRect.height);
+				return new Vector2(textureRect.width - 2*textureRect.margin, textureRect.height - 2*textureRect.margin);
 			}
 			if (Texture_Texture == null) {
 				return Vector2.zero;
@@ -185,14 +186,14 @@ public class Sprite : Body {
 	
 	public override Shader GetShader (Blending blending) {
 		if ("Presentation Sprite".Equals(gameObject.name)) {
-			switch (calculatedBlending) {
+			switch (blending) {
 			case Blending.Intense:
 				return Shader.Find("FlatFramework/SpriteIntense");
 			default:
 				return Shader.Find("FlatFramework/SpriteDiffuse");
 			}
 		} else {
-			switch (calculatedBlending) {
+			switch (blending) {
 			case Blending.Intense:
 				return Shader.Find("FlatFramework/Intense");
 			default:

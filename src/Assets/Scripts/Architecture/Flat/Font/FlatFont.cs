@@ -96,15 +96,16 @@ public class FlatFont : MonoBehaviour {
 		var place = FontTextureRect;
 		if (place == null || place == uvTextureRect) return;
 		uvTextureRect = place;
+		float width = place.width - 2*place.margin, height = place.height - 2*place.margin; // the image, within its padding
 		foreach (var character in characters) {
 			var cell = character.Rect;
-			float u = cell.x / place.width;
-			float v = 1f - (cell.y + cell.height) / place.height;
+			float u = cell.x / width;
+			float v = 1f - (cell.y + cell.height) / height;
 			character.UV = new Rect(
 				place.uvOffset.x + place.uvScale.x * u,
 				place.uvOffset.y + place.uvScale.y * v,
-				place.uvScale.x * cell.width / place.width,
-				place.uvScale.y * cell.height / place.height);
+				place.uvScale.x * cell.width / width,
+				place.uvScale.y * cell.height / height);
 		}
 	}
 }
