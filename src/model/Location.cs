@@ -135,6 +135,8 @@ namespace HOGFramework.model {
 			entities.Clear();
 			objectives.Clear();
 			animations.Clear();
+			entitiesInLocation.Clear();
+			metaProperties.Clear();
 			ID = data["ID"].ToString();
 			Caption = Translator.MakeTranslatable(data.AsString("Caption", string.Empty));
 			LoopedSfxURL = data.AsString("LoopedSfxURL", string.Empty);

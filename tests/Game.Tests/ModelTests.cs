@@ -132,6 +132,12 @@ public class ModelTests
 		Assert.Equal(0.3f, continued.MusicVolume);
 		Assert.Equal(2, continued.CurrentChapter);
 		Assert.Equal(Player.DifficultyMode.Challenge, continued.Difficulty);
+
+		// a location loaded again from its save holds what it saved, once
+		var intro = continued.Locations["Intro"];
+		intro.LoadDataFromJson(intro.SaveToJson(), false);
+		Assert.Equal("Open", intro.MetaProperties["Door"]);
+		Assert.Equal(intro.Entities.Count - 1, intro.EntitiesInLocation.Count);	// all but the key
 	}
 
 	[Fact]
@@ -161,6 +167,12 @@ public class ModelTests
 		using (new Current(player)) {
 			player.GoToLocation("IntroRoad");
 		}
+		// an exit that does not say its cursor's direction
+		File.WriteAllText(Path.Combine(Folder(name), "Gate.loc"), J(@"{'ID':'Gate','EntitiesInLocation':['Door'],
+			'Entities':[{'ID':'Door','LocationAppearence':{'Performance':{'InputBehaviours':[{'Type':'Exit'}]}}}]}").ToJson());
+		Player.LoadProfiles();
+		Assert.False(Player.Players[name].LoadData());
+
 		File.WriteAllText(Path.Combine(Folder(name), "SaveInProgress"), "SaveInProgress");
 		Player.LoadProfiles();
 		continued = Player.Players[name];
@@ -273,9 +285,7 @@ public class ModelTests
 
 			list.NextPage();
 			var page = Page(list);
-			Assert.Equal(2, page.Length); // "STOP" ends the page before its capacity
-			var random = Assert.Single(page, id => id != "d");
-			Assert.Contains(random, new[] { "c", "e" });
+			Assert.Equal(new[] { "d" }, page); // "STOP" ends the page with its fixed items, before its capacity
 
 			player.Save();
 			player = Continue(player.Name);
@@ -294,7 +304,7 @@ public class ModelTests
 			// the other list shows only what the first one left out
 			location.SetCurrentObjective("Rest");
 			var rest = (EntityListObjective)location.CurrentObjective;
-			Assert.Equal(new[] { random == "c" ? "z" : "y" }, Page(rest));
+			Assert.Equal(new[] { "y", "z" }, Page(rest));
 		} finally {
 			Player.currentPlayer = previous;
 		}
@@ -334,12 +344,35 @@ public class ModelTests
 	}
 
 	[Fact]
+	public void SerializedFieldsAndFlowChannelsLoadBackIntoTheirObjects()
+	{
+		// [SerializeField] fields, private ones and those of the base classes, hold primitive values
+		var saved = new UnityEngine.GameObject("Saved").AddComponent<CheckBox>();
+		saved.Checked = true;
+		object loaded = new UnityEngine.GameObject("Loaded").AddComponent<CheckBox>();
+		Utils.Load(Utils.Serialize(saved), ref loaded);
+		Assert.True(((CheckBox)loaded).Checked);
+
+		var player = new Player();
+		player.LoadBlank(Unique("Fields"));
+		Location hall = player.Locations["Hall"];
+		var channel = new FlowChannel(hall);
+		channel.Enqueue(new AddJournalEntryState(hall, "Ghost", true));
+		object loadedChannel = new FlowChannel(hall);
+		Utils.Load(Utils.Serialize(channel), ref loadedChannel);
+		Assert.Equal(channel.SaveToJson().ToJson(), ((FlowChannel)loadedChannel).SaveToJson().ToJson());
+	}
+
+	[Fact]
 	public void InventoryReportsItsChangesAndEntityGroupsGiveTheOtherMembers()
 	{
 		var player = new Player();
 		player.LoadBlank(Unique("Groups"));
 		Entity key = player.Locations["Intro"].Entities["Key"], road = player.Locations["Intro"].Entities["ToRoad"],
 			signpost = player.Locations["IntroRoad"].Entities["Signpost"];
+		player.AddToInventory(road);	// before the inventory is first read
+		player.RemoveFromInventory(road);
+		Assert.Empty(player.Inventory.Entities);
 		var events = new System.Collections.Generic.List<string>();
 		player.Inventory.EntityAdded = entity => events.Add("+" + entity);
 		player.Inventory.EntityRemoved = entity => events.Add("-" + entity);

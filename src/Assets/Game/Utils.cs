@@ -29,7 +29,7 @@ namespace HOGFramework {
 			}
 			Type type = value.GetType();
 			JsonData data = new JsonData();
-			data["__Type"] = type.Name;
+			data["__Type"] = type.FullName;
 			if (type.IsPrimitive) {
 				data["Value"] = new JsonData(value);
 			}
@@ -47,7 +47,7 @@ namespace HOGFramework {
 						if (serializedData == null) {
 							continue;
 						}
-						data["Value"][type.Name + ":" + serializedMember.Name] = serializedData;
+						data["Value"][type.FullName + ":" + serializedMember.Name] = serializedData;
 					}
 					type = type.BaseType;
 				}
@@ -62,23 +62,25 @@ namespace HOGFramework {
 				throw new Exception();
 			}
 			if (type.IsPrimitive) {
-				target = Convert.ChangeType(data, type);
+				target = Convert.ChangeType(data["Value"].ToString(), type, System.Globalization.CultureInfo.InvariantCulture);
+				return;
 			}
 			JsonData serialized = data["Value"];
 			if (type == typeof(FlowChannel) || type.IsSubclassOf(typeof(FlowChannel))) {
 				(target as FlowChannel).LoadFromJson(serialized);
+				return;
 			}
 			foreach(string name in serialized.GetNames()) {
 				string[] names = name.Split(':');
 				Type current = Type.GetType(names[0]);
-				FieldInfo field = current.GetField(names[1]);
+				FieldInfo field = current.GetField(names[1], BindingFlags.DeclaredOnly | BindingFlags.Public | BindingFlags.Instance | BindingFlags.NonPublic);
 				field.SetValue(target, Deserialize(serialized[name]));
 			}
 		}
 		
 		public static object Deserialize(JsonData data) {
 			Type type = Type.GetType(data["__Type"].ToString());
-			object obj = type.GetConstructor(new Type[0]).Invoke(new object[0]);
+			object obj = Activator.CreateInstance(type);
 			Load(data, ref obj);
 			return obj;
 		}

@@ -365,12 +365,12 @@ namespace HOGFramework.model
 
 		public void AddToInventory(Entity entity)
 		{
-			inventory.Add(entity);
+			Inventory.Add(entity);
 		}
 
 		public void RemoveFromInventory(Entity entity)
 		{
-			inventory.Remove(entity);
+			Inventory.Remove(entity);
 		}
 
 		public bool CanExitFromCurrentLocation()
@@ -585,6 +585,7 @@ namespace HOGFramework.model
 					if (locationData == null)
 					{
 						Debug.LogError(string.Format("\"{0}.txt\" is not found but listed in location list. Rebuilding it should solve the problem.", locationName));
+						continue;
 					}
 					using (TextReader readerLoc = new StringReader(locationData.text))
 					{

@@ -36,6 +36,7 @@ namespace HOGFramework.model.entity
             catch 
             {
                 Debug.Log ("Debug this!!!!!!!!!!!!!!!!!!!!!!!!");
+                throw;
             }
             return result;
         }

@@ -118,6 +118,7 @@ namespace HOGFramework.model.entity
             if (data.Exists("Bounds"))
             {
                 this.bounds.LoadFromJson(data["Bounds"]);
+                this.Bounds = this.bounds;
             }
             if (data.Exists("Rotation"))
             {

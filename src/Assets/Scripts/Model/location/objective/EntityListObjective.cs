@@ -414,7 +414,7 @@ namespace HOGFramework.model.location.objective
                     {
                         throw new Exception();
                     }
-                    PageSize = i + 1;
+                    PageSize = i;
                 }
                 else
                 {

@@ -13,6 +13,6 @@ public class SetFieldValueScenarioReactionVC : ScenarioReactionVC
             return;
         if (field.FieldType == typeof(bool))
             field.SetValue(locationScript, string.Equals(reaction.Value, "True", StringComparison.InvariantCultureIgnoreCase));
-        else field.SetValue(locationScript, reaction.Value);
+        else field.SetValue(locationScript, field.FieldType.IsEnum ? Enum.Parse(field.FieldType, reaction.Value) : Convert.ChangeType(reaction.Value, field.FieldType, System.Globalization.CultureInfo.InvariantCulture));
     }
 }

@@ -65,7 +65,7 @@ namespace HOGFramework.model.scenario.calculator {
                 }
             }
             if (!result && condition is Not) {
-                result = (condition as Not).Condition is T;
+                result = IsConditionContains<T>((condition as Not).Condition);
             }
             return result;
         }

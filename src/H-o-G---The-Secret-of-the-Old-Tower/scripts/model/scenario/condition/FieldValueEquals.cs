@@ -32,7 +32,7 @@ namespace HOGFramework.model.scenario.condition {
                 return fieldInfo.GetValue(locationScript).Equals(Convert.ToBoolean(Value));
             }
 
-            return fieldInfo.GetValue(locationScript).Equals(Value);
+            return Value.Equals(Convert.ToString(fieldInfo.GetValue(locationScript), System.Globalization.CultureInfo.InvariantCulture));
         }
 
         public override void LoadFromJson(JsonData data, IImmutableDictionary<string, Location> locationResolver) {
