@@ -196,7 +196,7 @@ public class ForestBeastTrap_Puzzle : PuzzleScript
 				if(gear == this.movingGear) {
 					continue;
 				}
-				if(Distance(gear.Center, this.movingGear.Entity.LocationAppearence.Bounds.Center) < (this.radiuses[gear.Entity.ID] + this.radiuses[this.movingGear.Entity.ID] - 5f)) {
+				if(Distance(gear.Center, new Vector2(botLeft.x * 50 + 197, botLeft.y * 50 + 223)) < (this.radiuses[gear.Entity.ID] + this.radiuses[this.movingGear.Entity.ID] - 5f)) {
 					result = true;
 					break;
 				}
@@ -295,7 +295,8 @@ public class ForestBeastTrap_Puzzle : PuzzleScript
 	public void Gear09_MouseUp() { this.StopMovement(); }
 	
 	public void LeverWheel_MouseDown() {
-		this.StartTest();
+		if(!this.IsTesting)
+			this.StartTest();
 	}
 	
 	#endregion

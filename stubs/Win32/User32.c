@@ -15,3 +15,11 @@ uint32_t GetDC(uint32_t hwnd)
 	(void)hwnd;
 	return 0;
 }
+
+/* gives back a device context; there is none to give back */
+int32_t ReleaseDC(uint32_t hwnd, uint32_t hdc)
+{
+	(void)hwnd;
+	(void)hdc;
+	return 0;
+}

@@ -63,16 +63,15 @@ public class CastlePuzzlesPart2Tests
 		return false;
 	}
 
-	// Points inside a piece (within its inscribed circle), the first towards the middle of the board.
-	static System.Collections.Generic.IEnumerable<Vector2> Grips(Vector2 center, Vector2 toMiddle, float reach)
+	// Points inside a piece, 6 px in from its corners and the middles of its sides, the first towards the middle of the board.
+	static System.Collections.Generic.IEnumerable<Vector2> Grips(Entity piece, Vector2 toMiddle)
 	{
-		Vector2 direction = toMiddle.magnitude > 0 ? toMiddle.normalized : new Vector2(1, 0);
-		foreach (float fraction in new[] { 1f, 0.5f, 0f })
-			for (int step = 0; step < 12; step++) {
-				float radians = (step % 2 == 0 ? 1 : -1) * ((step + 1) / 2) * 30 * Mathf.Deg2Rad;
-				yield return center + reach * fraction * new Vector2(direction.x * Mathf.Cos(radians) - direction.y * Mathf.Sin(radians),
-					direction.x * Mathf.Sin(radians) + direction.y * Mathf.Cos(radians));
-			}
+		Vector2 center = VisualCenter(piece), half = piece.LocationAppearence.Bounds.Size * 0.5f - new Vector2(6, 6);
+		float radians = piece.LocationAppearence.Rotation * Mathf.Deg2Rad;
+		return new[] { (1, 1), (-1, 1), (1, -1), (-1, -1), (1, 0), (-1, 0), (0, 1), (0, -1) }
+			.Select(side => new Vector2(side.Item1 * half.x, side.Item2 * half.y))
+			.Select(local => center + new Vector2(local.x * Mathf.Cos(radians) - local.y * Mathf.Sin(radians), local.x * Mathf.Sin(radians) + local.y * Mathf.Cos(radians)))
+			.OrderByDescending(point => Vector2.Dot(point - center, toMiddle));
 	}
 
 	// The topmost piece not placed yet: nothing that takes clicks lies over it.
@@ -109,10 +108,9 @@ public class CastlePuzzlesPart2Tests
 	{
 		Vector2 center = VisualCenter(piece);
 		Vector2 toMiddle = location.LocationScript is CastleChapelPuzzle ? new Vector2(494, 411) - center : new Vector2(512, 400) - center;
-		float reach = piece.LocationAppearence.Bounds.Size.x * 0.5f - 8;
-		Vector2 extents = piece.LocationAppearence.Bounds.Size * 0.5f;	// the rotator sits on the corner at centre + extents
-		return Grips(center, toMiddle, reach).First(point => !Covered(location, piece, point)
-			&& !(point.x - center.x > extents.x - 17 && point.y - center.y > extents.y - 17));
+		// the rotator (30x30) sits on the piece's middle
+		return Grips(piece, toMiddle).First(point => !Covered(location, piece, point)
+			&& !(Mathf.Abs(point.x - center.x) < 17 && Mathf.Abs(point.y - center.y) < 17));
 	}
 
 	// Plays one piece by the rules: select it, drag it to a free place, turn it with the rotator to the slot's
@@ -214,7 +212,7 @@ public class CastlePuzzlesPart2Tests
 	static readonly (string, float, float, float)[] ChapelSlots = {
 		("Part01", 664, 409, 0), ("Part06", 448, 544, 0), ("Part08", 409, 204, 0), ("Part13", 474, 263, 135),
 		("Part02", 604, 521, 315), ("Part03", 568, 484, 0), ("Part09", 350, 468, 270), ("Part10", 470, 225, 90),
-		("Part04", 568, 520, 0), ("Part12", 350, 209, 90), ("Part05", 512, 460, 0), ("Part11", 471, 418, 45),
+		("Part04", 568, 520, 0), ("Part12", 350, 209, 90), ("Part05", 512, 547, 225), ("Part11", 512, 460, 0),
 		("Part07", 508, 544, 0), ("Part14", 351, 410, 0) };
 
 	[Fact]

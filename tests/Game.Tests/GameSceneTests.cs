@@ -95,6 +95,11 @@ public class GameSceneTests
 		Frames(20);
 		Assert.Empty(GC.EntityAnouncers);
 		Assert.Contains(key, P.Inventory.Entities);
+
+		Entity well = Entity("Intro.Well");	// nothing to show in the inventory: it takes no cell
+		P.Inventory.Add(well);
+		Frames(5);
+		Assert.Contains(well, P.Inventory.Entities);
 	}
 
 	[Fact]
@@ -211,6 +216,32 @@ public class GameSceneTests
 		Frames(5);
 		Assert.Null(P.CurrentCloseUpLocation);
 		Assert.Equal("Hall", GC.GetTopmostLocationVC().Location.ID);
+	}
+
+	[Fact]
+	public void ACloseUpWithoutABackEntityClosesOnAClick()
+	{
+		NewGame();
+		PickUpKey();
+		string name = P.Name, folder = Path.Combine(Application.persistentDataPath, HOGFramework.Utils.EncodeTo64(name));
+		foreach (string script in new[] { "LocationScript", "PuzzleScript" }) {
+			P.Save();
+			File.WriteAllText(Path.Combine(folder, "Box.loc"), "{\"ID\": \"Box\", \"ClassName\": \"" + script + "\", \"EntitiesInLocation\": []}");
+			PlayerLoop.ClearScene();
+			PlayerLoop.Step(FrameTime);
+			Player.LoadProfiles();
+			Player.currentPlayer = Player.Players[name];
+			Assert.True(P.LoadData());
+			Program.BuildScene("Game");
+			Frames(2);
+
+			P.CloseUpLocation("Box");
+			Frames(5);
+			Assert.IsType(script == "PuzzleScript" ? typeof(CloseupPuzzleVC) : typeof(CloseupVC), GC.GetTopmostLocationVC());
+			Click(500, 400);
+			Frames(5);
+			Assert.Null(P.CurrentCloseUpLocation);
+		}
 	}
 
 	[Fact]

@@ -84,11 +84,14 @@ public class ScreensTests
 		NewGameWithoutTutorial();
 		P.GoToLocation("IntroRoad");
 		Frames(15);
+		AudioManager.AudioEntry dialogue = AudioManager.Instance.PlayDialogue("Music/music01_logo.ogg", 1, 0);	// a 22 s clip
 		OpenIngameMenu();
 		Assert.NotNull(IngameMenu.Instance);
+		Assert.False(dialogue.AudioSource.isPlaying);	// paused with the game
 		Click(IngameMenu.Instance["IngameMenu/Back/BtnResume"]);
 		Frames(30);
 		Assert.True(IngameMenu.Instance == null);
+		Assert.True(dialogue.AudioSource.isPlaying);	// and on again
 
 		OpenIngameMenu();
 		Click(IngameMenu.Instance["IngameMenu/Back/BtnOptions"]);

@@ -19,7 +19,7 @@ public class Translator
 			return text;
 		}
 		
-		return string.Format("${0}$", text);
+		return string.Format("${0}$", text.Replace("$", "$$"));
 	}
 	
 	public static string MakeTranslatable (string text, string hint)
@@ -34,10 +34,10 @@ public class Translator
 		}
 		if (text[0] == '#')
 		{
-			return string.Format("${0}$", text);
+			return string.Format("${0}$", text.Replace("$", "$$"));
 		}
 		
-		return string.Format("$#{0}#{1}$", hint, text);
+		return string.Format("$#{0}#{1}$", hint, text.Replace("$", "$$"));
 	}
 	
 	public void LoadFromXML (string text)

@@ -30,7 +30,7 @@ public class CloseupPuzzleVC : PuzzleVC
 
     public override bool HitLocal(UnityEngine.Vector2 v)
     {
-        return Location.Entities["Back"].LocationAppearence.Bounds.Contains(v);
+        return Location.Entities.ContainsKey("Back") && Location.Entities["Back"].LocationAppearence.Bounds.Contains(v);
     }
 
     public override void MouseDown(UnityEngine.Vector2 localPosition, MouseButton mouseButton)

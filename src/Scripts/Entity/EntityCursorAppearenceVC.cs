@@ -33,6 +33,12 @@ public class EntityCursorAppearenceVC : CustomMonoBehaviour
         graphicsURLDirty = true;
     }
 
+    public void OnDestroy()
+    {
+        if (cursorAppearence != null)
+            cursorAppearence.GraphicsURLChanged -= GraphicsURLChanged;
+    }
+
     public override void CustomUpdate()
     {
         base.CustomUpdate();

@@ -51,6 +51,16 @@ public class EntityInventoryAppearenceVC : Body
         graphicsURLDirty = colorDirty = true;
     }
 
+    public override void OnDestroy()
+    {
+        base.OnDestroy();
+        if (inventoryAppearence != null)
+        {
+            inventoryAppearence.ColorChanged -= ColorChanged;
+            inventoryAppearence.GraphicsURLChanged -= GraphicsURLChanged;
+        }
+    }
+
     public override void CustomUpdate()
     {
         base.CustomUpdate();

@@ -412,7 +412,7 @@ public class HUD
 		{
 			// if finished playing ANIMATION
 			if(! (journalBookOpening.Body as FlatAnimation).IsPlaying) {
-				journalBookOpening.Active = true;
+				journalBookOpening.Active = false;
 				
 				// switch states
 				journalBookOpened.Active=true;

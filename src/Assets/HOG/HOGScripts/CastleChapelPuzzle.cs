@@ -93,7 +93,7 @@ public class CastleChapelPuzzle : CyralinPuzzle
                 new PiecePosition(new Vector2(512, 460), 0, "05#1"),
                 new PiecePosition(new Vector2(633, 521), 180, "05#2"),
                 new PiecePosition(new Vector2(471, 418), 45, "11#1"),
-                new PiecePosition(new Vector2(512, 479), 225, "11#2"),
+                new PiecePosition(new Vector2(512, 547), 225, "11#2"),
             }},
 
             new PuzzlePiece(){ Entity = Location.Entities["Part06"], CorrectPositions = new PiecePosition[]{

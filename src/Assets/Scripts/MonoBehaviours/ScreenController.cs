@@ -19,6 +19,9 @@ public class ScreenController : CustomMonoBehaviour
 	[DllImport("User32.dll")]
 	private static extern uint GetDC(uint hwnd);
 
+	[DllImport("User32.dll")]
+	private static extern int ReleaseDC(uint hwnd, uint hdc);
+
 	[DllImport("Gdi32.dll")]
 	private static extern int GetDeviceCaps(uint hdc, int index);
 
@@ -67,6 +70,7 @@ public class ScreenController : CustomMonoBehaviour
 				0.67f * GetDeviceCaps(dc, HORZRES),
 				0.67f * GetDeviceCaps(dc, VERTRES)
 			);
+			ReleaseDC(hWnd, dc);
 		}
 		else
 		{

@@ -412,7 +412,7 @@ public class CyralinPuzzle : PuzzleScript
 		if(puzzleInfo.RotationStep != RotationStep.None)
 		{
 			FlatFramework.FlatBounds bounds = puzzleInfo.Rotator.LocationAppearence.Bounds;
-			bounds.Center = selectedPieceState.Center + selectedPiece.LocationAppearence.Bounds.Extents;
+			bounds.Center = selectedPieceState.Center;
 			puzzleInfo.Rotator.LocationAppearence.Bounds = bounds;
 		}
 	}

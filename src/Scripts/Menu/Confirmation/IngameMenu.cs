@@ -24,7 +24,8 @@ public class IngameMenu : Window
 		HOGFramework.model.Player.currentPlayer.Save();
 		HOGFramework.model.Player.SaveGameData();
 		
-		Utils.DestroyAllRecursive(GameController.Instance.gameObject);
+		if (GameController.Instance != null)
+			Utils.DestroyAllRecursive(GameController.Instance.gameObject);
 		Application.LoadLevel("MainMenu");
 	}
 	

@@ -16,6 +16,8 @@ public class AudioManager : CustomMonoBehaviour
 	}
 
 	private bool paused;
+	// the dialogue was paused here and is to be resumed, not cleared as finished
+	private bool dialoguePaused;
 
 	// All applicable audio sources.
 	private CustomCollections.Dictionary<AudioEntry, AudioSource> audioSources;
@@ -220,6 +222,8 @@ public class AudioManager : CustomMonoBehaviour
 			currentDialogue.Play();
 		} else {
 			currentDialogue.Clip = clip;
+			currentDialogue.Volume = volume;
+			currentDialogue.Pan = pan;
 			currentDialogue.Play();
 		}
 		return currentDialogue;
@@ -307,18 +311,21 @@ public class AudioManager : CustomMonoBehaviour
 
 		if (currentDialogue != null && isFocused)
 		{
-			if (!paused && !currentDialogue.AudioSource.isPlaying)
+			if (!paused && !dialoguePaused && !currentDialogue.AudioSource.isPlaying)
 			{
 				currentDialogue.Clip = null;
 			}
 			if (paused && currentDialogue.Clip != null && currentDialogue.AudioSource.isPlaying)
 			{
 				currentDialogue.AudioSource.Pause();
+				dialoguePaused = true;
 			}
 			if (!paused && currentDialogue.Clip != null && !currentDialogue.AudioSource.isPlaying)
 			{
 				currentDialogue.AudioSource.Play();
 			}
+			if (!paused)
+				dialoguePaused = false;
 		}
 
 		if (!isFocused)
@@ -335,13 +342,14 @@ public class AudioManager : CustomMonoBehaviour
             {
                 StopSound(currentMusic, true);
 				currentMusic = null;
+				isCueMusic = false;
             }
 		}
 
 		if (currentDialogue != null)
 		{
 			currentDialogue.UpdateVolume();
-			if (!currentDialogue.AudioSource.isPlaying)
+			if (!dialoguePaused && !currentDialogue.AudioSource.isPlaying)
 			{
 				currentDialogue.Clip = null;
 			}

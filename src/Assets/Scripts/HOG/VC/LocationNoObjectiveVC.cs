@@ -130,6 +130,8 @@ public class LocationNoObjectiveVC : LocationObjectiveVC
         for (int i = 0; i < Player.currentPlayer.Inventory.Entities.Count; ++i)
         {
             Entity entity = Player.currentPlayer.Inventory.Entities[i];
+            if (entity.InventoryAppearence == null)
+                continue; // nothing to show in a cell (AddEntity warns of it)
 
             string entityCaption = !string.IsNullOrEmpty(entity.Caption) ? entity.Caption : entity.ID;
 
@@ -305,8 +307,8 @@ public class LocationNoObjectiveVC : LocationObjectiveVC
 
         if (vc.InventoryAppearenceVC == null)
             Debug.LogWarning(string.Format("Entity {0} doesn't have InventoryAppearence", entity));
-
-        vc.InventoryAppearenceVC.Active = false;
+        else
+            vc.InventoryAppearenceVC.Active = false;
     }
 
     private void EntityAddedHandler(Entity entity)
@@ -452,7 +454,7 @@ public class LocationNoObjectiveVC : LocationObjectiveVC
         }
         foreach (var vc in EntityVCs.Values)
         {
-            if (!processedBodies.Contains(vc.InventoryAppearenceVC) && GameController.Instance.CursorEntityVC != vc && vc.InventoryAppearenceVC.Active)
+            if (vc.InventoryAppearenceVC != null && !processedBodies.Contains(vc.InventoryAppearenceVC) && GameController.Instance.CursorEntityVC != vc && vc.InventoryAppearenceVC.Active)
             {
                 vc.InventoryAppearenceVC.Active = false;
                 FlatFramework.Utils.ControlledSetParentTransform(vc, entityContainer);

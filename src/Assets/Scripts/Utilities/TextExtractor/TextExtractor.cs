@@ -292,11 +292,11 @@ namespace Utilities.TextExtractor {
 					string original = line;
 
 					fileStream.WriteLine(@"  <Item>");
-					fileStream.WriteLine(@"    <Original>" + original + @"</Original>");
+					fileStream.WriteLine(@"    <Original>" + new System.Xml.Linq.XText(original).ToString() + @"</Original>");
 
 					string translation = original.Replace(@"#O#", string.Empty);
 
-					fileStream.WriteLine(@"    <Translation>" + translation + @"</Translation>");
+					fileStream.WriteLine(@"    <Translation>" + new System.Xml.Linq.XText(translation).ToString() + @"</Translation>");
 					fileStream.WriteLine(@"  </Item>");
 				}
 

@@ -112,6 +112,10 @@ public class Map : Window
 				        {
 					        point.Body = Body.GetByUrl(ICO_URL_CURRENT).GetComponent<Body>();
 				        }
+				        else if (objectiveLocations.Contains(anchorLocationName))
+				        {
+					        point.Body = Body.GetByUrl(ICO_URL_OBJECTIVE).GetComponent<Body>();
+				        }
 				        else if (Player.currentPlayer.Locations.ContainsKey(anchorLocationName))
 				        {
 					        if (!Player.currentPlayer.Locations[anchorLocationName].IsVisited)

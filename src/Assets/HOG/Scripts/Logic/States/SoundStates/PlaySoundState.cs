@@ -23,7 +23,7 @@ public class PlaySoundState : LocationState
     public static Dictionary<string, AudioManager.AudioEntry> sounds = new Dictionary<string, AudioManager.AudioEntry>();
     public static void PlaySound(string id, string url)
     {
-        if (sounds.ContainsKey(id))
+        if (sounds.ContainsKey(id) && sounds[id].AudioSource.isPlaying)
             return;
 
         sounds[id] = AudioManager.Instance.PlayDialogue(url, 1, 0);
