@@ -279,15 +279,8 @@ public class CastlePuzzlesPart2Tests
 		Entity part12 = puzzle.Entities["Part12"];
 		(Vector2, float) loose = (part12.LocationAppearence.Bounds.Min, part12.LocationAppearence.Rotation);
 
-		string name = P.Name;
 		P.Save();
-		PlayerLoop.ClearScene();
-		PlayerLoop.Step(FrameTime);
-		Player.LoadProfiles();
-		Player.currentPlayer = Player.Players[name];
-		Assert.True(P.LoadData());
-		Program.BuildScene("Game");
-		Frames(2);
+		Assert.True(ContinueSavedGame());
 
 		puzzle = P.CurrentCloseUpLocation;
 		Assert.Equal("CastleChapelPuzzle", puzzle.ID);

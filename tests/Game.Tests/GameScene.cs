@@ -110,6 +110,20 @@ static class GameScene
 		Frames(2);
 	}
 
+	// The current player's saved game, read again (as a restart reads it) into a fresh game scene; whether it was read.
+	public static bool ContinueSavedGame()
+	{
+		string name = P.Name;
+		PlayerLoop.ClearScene();
+		PlayerLoop.Step(FrameTime);
+		Player.LoadProfiles();
+		Player.currentPlayer = Player.Players[name];
+		bool loaded = P.LoadData();
+		Program.BuildScene("Game");
+		Frames(2);
+		return loaded;
+	}
+
 	// The tutorial's one step: the Key, which goes to the inventory once its announcer is clicked away.
 	public static void PickUpKey()
 	{

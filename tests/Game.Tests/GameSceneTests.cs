@@ -223,17 +223,11 @@ public class GameSceneTests
 	{
 		NewGame();
 		PickUpKey();
-		string name = P.Name, folder = Path.Combine(Application.persistentDataPath, HOGFramework.Utils.EncodeTo64(name));
+		string folder = Path.Combine(Application.persistentDataPath, HOGFramework.Utils.EncodeTo64(P.Name));
 		foreach (string script in new[] { "LocationScript", "PuzzleScript" }) {
 			P.Save();
 			File.WriteAllText(Path.Combine(folder, "Box.loc"), "{\"ID\": \"Box\", \"ClassName\": \"" + script + "\", \"EntitiesInLocation\": []}");
-			PlayerLoop.ClearScene();
-			PlayerLoop.Step(FrameTime);
-			Player.LoadProfiles();
-			Player.currentPlayer = Player.Players[name];
-			Assert.True(P.LoadData());
-			Program.BuildScene("Game");
-			Frames(2);
+			Assert.True(ContinueSavedGame());
 
 			P.CloseUpLocation("Box");
 			Frames(5);
