@@ -50,9 +50,10 @@ public class FlatFrameworkTests : IDisposable
 		var animation = Body.GetByUrl("FlatTests/Move.ani").GetComponent<FlatAnimation>();
 		int stopped = 0;
 		animation.Stopped += () => stopped++;
-		var film = animation.GetChannel<BodyAnimationChannel>("Pic").SlideFilm;
+		var channel = animation.GetChannel<BodyAnimationChannel>("Pic");
+		var film = channel.SlideFilm;
 		// the keys set at import are the channel's own curves in every instance
-		Assert.Equal(3, animation.GetChannel<BodyAnimationChannel>("Pic").AnimationCurves["position.x"].length);
+		Assert.Equal(3, channel.AnimationCurves["position.x"].length);
 
 		Frames(25); // 0.25 s: half way to the 0.5 s key
 		Assert.True(animation.IsPlaying);
