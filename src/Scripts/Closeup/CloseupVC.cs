@@ -22,25 +22,7 @@ public class CloseupVC : LocationVC
 
     public bool IsBackgroundInZOrderer()
     {
-        bool b;
-        b = background != null;
-        bool b2;
-        b2 = b;
-        if (b2)
-        {
-            bool b3;
-            b3 = background.ZOrderer != null;
-            b2 &= b3;
-        }
-        bool b1;
-        b1 = b2;
-        if (b1)
-        {
-            bool bb;
-            bb = ZOrderer.IndexOf(background.ZOrderer) >= 0;
-            b1 &= bb;
-        }
-        return b1;
+        return background != null && background.ZOrderer != null && ZOrderer.IndexOf(background.ZOrderer) >= 0;
     }
 
     public override bool HitLocal(UnityEngine.Vector2 v)
