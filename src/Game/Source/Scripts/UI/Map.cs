@@ -63,10 +63,10 @@ public class Map : Window
 		List<string> objectiveLocations = new List<string>();
 		
 		// mark Objectives locations
-		foreach (PlayerObjective pObditeme in Player.currentPlayer.Objectives)
+		foreach (PlayerObjective objective in Player.currentPlayer.Objectives)
 		{
-			if (PlayerObjective.ObjectiveState.New == pObditeme.State && ObjectiveToLocationMap.ContainsKey(pObditeme.ID))
-				objectiveLocations.Add(ObjectiveToLocationMap[pObditeme.ID]);
+			if (PlayerObjective.ObjectiveState.New == objective.State && ObjectiveToLocationMap.ContainsKey(objective.ID))
+				objectiveLocations.Add(ObjectiveToLocationMap[objective.ID]);
 		}
 		
 		GetWidgetByPath("Map/Chapters").allowMouse = false;
