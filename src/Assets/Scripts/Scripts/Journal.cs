@@ -215,7 +215,7 @@ public class Journal : Window
                 {
                     ++i;
                 }
-                if (objectives.Count == 7 || completedCount == 0)
+                if (objectives.Count == OBJECTIVES_COUNT || completedCount == 0)
                 {
                     break;
                 }
