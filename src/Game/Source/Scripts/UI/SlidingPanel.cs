@@ -60,7 +60,7 @@ public class SlidingPanel : Image
 		HandleAutoSliding();
 	}
 	
-	void SlideUpLeaveEnterHandler(Widget sender, Vector2 localPosition)
+	void SlideUpMouseLeaveHandler(Widget sender, Vector2 localPosition)
 	{
 		insideSlideUpZone = false;
 		HandleAutoSliding();
@@ -125,7 +125,7 @@ public class SlidingPanel : Image
 		base.Start();
 
 		SlideUpZone.OnMouseEnter += SlideUpMouseEnterHandler;
-		SlideUpZone.OnMouseLeave += SlideUpLeaveEnterHandler;
+		SlideUpZone.OnMouseLeave += SlideUpMouseLeaveHandler;
 	}
 	
 	public override void OnDestroy()
@@ -134,7 +134,7 @@ public class SlidingPanel : Image
 		if (slideUpZone != null)
 		{
 			slideUpZone.OnMouseEnter -= SlideUpMouseEnterHandler;
-			slideUpZone.OnMouseLeave -= SlideUpLeaveEnterHandler;
+			slideUpZone.OnMouseLeave -= SlideUpMouseLeaveHandler;
 		}
 	}
 	
