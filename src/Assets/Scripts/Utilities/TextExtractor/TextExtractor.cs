@@ -264,25 +264,25 @@ namespace Utilities.TextExtractor {
 		}
 
 		public static void Extract() {
-			List<string> tempResult = new List<string>();
+			List<string> texts = new List<string>();
 
-			tempResult.AddRange(ExtractFromCode());
+			texts.AddRange(ExtractFromCode());
 
-			tempResult.AddRange(ExtractFromSrt());
+			texts.AddRange(ExtractFromSrt());
 
-			tempResult.AddRange(ExtractFromPlayer());
+			texts.AddRange(ExtractFromPlayer());
 
-			tempResult.AddRange(ExtractFromAnimations());
+			texts.AddRange(ExtractFromAnimations());
 
-			tempResult.AddRange(ExtractFromLocationAnimations());
+			texts.AddRange(ExtractFromLocationAnimations());
 
-			tempResult.AddRange(ExtractFromWidgets());
+			texts.AddRange(ExtractFromWidgets());
 
 			Dictionary<string, bool> dictionary = new CustomCollections.Dictionary<string, bool>();
 
-			foreach (string temp in tempResult) {
-				if (!dictionary.ContainsKey(temp))
-					dictionary.Add(temp, true);
+			foreach (string text in texts) {
+				if (!dictionary.ContainsKey(text))
+					dictionary.Add(text, true);
 			}
 
 			using (StreamWriter fileStream = new StreamWriter("textresources.csv")) {
