@@ -173,8 +173,7 @@ public class ScreenController : CustomMonoBehaviour
 		if (ScreenController.state == ScreenState.Uninitialized)
 		{
 			ScreenController.state = ScreenState.Started;
-			var currentResolution = Screen.currentResolution;
-			ScreenController.nativeScreenWidth = currentResolution.width;
+			ScreenController.nativeScreenWidth = Screen.currentResolution.width;
 			ScreenController.nativeScreenHeight = Screen.currentResolution.height;
 		}
 	}
