@@ -164,9 +164,9 @@ public class LocationNoObjectiveVC : LocationObjectiveVC
 
             group.Add(repEntity);
 
-            foreach (Entity i in group)
+            foreach (Entity entity in group)
             {
-                if(i.PickupCount == 0 || Player.currentPlayer.Inventory.Entities.Contains(i)) // count fixed or exists
+                if(entity.PickupCount == 0 || Player.currentPlayer.Inventory.Entities.Contains(entity)) // count fixed or exists
                     entitySumSize += 1;
             }
 
