@@ -380,8 +380,8 @@ namespace HOGFramework.model.location {
 			data["Time"] = Time;
 			
 			data["FirstFrameStates"] = new JsonData(JsonType.Object);
-			foreach (var anim in firstFrameStates.Keys) {
-				data["FirstFrameStates"][anim] = firstFrameStates[anim].SaveToJson();
+			foreach (var entityID in firstFrameStates.Keys) {
+				data["FirstFrameStates"][entityID] = firstFrameStates[entityID].SaveToJson();
 			}
 
 			return data;
