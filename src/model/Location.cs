@@ -144,14 +144,14 @@ namespace HOGFramework.model {
 			activeCloseUpID = data.AsString("ActiveCloseUpID", string.Empty);
 
 			JsonData entitiesData;
-			var objectiveResolver = new List<Entity>();
+			var notUsedInObjectives = new List<Entity>();
 			if (data.Exists("Entities")) {
 				entitiesData = data["Entities"];
 				for (int i = 0; i < entitiesData.Count; i++) {
 					var entity = new Entity(this);
 					entity.LoadFromJson(entitiesData[i]);
 					entities.Add(entity.ID, entity);
-					objectiveResolver.Add(entity);
+					notUsedInObjectives.Add(entity);
 				}
 
 				if (template) {
@@ -187,10 +187,10 @@ namespace HOGFramework.model {
 				if (data["Objectives"].IsArray) {
 					entitiesData = data["Objectives"];
 					for (int i = 0; i < entitiesData.Count; i++) {
-						objectives.Add(Objective.CreateFromJson(entitiesData[i], Entities, objectiveResolver));
+						objectives.Add(Objective.CreateFromJson(entitiesData[i], Entities, notUsedInObjectives));
 					}
 				} else {
-					objectives.Add(Objective.CreateFromJson(data["Objectives"], Entities, objectiveResolver));
+					objectives.Add(Objective.CreateFromJson(data["Objectives"], Entities, notUsedInObjectives));
 				}
 			}
 
