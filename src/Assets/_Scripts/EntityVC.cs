@@ -41,7 +41,7 @@ public class EntityVC : CustomMonoBehaviour, IZWritable
 		}
 		set
 		{
-			dirty |= !(value == disposition);
+			dirty |= value != disposition;
 			disposition = value;
 
 			Tweak();
