@@ -186,17 +186,15 @@ public class ForestBeastTrap_Puzzle : PuzzleScript
 	}
 	
 	private void CheckAndPlaceGear() {
-		Vector2 size;
-		var botLeft = new Vector2(Mathf.RoundToInt((this.movingGear.Entity.LocationAppearence.Bounds.Center.x - 197f) * 0.02f),
+		var cell = new Vector2(Mathf.RoundToInt((this.movingGear.Entity.LocationAppearence.Bounds.Center.x - 197f) * 0.02f),
 		                          Mathf.RoundToInt((this.movingGear.Entity.LocationAppearence.Bounds.Center.y - 223f) * 0.02f));
-		size = botLeft;
-		bool result = (botLeft.x < 0) || (botLeft.y < 0) || (botLeft.x > 15) || (botLeft.y > 8);
+		bool result = (cell.x < 0) || (cell.y < 0) || (cell.x > 15) || (cell.y > 8);
 		if(!result) {
 			foreach(var gear in this.gears.Values) {
 				if(gear == this.movingGear) {
 					continue;
 				}
-				if(Distance(gear.Center, new Vector2(botLeft.x * 50 + 197, botLeft.y * 50 + 223)) < (this.radiuses[gear.Entity.ID] + this.radiuses[this.movingGear.Entity.ID] - 5f)) {
+				if(Distance(gear.Center, new Vector2(cell.x * 50 + 197, cell.y * 50 + 223)) < (this.radiuses[gear.Entity.ID] + this.radiuses[this.movingGear.Entity.ID] - 5f)) {
 					result = true;
 					break;
 				}
@@ -212,7 +210,7 @@ public class ForestBeastTrap_Puzzle : PuzzleScript
 		else {
 			AudioManager.Instance.PlaySound("Game/ForestBeastTrap_Puzzle/Sounds/124_MetalClick.ogg", 1, 0, null);
 			var bounds = this.movingGear.Entity.LocationAppearence.Bounds;
-			bounds.Center = new Vector2(size.x * 50 + 197, size.y * 50 + 223);
+			bounds.Center = new Vector2(cell.x * 50 + 197, cell.y * 50 + 223);
 			this.movingGear.Entity.LocationAppearence.Bounds = bounds;
 			this.movingGear.Center = bounds.Center;
 		}
