@@ -131,12 +131,10 @@ public class ForestBeastTrap_Puzzle : PuzzleScript
 	}
 	
 	private bool ProcessGear(Gear gear) {
-		var oldBounds = gear.Entity.LocationAppearence.Bounds;
 		foreach(var currGear in this.gears.Values) {
 			if(gear == currGear) {
 				continue;
 			}
-			var currBounds = currGear.Entity.LocationAppearence.Bounds;
 			var distance = Distance(currGear.Center, gear.Center);
 			if(IsBetween(distance, (this.radiuses[gear.Entity.ID] + this.radiuses[currGear.Entity.ID]) - ACCEPTABLE_DELTA, (this.radiuses[gear.Entity.ID] + this.radiuses[currGear.Entity.ID]) + ACCEPTABLE_DELTA) && (gear.ParentGear != currGear)) {
 				if(this.affectedGears.Contains(currGear)) {
@@ -359,7 +357,6 @@ public class ForestBeastTrap_Puzzle : PuzzleScript
 		ClearGearsState();
 		foreach(var keyVal in startingPositions) {
 			Location.Entities[keyVal.Key].LocationAppearence.Rotation = 0;
-			var bounds = Location.Entities[keyVal.Key].LocationAppearence.Bounds;
 			Location.Entities[keyVal.Key].LocationAppearence.Bounds = 
 				FlatBounds.OriginSize(keyVal.Value, startingSizes[keyVal.Key]);
 		}

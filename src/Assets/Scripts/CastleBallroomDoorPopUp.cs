@@ -104,7 +104,6 @@ public class CastleBallroomDoorPopUp : PuzzleScript {
         if (selectedHandle >= 0) {
             int slotIndex02 = selectedHandle;
 
-            var locationAppearence01 = slotHandles[selectedHandle].LocationAppearence;
             Vector2 eventPoint = (Vector2)CameraController.WorldMousePosition;
             Vector2 difference = eventPoint - slotCoordinates[selectedHandle];
 
