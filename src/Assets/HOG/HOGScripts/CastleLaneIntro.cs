@@ -7,14 +7,6 @@ public class CastleLaneIntro : LocationScript
 {
     public CastleLaneIntro(Location location) : base(location) { }
 
-    void PutToInventory(String entityID)
-    {
-        Entity entity = Entity.FromString(entityID, Player.currentPlayer.Locations);
-        Player.currentPlayer.Inventory.Add(entity);
-        entity.PickupCount++;
-        entity.Location.ExtractEntity(entity);
-    }
-
     public void SwitchToNextLocation()
     {
         //Sun Stone
