@@ -178,7 +178,7 @@ public class CastleChapelPuzzle : CyralinPuzzle
             return base.Hint();
         }
 
-        return new Hint("$Complete the picture by rotating and placing the glass pieces.$", (IEnumerable<Hint.Position>)new Hint.Position[0]);
+        return new Hint("$Complete the picture by rotating and placing the glass pieces.$", new Hint.Position[0]);
     }
 
     public override void Update()

@@ -567,8 +567,7 @@ public class CyralinPuzzle : PuzzleScript
 	/// <param name="entity">Entity.</param>
 	public override bool EntityMouseUp (Entity entity)
 	{
-		bool baseReturn = base.EntityMouseUp (entity);
-		return baseReturn;
+		return base.EntityMouseUp (entity);
 	}
 
 	/// <summary>

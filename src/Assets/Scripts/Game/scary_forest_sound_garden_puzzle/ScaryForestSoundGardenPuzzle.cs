@@ -84,9 +84,8 @@ public class ScaryForestSoundGardenPuzzle : PuzzleScript
 
 	private Vector2 GetMousePos()
 	{
-		Transform t = global::GameController.Instance.GetLocationVC(Location).transform;
-		Vector2 used_mouse =  (Vector2) t.worldToLocalMatrix.MultiplyPoint3x4(CameraController.WorldMousePosition);
-		return used_mouse;
+		Transform t = GameController.Instance.GetLocationVC(Location).transform;
+		return t.worldToLocalMatrix.MultiplyPoint3x4(CameraController.WorldMousePosition);
 	}
 
 	private void CheckSequence()
