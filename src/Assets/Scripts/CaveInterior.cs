@@ -49,12 +49,12 @@ public class CaveInterior : LocationScript
 			return;
 		}
 		
-		int w = 0;
+		int weight = 0;
 		foreach (var number in ballNumbers)
 		{
-			w += 1 << number;
+			weight += 1 << number;
 		}
-		if (w == 21)
+		if (weight == 21)
 		{
 			FinishBallsActivity();
 		}
@@ -142,10 +142,10 @@ public class CaveInterior : LocationScript
 		Location.Entities["ChestArea"].LocationAppearence.Performance.Enabled = false;
 		Location.Entities["ChestArea"].LocationAppearence.Enabled = false;
 		
-		int w = 0;
+		int weight = 0;
 		foreach (var number in ballNumbers)
 		{
-			w += 1 << number;
+			weight += 1 << number;
 		}
 		
 		for (int i = 1; i <= 8; i++)
@@ -153,13 +153,13 @@ public class CaveInterior : LocationScript
 			LocationVC.Location.Entities[string.Format("Ball{0:00}", i)].LocationAppearence.Performance.Enabled = false;
 		}
 		
-		if (w < 21)
+		if (weight < 21)
 		{
 			Location.LocationScript.MainChannel.AddLocAnimation("RaiseChestLight");
 			Location.LocationScript.MainChannel.AddPlayerSpeech("$This combination of 3 balls is to light.$");
 			Location.LocationScript.MainChannel.AddMethodCall("ResetBalls");
 		}
-		else if (w > 21)
+		else if (weight > 21)
 		{
 			Location.LocationScript.MainChannel.AddLocAnimation("RaiseChestHeavy");
 			Location.LocationScript.MainChannel.AddPlayerSpeech("$This combination of balls is too heavy.$");
