@@ -212,14 +212,14 @@ public class ScaryForestSoundGardenGatesPuzzle : PuzzleScript
 
 	private int GetMouseOverCircle()
 	{
-		Vector3 wused_mousePosition = CameraController.WorldMousePosition;
+		Vector3 worldMousePosition = CameraController.WorldMousePosition;
 		for(int i=0; i<circles.Length; i++)
 		{
 			if(i == cursorCircle) continue;
 
 			var appearencePerformance = GetEntityComponent<EntityLocationPerformanceVC>(circles[i].Entity);
 
-			if(appearencePerformance.HitWorld(wused_mousePosition))
+			if(appearencePerformance.HitWorld(worldMousePosition))
 				return i;
 		}
 
@@ -437,10 +437,10 @@ public class ScaryForestSoundGardenGatesPuzzle : PuzzleScript
 			ResetMouseDownCircle();
 		}
 
-		Vector2 wused_mousePosition = CameraController.WorldMousePosition;
+		Vector2 worldMousePosition = CameraController.WorldMousePosition;
 		if(mouseDownCircle > -1 && cursorCircle == -1)
 		{
-			float dist = (wused_mousePosition - mouseDownPosition).magnitude;
+			float dist = (worldMousePosition - mouseDownPosition).magnitude;
 			if(dist > 25)
 			{
 				cursorCircle = mouseDownCircle;
@@ -454,7 +454,7 @@ public class ScaryForestSoundGardenGatesPuzzle : PuzzleScript
 		if(cursorCircle > -1)
 		{
 			circles[cursorCircle].Entity.LocationAppearence.Color = new Color(1,1,1,0.4f);
-			circles[cursorCircle].temporaryEntityCenter = circles[cursorCircle].EntityCenter + wused_mousePosition - mouseDownPosition;
+			circles[cursorCircle].temporaryEntityCenter = circles[cursorCircle].EntityCenter + worldMousePosition - mouseDownPosition;
 			UpdateHighlights();
 		}
 
