@@ -20,7 +20,7 @@ public class FouquetsSalonPuzzle : PuzzleScript
     private bool[] knobMoved = new bool[4];
     #endregion
 
-    private KnobLine[] noteLines = new KnobLine[]
+    private KnobLine[] knobLines = new KnobLine[]
     {
         new KnobLine(){A = new Vector2(305,293),    B = new Vector2(305,511)},
         new KnobLine(){A = new Vector2(420,293),    B = new Vector2(420,511)},
@@ -58,7 +58,7 @@ public class FouquetsSalonPuzzle : PuzzleScript
         for(int i=0;i<4;i++)
         {
             knobMoved[i] = false;
-            SetKnobPos(i, noteLines[i].B.y);
+            SetKnobPos(i, knobLines[i].B.y);
         }
     }
 
@@ -104,15 +104,15 @@ public class FouquetsSalonPuzzle : PuzzleScript
     private void CheckSequence(int movedKnob)
     {
         float[] coeffs = new float[]{0,1.0f/2,0,0};
-        float sign;
+        float progress;
         
 
         FlatBounds bounds = Location.Entities[string.Format("Btn{0:00}", movedKnob+1)].LocationAppearence.Bounds;
 
-        KnobLine line = noteLines[movedKnob];
-        sign = (bounds.Min.y - line.A.y)/(line.B.y - line.A.y);
+        KnobLine line = knobLines[movedKnob];
+        progress = (bounds.Min.y - line.A.y)/(line.B.y - line.A.y);
 
-        bool correct = Mathf.Abs(sign-coeffs[movedKnob])<0.25f;
+        bool correct = Mathf.Abs(progress-coeffs[movedKnob])<0.25f;
         if (!correct)
         {
             AudioManager.Instance.PlaySound("Game/FouquetsSalonPuzzle/Sounds/BoxPuzzle_WrongUseAllGoBack.ogg");
@@ -125,9 +125,9 @@ public class FouquetsSalonPuzzle : PuzzleScript
             {
                 bounds = Location.Entities[string.Format("Btn{0:00}", i+1)].LocationAppearence.Bounds;
 
-                line = noteLines[i];
-                sign = (bounds.Min.y - line.A.y)/(line.B.y - line.A.y);
-                allSet &= Mathf.Abs(sign-coeffs[i])<0.25f;
+                line = knobLines[i];
+                progress = (bounds.Min.y - line.A.y)/(line.B.y - line.A.y);
+                allSet &= Mathf.Abs(progress-coeffs[i])<0.25f;
             }
             if (allSet)
             {
@@ -165,11 +165,11 @@ public class FouquetsSalonPuzzle : PuzzleScript
     {
         FlatBounds bounds = Location.Entities[string.Format("Btn{0:00}", movingKnob+1)].LocationAppearence.Bounds;
 
-        KnobLine line = noteLines[movingKnob];
-        float sign = (bounds.Min.y - line.A.y)/(line.B.y - line.A.y);
+        KnobLine line = knobLines[movingKnob];
+        float progress = (bounds.Min.y - line.A.y)/(line.B.y - line.A.y);
 
-        float downD = Mathf.FloorToInt(sign/0.5f)*0.5f;
-        float upD = Mathf.FloorToInt((sign+0.25f)/0.5f)*0.5f;
+        float downD = Mathf.FloorToInt(progress/0.5f)*0.5f;
+        float upD = Mathf.FloorToInt((progress+0.25f)/0.5f)*0.5f;
 
         if (Mathf.Abs(downD - upD) < float.Epsilon ) 
         {
@@ -184,7 +184,7 @@ public class FouquetsSalonPuzzle : PuzzleScript
     }
 
     private void SetSpringPos(int index, float dx){
-        KnobLine line = noteLines[index];
+        KnobLine line = knobLines[index];
 
         FlatBounds bounds = Location.Entities[string.Format("Spring{0:00}", index+1)].LocationAppearence.Bounds;
         Vector2 size = new Vector2(SpringWidth, SpringHeight);
@@ -201,9 +201,9 @@ public class FouquetsSalonPuzzle : PuzzleScript
         Location.Entities[string.Format("Stick{0:00}", index+1)].LocationAppearence.Bounds = bounds;
     }
 
-    private void SetKnobPos(int note, float y)
+    private void SetKnobPos(int knob, float y)
     {
-        KnobLine line = noteLines[note];
+        KnobLine line = knobLines[knob];
 
         if (y<line.A.y){
             y=line.A.y;
@@ -215,15 +215,15 @@ public class FouquetsSalonPuzzle : PuzzleScript
 
        
 
-       float sign = (y-line.A.y)/(line.B.y - line.A.y);
+       float progress = (y-line.A.y)/(line.B.y - line.A.y);
 
-       FlatBounds bounds = Location.Entities[string.Format("Btn{0:00}", note+1)].LocationAppearence.Bounds;
+       FlatBounds bounds = Location.Entities[string.Format("Btn{0:00}", knob+1)].LocationAppearence.Bounds;
        Vector2 size = bounds.Size;
-       Vector2 center = new Vector2((line.B.x - line.A.x)*sign + line.A.x, y);
-       bounds.SetOriginSize(center, size);
-       Location.Entities[string.Format("Btn{0:00}", note+1)].LocationAppearence.Bounds = bounds;
+       Vector2 origin = new Vector2((line.B.x - line.A.x)*progress + line.A.x, y);
+       bounds.SetOriginSize(origin, size);
+       Location.Entities[string.Format("Btn{0:00}", knob+1)].LocationAppearence.Bounds = bounds;
 
-       SetSpringPos(note, sign);
+       SetSpringPos(knob, progress);
     }
 
     public override void Update()
