@@ -9,8 +9,8 @@ using LitJson;
 
 public class ScaryForestSoundGardenGatesPuzzle : PuzzleScript
 {
-	private ScaryForestSoundGardenGatesPuzzle.Circle[] startingCirclesState;
-	private ScaryForestSoundGardenGatesPuzzle.Circle[] circles;
+	private Circle[] startingCirclesState;
+	private Circle[] circles;
 
 	private int mouseDownCircle = -1;
 	private int cursorCircle = -1;
