@@ -41,11 +41,11 @@ namespace HOGFramework {
 		}
 
 		public void Update() {
-			Vector2 topLeft;
+			Vector2 origin;
 			Vector2 size;
 			float rotation;
-			Body.TSRPToTSR(Center, Vector2.one, Angle, new Vector2(0.5f, 0.5f), Entity.LocationAppearence.Bounds.Size, out topLeft, out size, out rotation);
-			Entity.LocationAppearence.Bounds = FlatBounds.OriginSize (topLeft, Entity.LocationAppearence.Bounds.Size);
+			Body.TSRPToTSR(Center, Vector2.one, Angle, new Vector2(0.5f, 0.5f), Entity.LocationAppearence.Bounds.Size, out origin, out size, out rotation);
+			Entity.LocationAppearence.Bounds = FlatBounds.OriginSize (origin, Entity.LocationAppearence.Bounds.Size);
 			Entity.LocationAppearence.Rotation = rotation;
 		}
 	}
