@@ -257,11 +257,11 @@ public class Fouquets_CylinderPuzzlePopUp : PuzzleScript
     {
         LitJson.JsonData data = base.SaveToJson();
 
-        LitJson.JsonData array = new LitJson.JsonData(LitJson.JsonType.Object);
-        data["Gears"] = array;
+        LitJson.JsonData gearsData = new LitJson.JsonData(LitJson.JsonType.Object);
+        data["Gears"] = gearsData;
         for (int i=0;i<3;i++)
             for (int j=0;j<3;j++) {
-                array[string.Format("{0}, {1}",i,j)] = gears[i][j];
+                gearsData[string.Format("{0}, {1}",i,j)] = gears[i][j];
             }
 
         return data;
