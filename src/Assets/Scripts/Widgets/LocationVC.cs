@@ -98,7 +98,7 @@ public class LocationVC : Widget
          if (childEVC == null || childEVC.Entity == null)
             continue;
          
-         var performance = transform.GetChild(i).gameObject.GetComponent<EntityLocationPerformanceVC>() as EntityLocationPerformanceVC;
+         var performance = transform.GetChild(i).gameObject.GetComponent<EntityLocationPerformanceVC>();
          if (performance == null || !performance.enabled)
             continue;
          if (!performance.HitWorld(v))

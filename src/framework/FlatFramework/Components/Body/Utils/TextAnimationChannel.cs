@@ -17,6 +17,6 @@ public class TextAnimationChannel : AnimationChannel {
 	}
 	
 	public void SetAnimatedTextIndex (float time, int value, bool replaceIfExists) {
-		SetKeyframeValue("animatedTextIndex", time, (int) value, replaceIfExists);
+		SetKeyframeValue("animatedTextIndex", time, value, replaceIfExists);
 	}
 }
