@@ -20,9 +20,9 @@ public class AlphaHitTestBehaviourVC : HitTestBehaviourVC
 
     protected override bool HitLocal(Vector2 v)
     {
-        EntityLocationAppearenceVC eLAv = GetComponent<EntityLocationAppearenceVC>();
-        if (eLAv.Graphics == null)
+        EntityLocationAppearenceVC appearanceVC = GetComponent<EntityLocationAppearenceVC>();
+        if (appearanceVC.Graphics == null)
             return false;
-        return eLAv.Graphics.HitParent(v);
+        return appearanceVC.Graphics.HitParent(v);
     }
 }

@@ -151,10 +151,10 @@ public class LocationVC : Widget
       var graphics = appearanceVC.Graphics;
       var oldScale = appearanceVC.transform.localScale;
       
-      LocationPerformance pir = appearanceVC.LocationAppearence.Performance;
-      if (pir != null)
+      LocationPerformance performance = appearanceVC.LocationAppearence.Performance;
+      if (performance != null)
       {
-	var behaviours = pir.FindInputBehaviours<PickableInputBehaviour>();
+	var behaviours = performance.FindInputBehaviours<PickableInputBehaviour>();
 	
 	if (behaviours.Length == 1 && !string.IsNullOrEmpty(behaviours[0].GraphicsURL))
 	{

@@ -482,9 +482,9 @@ namespace Utilities.SecondHourExtractor
     [MenuItem("HOG/Second Hour/Extract")]
     public static void Extract()
     {
-      SecondHourExtractor goddamit = new SecondHourExtractor();
+      SecondHourExtractor extractor = new SecondHourExtractor();
       
-      goddamit.Run();
+      extractor.Run();
     }
   }
 }

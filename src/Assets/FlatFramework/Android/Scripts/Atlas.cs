@@ -73,10 +73,10 @@ public class Atlas
         public void EndUpdate()
         {
             square = width*height;
-            float uvOffsetX = 1.0f/texture.width;
-            float uvOffsetY = 1.0f/texture.height;
-            uvOffset = new Vector2((left + margin)*uvOffsetX, (top + margin)*uvOffsetY);
-            uvScale = new Vector2((width - 2*margin)*uvOffsetX, (height - 2*margin)*uvOffsetY);
+            float uvPerPixelX = 1.0f/texture.width;
+            float uvPerPixelY = 1.0f/texture.height;
+            uvOffset = new Vector2((left + margin)*uvPerPixelX, (top + margin)*uvPerPixelY);
+            uvScale = new Vector2((width - 2*margin)*uvPerPixelX, (height - 2*margin)*uvPerPixelY);
         }
     }
     
