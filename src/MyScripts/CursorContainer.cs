@@ -39,11 +39,10 @@ public class CursorContainer : CustomMonoBehaviour
             exit[indexCursorType][index].ControlledSetParentTransform(this);
         }
 
-        var animation = ((FlatAnimation) exit[indexCursorType][index]);
+        var animation = (FlatAnimation)exit[indexCursorType][index];
         if (animation.AnimationChannels.ContainsKey("Caption"))
         {
-            var textAnim = (TextAnimationChannel)(animation).AnimationChannels["Caption"];
-            var textChannel = textAnim.SlideText;
+            var textAnim = (TextAnimationChannel)animation.AnimationChannels["Caption"];
             textAnim.SlideText.ReplaceText(0,caption);
         }
 

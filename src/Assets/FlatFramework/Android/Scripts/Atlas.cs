@@ -284,8 +284,7 @@ public class Atlas
         if (!UseAtlas)
         {
             Texture2D texture = Bundles.LoadResource(url, typeof(Texture2D)) as Texture2D;
-            var result = new TextureRect(texture, 0, 0, texture.width, texture.height, 0);
-            return result;
+            return new TextureRect(texture, 0, 0, texture.width, texture.height, 0);
         }
 
         float currentTime = Time.time;

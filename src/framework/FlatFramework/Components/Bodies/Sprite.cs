@@ -53,7 +53,7 @@ public class Sprite : Body {
 				type = ContentType.Texture;
 				texture_Texture = (Texture)value;
 			} else {
-				throw new Exception(string.Format("Wrong content type"));
+				throw new Exception("Wrong content type");
 			}
 			contentDirty = true;
 			content = value;
