@@ -183,24 +183,24 @@ public class Atlas
         var bottomWidth = currentRect.width;
         var bottomHeight = currentRect.height - height;
 
-        TextureRect rect1;
-        TextureRect rect2;
+        TextureRect rightRect;
+        TextureRect bottomRect;
         if (Mathf.Max(rightWidth, rightHeight)*Mathf.Min(bottomWidth, bottomHeight) < Mathf.Max(bottomWidth, bottomHeight)*Mathf.Min(rightWidth, rightHeight))
         {
-            rect1 = new TextureRect(currentRect.texture, width + paddingSize, 0, currentRect.width - width - paddingSize, currentRect.height, 0);
-            rect2 = new TextureRect(currentRect.texture, 0, height + paddingSize, width, currentRect.height - height - paddingSize, 0);    
+            rightRect = new TextureRect(currentRect.texture, width + paddingSize, 0, currentRect.width - width - paddingSize, currentRect.height, 0);
+            bottomRect = new TextureRect(currentRect.texture, 0, height + paddingSize, width, currentRect.height - height - paddingSize, 0);    
         }
         else
         {
-            rect1 = new TextureRect(currentRect.texture, width + paddingSize, 0, currentRect.width - width - paddingSize, height, 0);
-            rect2 = new TextureRect(currentRect.texture, 0, height + paddingSize, currentRect.width, currentRect.height - height - paddingSize, 0);    
+            rightRect = new TextureRect(currentRect.texture, width + paddingSize, 0, currentRect.width - width - paddingSize, height, 0);
+            bottomRect = new TextureRect(currentRect.texture, 0, height + paddingSize, currentRect.width, currentRect.height - height - paddingSize, 0);    
         }
         
 
-        rect1.left += currentRect.left;
-        rect1.top += currentRect.top;
-        rect2.left += currentRect.left;
-        rect2.top += currentRect.top;
+        rightRect.left += currentRect.left;
+        rightRect.top += currentRect.top;
+        bottomRect.left += currentRect.left;
+        bottomRect.top += currentRect.top;
 
         currentRect.width = width;
         currentRect.height = height;
@@ -208,13 +208,13 @@ public class Atlas
         currentRect.EndUpdate();
 
         allocatedRects.Add(currentRect);
-        if (rect1.width >= MIN_TEXTURE_SIZE && rect1.height >= MIN_TEXTURE_SIZE)
+        if (rightRect.width >= MIN_TEXTURE_SIZE && rightRect.height >= MIN_TEXTURE_SIZE)
         {
-            addFreeRect(rect1);            
+            addFreeRect(rightRect);            
         }
-        if (rect2.width >= MIN_TEXTURE_SIZE && rect2.height >= MIN_TEXTURE_SIZE)
+        if (bottomRect.width >= MIN_TEXTURE_SIZE && bottomRect.height >= MIN_TEXTURE_SIZE)
         {
-            addFreeRect(rect2);            
+            addFreeRect(bottomRect);            
         }
         return currentRect;
     }
