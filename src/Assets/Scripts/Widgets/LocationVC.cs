@@ -98,7 +98,7 @@ public class LocationVC : Widget
          if (childEVC == null || childEVC.Entity == null)
             continue;
          
-         var performance = transform.GetChild(i).gameObject.GetComponent<EntityLocationPerformanceVC>() as EntityLocationPerformanceVC;
+         var performance = transform.GetChild(i).gameObject.GetComponent<EntityLocationPerformanceVC>();
          if (performance == null || !performance.enabled)
             continue;
          if (!performance.HitWorld(v))
@@ -151,10 +151,10 @@ public class LocationVC : Widget
       var graphics = appearanceVC.Graphics;
       var oldScale = appearanceVC.transform.localScale;
       
-      LocationPerformance pir = appearanceVC.LocationAppearence.Performance;
-      if (pir != null)
+      LocationPerformance performance = appearanceVC.LocationAppearence.Performance;
+      if (performance != null)
       {
-	var behaviours = pir.FindInputBehaviours<PickableInputBehaviour>();
+	var behaviours = performance.FindInputBehaviours<PickableInputBehaviour>();
 	
 	if (behaviours.Length == 1 && !string.IsNullOrEmpty(behaviours[0].GraphicsURL))
 	{
