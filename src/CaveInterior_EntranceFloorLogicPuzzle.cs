@@ -2,6 +2,7 @@ using System;
 using UnityEngine;
 using FlatFramework;
 using LitJson;
+using HOGFramework.Constants;
 using HOGFramework.model;
 using HOGFramework.model.entity;
 
@@ -32,7 +33,7 @@ public class CaveInterior_EntranceFloorLogicPuzzle : PuzzleScript {
 			var currEntity = GetEntity(string.Format("Off{0}", i));
 			currEntity.LocationAppearence.Performance.Enabled = false;
 		}
-		AudioManager.Instance.PlaySound("UI/Sounds/REWARD_ITEM_CONGRATULATIONS_POPUP_2.ogg");
+		AudioManager.Instance.PlaySound(Sound.ItemReward);
 		Location.MetaProperties["PuzzleState"] = "2";
 		((PuzzleVC)this.LocationVC).DisablePuzzleUI();
 		this.LocationVC.PlayAnimation("TopOpening");

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using FlatFramework;
 using LitJson;
+using HOGFramework.Constants;
 using HOGFramework.model;
 using HOGFramework.model.entity;
 
@@ -206,7 +207,7 @@ public class ForestBeastTrap_Puzzle : PuzzleScript
 			this.movingGear.Center = this.movingGearCenter;
 		}
 		else {
-			AudioManager.Instance.PlaySound("Game/ForestBeastTrap_Puzzle/Sounds/124_MetalClick.ogg", 1, 0, null);
+			AudioManager.Instance.PlaySound("Game/ForestBeastTrap_Puzzle/Sounds/124_MetalClick.ogg", Sound.Volume.Full, Sound.Pan.Center, null);
 			var bounds = this.movingGear.Entity.LocationAppearence.Bounds;
 			bounds.Center = new Vector2(cell.x * 50 + 197, cell.y * 50 + 223);
 			this.movingGear.Entity.LocationAppearence.Bounds = bounds;
@@ -340,7 +341,7 @@ public class ForestBeastTrap_Puzzle : PuzzleScript
 	{
 		base.Skip();
 		Location.MetaProperties["PuzzleSolved"] = "1";
-		AudioManager.Instance.PlaySound("UI/Sounds/REWARD_ITEM_CONGRATULATIONS_POPUP_2.ogg");
+		AudioManager.Instance.PlaySound(Sound.ItemReward);
 		this.Close();
 	}
 

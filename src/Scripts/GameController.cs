@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using FlatFramework;
 using HOGFramework;
+using HOGFramework.Constants;
 using HOGFramework.model;
 using HOGFramework.model.location;
 using HOGFramework.model.location.objective;
@@ -431,7 +432,7 @@ public class GameController : CustomMonoBehaviour
 
 		music = !string.IsNullOrEmpty(musicUrl) ? AudioManager.GetClipByUrl(musicUrl) : null;
 		if (music != null)
-			AudioManager.Instance.PlayMusic(music, 1f, 0f, true, 2f);
+			AudioManager.Instance.PlayMusic(music, Sound.Volume.Full, Sound.Pan.Center, true, 2f);
 		else
 			AudioManager.Instance.StopMusic();
 
@@ -443,7 +444,7 @@ public class GameController : CustomMonoBehaviour
 			ambientURL = sfx;
 			if (!string.IsNullOrEmpty(sfx))
 			{
-				ambient = AudioManager.Instance.PlaySound(AudioManager.GetClipByUrl(sfx), 1f, 0f, this);
+				ambient = AudioManager.Instance.PlaySound(AudioManager.GetClipByUrl(sfx), Sound.Volume.Full, Sound.Pan.Center, this);
 				ambient.AudioSource.loop = true;
 			}
 		}
@@ -629,7 +630,7 @@ public class GameController : CustomMonoBehaviour
 
 		// the location's music comes back after a cue or a cutscene
 		if (music != null && AudioManager.Instance.GetCurrentMusicEntry() == null && Cutscene.IsFinished())
-			AudioManager.Instance.PlayMusic(music, 1f, 0f, true, 2f);
+			AudioManager.Instance.PlayMusic(music, Sound.Volume.Full, Sound.Pan.Center, true, 2f);
 
 		if (Input.GetKeyDown(KeyCode.Escape))
 			ShowIngameMenu();

@@ -1,4 +1,5 @@
 using FlatFramework;
+using HOGFramework.Constants;
 using HOGFramework.model;
 using System;
 using UnityEngine;
@@ -107,7 +108,7 @@ public class CastleMainHallTopPuzzle : PuzzleScript
     {
         base.Skip();
         Location.MetaProperties["PuzzleFinished"] = "1";
-        AudioManager.Instance.PlaySound("UI/Sounds/REWARD_ITEM_CONGRATULATIONS_POPUP_2.ogg");
+        AudioManager.Instance.PlaySound(Sound.ItemReward);
         Close();
     }
 

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
 
+using HOGFramework.Constants;
 using HOGFramework.model;
 using FlatFramework;
 using CustomCollections;
@@ -29,7 +30,7 @@ public class CastleThroneRoomPuzzle : PuzzleScript
 	{
 		Location.MetaProperties["PuzzleEnabled"] = "2";
 		HideCells();
-		AudioManager.Instance.PlaySound("UI/Sounds/REWARD_ITEM_CONGRATULATIONS_POPUP_2.ogg", 1f, 0f, null);
+		AudioManager.Instance.PlaySound(Sound.ItemReward, Sound.Volume.Full, Sound.Pan.Center, null);
 		state = 3;
 		(LocationVC as PuzzleVC).DisablePuzzleUI();
 		this.MainChannel.AddLocAnimation("Wall");

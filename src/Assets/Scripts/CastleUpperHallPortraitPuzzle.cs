@@ -1,3 +1,4 @@
+using HOGFramework.Constants;
 using HOGFramework.model;
 using FlatFramework;
 using UnityEngine;
@@ -167,7 +168,7 @@ public class CastleUpperHallPortraitPuzzle : CyralinPuzzle
 		MainChannel.AddLocAnimation("Solve");
 		MainChannel.AddPickUp(Location.Entities["Blue"], HOGFramework.model.entity.PickUpMode.ToInventory);
 		
-		AudioManager.Instance.PlaySound("UI/Sounds/REWARD_ITEM_CONGRATULATIONS_POPUP_2.ogg", 1, 0, null);
+		AudioManager.Instance.PlaySound(Sound.ItemReward, Sound.Volume.Full, Sound.Pan.Center, null);
 	}
 	
 	public override void LoadFromJson (JsonData data)

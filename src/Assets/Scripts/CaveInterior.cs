@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using HOGFramework.Constants;
 using HOGFramework.model;
 
 public class CaveInterior : LocationScript
@@ -106,7 +107,7 @@ public class CaveInterior : LocationScript
 	
 	public void ResetBalls()
 	{
-		AudioManager.Instance.PlaySound("Game/CaveInterior/Sounds/203_TakeCannonballFromBasket.ogg", 1, 0, null);
+		AudioManager.Instance.PlaySound("Game/CaveInterior/Sounds/203_TakeCannonballFromBasket.ogg", Sound.Volume.Full, Sound.Pan.Center, null);
 		ballNumbers.Clear();
 		for (int i = 1; i <= 8; i++)
 		{
@@ -175,7 +176,7 @@ public class CaveInterior : LocationScript
 	{
 		if (!Location.IsVisited)
 		{
-			AudioManager.Instance.PlayCueMusic("Music/cue_waiting.ogg", 1);	
+			AudioManager.Instance.PlayCueMusic("Music/cue_waiting.ogg", Sound.Volume.Full);	
 		}
 		
 		base.Activate ();

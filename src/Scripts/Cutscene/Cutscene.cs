@@ -1,6 +1,7 @@
 using System.IO;
 using UnityEngine;
 using FlatFramework;
+using HOGFramework.Constants;
 using HOGFramework.model;
 
 // A full-screen cutscene: a video and its sound over a black screen, with .srt subtitles. A click or
@@ -101,7 +102,7 @@ public class Cutscene : CustomMonoBehaviour
 		if (video != null)
 			video.Play();
 		if (audioClip != null)
-			audioEntry = AudioManager.Instance.PlaySound(audioClip, 1, 0, this);
+			audioEntry = AudioManager.Instance.PlaySound(audioClip, Sound.Volume.Full, Sound.Pan.Center, this);
 	}
 
 	private bool IsPlaying

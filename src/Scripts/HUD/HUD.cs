@@ -2,6 +2,7 @@ using System;
 using UnityEngine;
 
 using FlatFramework;
+using HOGFramework.Constants;
 using HOGFramework.model;
 
 public class HUD
@@ -287,7 +288,7 @@ public class HUD
 
 	public void OnHintMouseDown(bool exhaustHint)
 	{
-		AudioManager.Instance.PlaySound("UI/Sounds/HintUse.ogg");
+		AudioManager.Instance.PlaySound(Sound.HintUse);
 		
 		if (exhaustHint)
 		{
@@ -385,7 +386,7 @@ public class HUD
 		if ((Config.Data.AsBool("Cheats", false) && hintAni.Active && Input.GetKeyDown(KeyCode.F3))
 		||(hintAni.Active && !hintAnimation.IsPlaying))
 		{
-			AudioManager.Instance.PlaySound("UI/Sounds/HintReady.ogg");
+			AudioManager.Instance.PlaySound(Sound.HintReady);
 			GetWidgetByPath("Right/BtnHint").Active=true;
 			hintAni.Active=false;
 		}

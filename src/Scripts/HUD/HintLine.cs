@@ -1,5 +1,6 @@
 using UnityEngine;
 using FlatFramework;
+using HOGFramework.Constants;
 
 public class HintLine : Widget {
 	
@@ -111,7 +112,7 @@ public class HintLine : Widget {
 			return;
 		}
 		AnimateColor(1f);
-		AudioManager.Instance.PlaySound("UI/Sounds/BBT_Alert.ogg", 1f, 0f, this);
+		AudioManager.Instance.PlaySound(Sound.BBTAlert, Sound.Volume.Full, Sound.Pan.Center, this);
 		Visible = true;
 	}
 	

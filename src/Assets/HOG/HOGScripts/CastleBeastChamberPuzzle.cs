@@ -1,5 +1,6 @@
 using FlatFramework;
 using HOGFramework;
+using HOGFramework.Constants;
 using HOGFramework.model;
 using HOGFramework.model.entity;
 using HOGFramework.model.scenario.action;
@@ -152,7 +153,7 @@ public class CastleBeastChamberPuzzle : CyralinPuzzle
         MainChannel.Enqueue(new PlaySoundState(Location, "JugglerVO", "Voice/CastleBeastChamber/Dana RoweBeastChamberLetterToPrinceVO.ogg"));
         MainChannel.AddEntityShowing("Block", true, true);
 
-        AudioManager.Instance.PlaySound("UI/Sounds/REWARD_ITEM_CONGRATULATIONS_POPUP_2.ogg");
+        AudioManager.Instance.PlaySound(Sound.ItemReward);
     }
 
     public override void LoadFromJson(JsonData data)

@@ -1,5 +1,6 @@
 using FlatFramework;
 using HOGFramework;
+using HOGFramework.Constants;
 using HOGFramework.model;
 using HOGFramework.model.entity;
 using HOGFramework.model.scenario.action;
@@ -53,7 +54,7 @@ public class CastleChapelPuzzle : CyralinPuzzle
     protected override void FinishPuzzle()
     {
         Location.MetaProperties["PuzzleFinished"] = "1";
-        AudioManager.Instance.PlaySound("UI/Sounds/REWARD_ITEM_CONGRATULATIONS_POPUP_2.ogg");
+        AudioManager.Instance.PlaySound(Sound.ItemReward);
         Close();
         ScenarioVC.Instance.Action(new EnterLocation(Player.currentPlayer.Locations["CastleChapel"]));
     }

@@ -1,6 +1,7 @@
 using System;
 using UnityEngine;
 using HOGFramework;
+using HOGFramework.Constants;
 using FlatFramework;
 using HOGFramework.model;
 
@@ -69,7 +70,7 @@ public class IngameOptions : Window
 		AudioManager.Instance.SoundVolume = soundProgressBar.Progress / 100.0f;
 		if(soundProgressBar.State == Widget.WidgetState.Normal)
 		{
-			AudioManager.Instance.PlaySound("UI/Sounds/Click.ogg", AudioManager.Instance.SoundVolume, 0, null);
+			AudioManager.Instance.PlaySound("UI/Sounds/Click.ogg", AudioManager.Instance.SoundVolume, Sound.Pan.Center, null);
 			Debug.Log(AudioManager.Instance.SoundVolume);
 		}
 	}
@@ -79,7 +80,7 @@ public class IngameOptions : Window
 		AudioManager.Instance.MusicVolume = musicProgressBar.Progress / 100.0f;
 		if(musicProgressBar.State == Widget.WidgetState.Normal)
 		{
-			AudioManager.Instance.PlaySound("UI/Sounds/Click.ogg", AudioManager.Instance.MusicVolume, 0, null);
+			AudioManager.Instance.PlaySound("UI/Sounds/Click.ogg", AudioManager.Instance.MusicVolume, Sound.Pan.Center, null);
 		}
 	}
 
@@ -88,7 +89,7 @@ public class IngameOptions : Window
         AudioManager.Instance.DialogueVolume = dialogueProgressBar.Progress / 100.0f;
         if (dialogueProgressBar.State == Widget.WidgetState.Normal)
         {
-            AudioManager.Instance.PlaySound("UI/Sounds/Click.ogg", AudioManager.Instance.DialogueVolume, 0, null);
+            AudioManager.Instance.PlaySound("UI/Sounds/Click.ogg", AudioManager.Instance.DialogueVolume, Sound.Pan.Center, null);
         }
     }
 

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using HOGFramework;
+using HOGFramework.Constants;
 using HOGFramework.model;
 using FlatFramework;
 using Utils = FlatFramework.Utils;
@@ -292,8 +293,8 @@ public class Journal : Window
                         UrlType.ResourcesRelative,
                         UrlType.ResourcesRelativeWithoutExtension),
                     typeof(AudioClip)) as AudioClip,
-                1,
-                0);
+                Sound.Volume.Full,
+                Sound.Pan.Center);
         }
     }
 

@@ -1,6 +1,7 @@
 using System;
 using UnityEngine;
 using HOGFramework;
+using HOGFramework.Constants;
 using FlatFramework;
 using HOGFramework.model;
 using Utils = FlatFramework.Utils;
@@ -77,7 +78,7 @@ public class Logos : Window
         this[WidgetName].OnMouseDown += LogosMouseDown;
 		
 		this.logosImage = this[WidgetName] as Image;
-        this.musicEntry = AudioManager.Instance.PlayMusic(AudioManager.GetClipByUrl("Music/music01_logo.ogg"), 1.0f, 0, false, 1.5f);
+        this.musicEntry = AudioManager.Instance.PlayMusic(AudioManager.GetClipByUrl("Music/music01_logo.ogg"), Sound.Volume.Full, Sound.Pan.Center, false, 1.5f);
         Screen.fullScreen = Player.currentPlayer.FullScreen;
 
         this.CursorController.ShowSystemCursor = Player.currentPlayer.SystemCursor;

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
+using HOGFramework.Constants;
 using HOGFramework.model;
 using HOGFramework;
 using CustomCollections;
@@ -124,7 +125,7 @@ public class LocationVC : Widget
       
       genericItemLastPickTime = Time.time;
       
-      AudioManager.Instance.PlaySound(HOGFramework.Constants.Sound.GenericItemReward[genericItemPickupSoundIndex], 1, 0, this);
+      AudioManager.Instance.PlaySound(Sound.GenericItemReward[genericItemPickupSoundIndex], Sound.Volume.Full, Sound.Pan.Center, this);
    }
    
    public void PickupEntity(EntityVC entityVC, PickUpMode pickUpMode)
@@ -202,7 +203,7 @@ public class LocationVC : Widget
 	ScenarioVC.Instance.Action(new HOGFramework.model.scenario.action.PickUp(entityVC.Entity));
 	break;
       case PickUpMode.ToInventory:
-	AudioManager.Instance.PlaySound("UI/Sounds/REWARD_ITEM_CONGRATULATIONS_POPUP_2.ogg", 1, 0, this);
+	AudioManager.Instance.PlaySound(Sound.ItemReward, Sound.Volume.Full, Sound.Pan.Center, this);
 	var scale = FlatMath.GetProportionalScale(
 		graphics.LocalBoundsStatic.Size,
 		new Vector2(130,130));
@@ -216,7 +217,7 @@ public class LocationVC : Widget
 	GameController.Instance.EntityAnouncers.Add(EntityAnnouncer.Show<ZoomEntityAnnouncer>(GameController.Instance.transform, entityVC.Entity, speed / len, performanceOutUrl, true, false));
 	break;
       case PickUpMode.ZoomToInventory:
-	AudioManager.Instance.PlaySound("UI/Sounds/REWARD_ITEM_CONGRATULATIONS_POPUP_2.ogg", 1, 0, this);
+	AudioManager.Instance.PlaySound(Sound.ItemReward, Sound.Volume.Full, Sound.Pan.Center, this);
 	animBodyChannel.SetScale(len, Vector2.one, true);
 	GameController.Instance.EntityAnouncers.Add(EntityAnnouncer.Show<ZoomEntityAnnouncer>(GameController.Instance.transform, entityVC.Entity, speed / len, performanceOutUrl, true, true));
 	break;

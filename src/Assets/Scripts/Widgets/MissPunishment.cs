@@ -1,6 +1,7 @@
 using UnityEngine;
 using System.Collections.Generic;
 using HOGFramework;
+using HOGFramework.Constants;
 using HOGFramework.model;
 
 public class MissPunishment : ColoredRectangle
@@ -38,7 +39,7 @@ public class MissPunishment : ColoredRectangle
 	timeToHide -= Time.deltaTime;
 	if (timeToHide <= 0)
 	{
-	   AudioManager.Instance.PlaySound("UI/Sounds/MissPunishment_Unlock.ogg", 1, 0, this);
+	   AudioManager.Instance.PlaySound(Sound.MissPunishmentUnlock, Sound.Volume.Full, Sound.Pan.Center, this);
 	  Hide();
 	  GameController.Instance.Cursor = null;
 	}
@@ -64,7 +65,7 @@ public class MissPunishment : ColoredRectangle
 	    timeToHide = punishmentTime;
 	    Reveal();
 	    Active = true;
-	    AudioManager.Instance.PlaySound(AudioManager.GetClipByUrl("UI/Sounds/MissPunishment_Lock.ogg"), 1, 0, this);
+	    AudioManager.Instance.PlaySound(AudioManager.GetClipByUrl(Sound.MissPunishmentLock), Sound.Volume.Full, Sound.Pan.Center, this);
 	    GameController.Instance.Cursor = GameController.Instance.CursorContainer[CursorType.Frozen];
 	    return;
 	 }

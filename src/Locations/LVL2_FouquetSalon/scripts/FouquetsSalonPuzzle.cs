@@ -1,3 +1,4 @@
+using HOGFramework.Constants;
 using HOGFramework.model;
 using HOGFramework;
 using FlatFramework;
@@ -86,7 +87,7 @@ public class FouquetsSalonPuzzle : PuzzleScript
         MainChannel.AddLocAnimation("FinishPuzzle");
         Location.MetaProperties["PuzzleFinished"] = "1";
 
-        AudioManager.Instance.PlaySound("UI/Sounds/REWARD_ITEM_CONGRATULATIONS_POPUP_2.ogg");
+        AudioManager.Instance.PlaySound(Sound.ItemReward);
 
     }
 

@@ -1,4 +1,5 @@
 using HOGFramework;
+using HOGFramework.Constants;
 using HOGFramework.model;
 using FlatFramework;
 using UnityEngine;
@@ -175,7 +176,7 @@ public class Fouquets_CylinderPuzzlePopUp : PuzzleScript
     public override void Skip()
     {
         Location.MetaProperties["PuzzleSolved"]="1";
-        AudioManager.Instance.PlaySound("UI/Sounds/REWARD_ITEM_CONGRATULATIONS_POPUP_2.ogg");
+        AudioManager.Instance.PlaySound(Sound.ItemReward);
 
         (LocationVC as CloseupPuzzleVC).DisablePuzzleUI();
         LocationVC.PlayAnimation("OpenCylinder");

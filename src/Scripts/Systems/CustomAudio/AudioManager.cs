@@ -3,6 +3,7 @@ using System.Runtime.InteropServices;
 using UnityEngine;
 using System.Collections.Generic;
 using HOGFramework;
+using HOGFramework.Constants;
 using FlatFramework;
 
 public class AudioManager : CustomMonoBehaviour
@@ -84,7 +85,7 @@ public class AudioManager : CustomMonoBehaviour
 
 	public AudioEntry PlaySound(string url)
 	{
-		return PlaySound(url, 1f, 0f, null);
+		return PlaySound(url, Sound.Volume.Full, Sound.Pan.Center, null);
 	}
 
 	public AudioEntry PlaySound(string url, float volume, float pan, UnityEngine.Object owner)
@@ -142,7 +143,7 @@ public class AudioManager : CustomMonoBehaviour
 
 	public void PlayCueMusic(AudioClip clip, float volume)
 	{
-		PlayMusic(clip, volume, 0f, false, 2f);
+		PlayMusic(clip, volume, Sound.Pan.Center, false, 2f);
 		isCueMusic = true;
 	}
 
@@ -153,7 +154,7 @@ public class AudioManager : CustomMonoBehaviour
 
 	public void PlayCueMusic(string url)
 	{
-		PlayCueMusic(url, 1f);
+		PlayCueMusic(url, Sound.Volume.Full);
 	}
 
 	public AudioEntry PlayMusic(AudioClip clip, float volume, float pan, bool looped, float fadeOutTime)
@@ -199,7 +200,7 @@ public class AudioManager : CustomMonoBehaviour
 
 	public AudioEntry PlayDialogue(AudioClip clip)
 	{
-		return PlayDialogue(clip, 1f, 0f);
+		return PlayDialogue(clip, Sound.Volume.Full, Sound.Pan.Center);
 	}
 
     public AudioEntry PlayDialogue(AudioClip clip, float volume, float pan)

@@ -1,5 +1,6 @@
 using UnityEngine;
 
+using HOGFramework.Constants;
 using HOGFramework.model;
 using FlatFramework;
 
@@ -66,7 +67,7 @@ public class ScaryForestSoundGardenPuzzle : PuzzleScript
 	{
 		base.Skip();
 		Location.MetaProperties["PuzzleFinished"] = "1";
-		AudioManager.Instance.PlaySound("UI/Sounds/REWARD_ITEM_CONGRATULATIONS_POPUP_2.ogg", 1.0f, 0, null);
+		AudioManager.Instance.PlaySound(Sound.ItemReward, Sound.Volume.Full, Sound.Pan.Center, null);
 		Close();
 	}
 
@@ -135,7 +136,7 @@ public class ScaryForestSoundGardenPuzzle : PuzzleScript
 	{
 		if(movingNote < 0) return;
 
-		AudioManager.Instance.PlaySound("Game/ForestBeastTrap_Puzzle/Sounds/124_MetalClick.ogg", 1.0f, 0, null);
+		AudioManager.Instance.PlaySound("Game/ForestBeastTrap_Puzzle/Sounds/124_MetalClick.ogg", Sound.Volume.Full, Sound.Pan.Center, null);
 		FlatBounds b = Location.Entities[string.Format("Note{0:00}", movingNote+1)].LocationAppearence.Bounds;
 		NoteLine line = noteLines[movingNote];
 		float val = (b.Min.y - line.A.y) / (line.B.y-line.A.y);

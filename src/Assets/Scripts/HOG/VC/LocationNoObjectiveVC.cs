@@ -1,5 +1,6 @@
 using System;
 using UnityEngine;
+using HOGFramework.Constants;
 using HOGFramework.model;
 using HOGFramework;
 using FlatFramework;
@@ -293,7 +294,7 @@ public class LocationNoObjectiveVC : LocationObjectiveVC
 
         var vc = senderImage.Body.GetComponent<EntityVC>();
         HideInventoryTip(sender);
-        AudioManager.Instance.PlaySound("UI/Sounds/INVENTORY_select_Item_from_inventory.ogg", 1, 0, this);
+        AudioManager.Instance.PlaySound(Sound.InventoryTakeItem, Sound.Volume.Full, Sound.Pan.Center, this);
         GameController.Instance.CursorEntityVC = vc;
     }
 

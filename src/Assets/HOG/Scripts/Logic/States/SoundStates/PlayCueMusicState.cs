@@ -1,4 +1,5 @@
 using HOGFramework;
+using HOGFramework.Constants;
 using HOGFramework.model;
 using LitJson;
 
@@ -21,7 +22,7 @@ public class PlayCueMusicState : LocationState
     {
         base.Setup();
 
-        AudioManager.Instance.PlayCueMusic(Url, 1);
+        AudioManager.Instance.PlayCueMusic(Url, Sound.Volume.Full);
         Status = StateStatus.NeedTeardown;
     }
 

@@ -1,4 +1,5 @@
 using HOGFramework;
+using HOGFramework.Constants;
 using HOGFramework.model;
 using LitJson;
 using System.Collections.Generic;
@@ -26,7 +27,7 @@ public class PlaySoundState : LocationState
         if (sounds.ContainsKey(id) && sounds[id].AudioSource.isPlaying)
             return;
 
-        sounds[id] = AudioManager.Instance.PlayDialogue(url, 1, 0);
+        sounds[id] = AudioManager.Instance.PlayDialogue(url, Sound.Volume.Full, Sound.Pan.Center);
     }
 
     public static void StopSound(string id)
