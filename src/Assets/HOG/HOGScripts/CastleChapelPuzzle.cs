@@ -4,7 +4,6 @@ using HOGFramework.Constants;
 using HOGFramework.model;
 using HOGFramework.model.entity;
 using HOGFramework.model.scenario.action;
-using System.Collections.Generic;
 using UnityEngine;
 
 public class CastleChapelPuzzle : CyralinPuzzle

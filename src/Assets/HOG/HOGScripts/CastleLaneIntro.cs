@@ -1,7 +1,6 @@
 using HOGFramework;
 using UnityEngine;
 using HOGFramework.model;
-using System;
 
 public class CastleLaneIntro : LocationScript
 {
